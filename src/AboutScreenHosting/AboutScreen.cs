@@ -1,0 +1,40 @@
+using Calsafen.RaySuite.Common.PresentationFramework;
+using LorraVo.Presentation;
+
+namespace AboutScreenHosting
+{
+    /// <summary>
+    /// Über-Fenster
+    /// </summary>
+    internal class AboutScreen : RayScreen<LorraVo.Presentation.Screen.About.View.AboutView, LorraVo.Presentation.Screen.About.ViewModel.AboutViewModel>
+    {
+        /// <summary>
+        /// Gibt an, ob der Anwender eine passende Hilfe öffnen kann.
+        /// </summary>
+        /// <returns>Anwender kann Hilfe öffnen (true) oder nicht (false).</returns>
+        protected override bool CanOpenHelp()
+        {
+            // Help is always offered for this dialog.
+            return true;
+        }
+
+        /// <summary>
+        /// Öffnet die Hilfe für den Über-Dialog.
+        /// </summary>
+        protected override void OpenHelp()
+        {
+            // The about dialog uses the help topic keyed LizenzDialog.
+            RayApplication.ShowHelp.Execute("LizenzDialog");
+        }
+
+        /// <summary>
+        /// Handles the Closing event of the ViewModel control.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="ScreenClosingEventArgs"/> instance containing the event data.</param>
+        private void ViewModel_Closing(object sender, ScreenClosingEventArgs e)
+        {
+            ((LorraVoApplication)(object)RayApplication).CanClose(e);
+        }
+    }
+}

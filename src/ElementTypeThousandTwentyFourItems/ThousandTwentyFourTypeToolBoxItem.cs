@@ -1,0 +1,28 @@
+using System.Runtime.CompilerServices;
+using LorraVo.Data.Definition.Element;
+using LorraVo.Locale;
+using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
+using Raynet.RaySuite.Common.Localization.Localization;
+using Raynet.RaySuite.Common.Practises.Mvvm;
+
+namespace ElementTypeThousandTwentyFourItems
+{
+    /// <summary>
+    /// Toolbox entry for the group type eKontrElGrupp; ToolBoxGroups lists it under GroupItems,
+    /// apart from the four basic element entries.
+    /// </summary>
+    class ThousandTwentyFourTypeToolBoxItem : ToolBoxItem
+    {
+        public override string DisplayName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return LocalizationHelper.GetLocalizedString("Scope", "checklist_group"); }
+        }
+
+        public override ElementType BaseElementType
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return ElementType.eKontrElGrupp; }
+        }
+    }
+}

@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+using Calsafen.RaySuite.Common.Practises.EventAggregator;
+
+using LorraVo.Core.Framework;
+using LorraVo.Presentation.Checklist.ViewModel;
+using LorraVo.Presentation.Screen.Project.ViewModel.Project;
+
+namespace LorraVo.Messaging {
+  /// <summary>
+  /// The event types have no members of their own; each one ties the PubSubEvent base to a single
+  /// payload type.
+  /// </summary>
+  public class RayFlowLoginEvent : PubSubEvent<RayFlowLoginPayLoad> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public RayFlowLoginEvent() {
+    }
+  }
+
+  public class ShowViewerElementEvent : PubSubEvent<ShowViewerElementPayLoad> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ShowViewerElementEvent() {
+    }
+  }
+
+  public class ShowEditorElementEvent : PubSubEvent<ShowEditorElementPayLoad> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ShowEditorElementEvent() {
+    }
+  }
+
+  public class UpdateSupportingFileEvent : PubSubEvent<UpdateSupportingFileArg> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public UpdateSupportingFileEvent() {
+    }
+  }
+
+  public class GoToSettingsEvent : PubSubEvent<GoToSettingsPayLoad> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public GoToSettingsEvent() {
+    }
+  }
+
+  public class RayFlowConfigurationEvent : PubSubEvent<RayFlowConfigurationPayLoad> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public RayFlowConfigurationEvent() {
+    }
+  }
+
+  public class ResourcesUpdateEvent : PubSubEvent<ResourcesUpdatePayLoad> {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ResourcesUpdateEvent() {
+    }
+  }
+
+  /// <summary>
+  /// Carries the workflow-server info together with the selected project.
+  /// </summary>
+  public class RayFlowLoginPayLoad {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public RayFlowLoginPayLoad(Calsafen.RaySuite.Common.RayFlow.RayFlowInfo info,
+      Calsafen.RaySuite.Common.RayFlow.RayFlowProjectInfo selectedProject) {
+      this.Info = info;
+      this.SelectedProject = selectedProject;
+    }
+
+    public Calsafen.RaySuite.Common.RayFlow.RayFlowInfo Info { get; private set; }
+
+    public Calsafen.RaySuite.Common.RayFlow.RayFlowProjectInfo SelectedProject { get; private set; }
+  }
+
+  public class ShowViewerElementPayLoad {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ShowViewerElementPayLoad(SelectableItem item) {
+      this.Item = item;
+    }
+
+    public SelectableItem Item { get; private set; }
+  }
+
+  public class ShowEditorElementPayLoad {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ShowEditorElementPayLoad(SelectableItem item) {
+      this.Item = item;
+    }
+
+    public SelectableItem Item { get; private set; }
+  }
+
+  public class RayFlowConfigurationPayLoad {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public RayFlowConfigurationPayLoad(string rayFlowUrl) {
+      this.RayFlowUrl = rayFlowUrl;
+    }
+
+    public string RayFlowUrl { get; private set; }
+  }
+
+  /// <summary>
+  /// Unlike the other payloads, this one has settable properties and no constructor, so its fields
+  /// may be left at their defaults.
+  /// </summary>
+  public class UpdateSupportingFileArg {
+    public SupportingFileType FileType { get; set; }
+
+    public string UpdtatedFileName { get; set; }
+
+    public string OldFileName { get; set; }
+  }
+
+  public class GoToSettingsPayLoad {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public GoToSettingsPayLoad(SettingsTab tab) {
+      // The tab is sent as its ordinal byte: Interface is 0 and RayFlow is 5.
+      this.SettingsTabIndex = (byte) tab;
+    }
+
+    /// <summary>
+    /// Member order defines the tab index, so inserting or reordering members shifts every index
+    /// that is sent.
+    /// </summary>
+    public enum SettingsTab {
+      Interface, Behavior, Signing, Plugins, ReportProfiles, RayFlow
+    };
+
+    public byte SettingsTabIndex { get; private set; }
+  }
+
+  public class ResourcesUpdatePayLoad {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ResourcesUpdatePayLoad(List<string> resources) {
+      this.Resources = resources;
+    }
+
+    /// <summary>
+    /// The list is stored rather than copied, and the setter is public, so subscribers see the
+    /// publisher's list and can replace it.
+    /// </summary>
+    public List<string> Resources { get; set; }
+  }
+}

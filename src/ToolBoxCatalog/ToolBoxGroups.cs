@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
+using ElementTypeOneItems;
+using ElementTypeTwoItems;
+using ElementTypeFourItems;
+using ElementTypeEightItems;
+using ElementTypeThousandTwentyFourItems;
+
+namespace ToolBoxCatalog
+{
+    /// <summary>
+    /// Represents a container of toolbox items.
+    /// </summary>
+    class ToolBoxGroups
+    {
+        /// <summary>
+        /// Holds only the group entry; a new list and new items are built on every read.
+        /// </summary>
+        public static IList<ToolBoxItem> GroupItems
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return new List<ToolBoxItem>
+                {
+                    new ThousandTwentyFourTypeToolBoxItem(),
+                };
+            }
+        }
+
+        /// <summary>
+        /// Gets the group of basic toolbox items.
+        /// </summary>
+        public static IList<ToolBoxItem> BasicItems
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                // New list and new item instances on every read, so references differ between
+                // reads; entries keep this order.
+                return new List<ToolBoxItem>
+                {
+                    new TwoTypeToolBoxItem(),
+                    new FourTypeToolBoxItem(),
+                    new OneTypeToolBoxItem(),
+                    new EightTypeToolBoxItem(),
+                };
+            }
+        }
+    }
+}

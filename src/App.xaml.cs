@@ -2,9 +2,9 @@ using log4net;
 using log4net.Config;
 using log4net.Core;
 using Microsoft.Win32;
-using Calsafen.BrateZa.Common.Localization;
-using Calsafen.BrateZa.Common.Localization.Localization.Storage;
-using Calsafen.BrateZa.Common.PresentationFramework.Services;
+using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization.Storage;
+using Calsafen.RaySuite.Common.PresentationFramework.Services;
 using Calsafen.LorraVo.License;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.Languages;
@@ -28,10 +28,9 @@ using System.Windows;
 using System.Windows.Input;
 using ZetaLongPaths;
 using System.Windows.Threading;
-using Ookii.Dialogs.Wpf.Interop;
-using Calsafen.BrateZa.Common.PresentationFramework.Services.Implementation.MessageBox;
+using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
 using System.Windows.Controls;
-using Calsafen.BrateZa.Common.PresentationFramework.Services.UI;
+using Calsafen.RaySuite.Common.PresentationFramework.Services.UI;
 using System.Windows.Shapes;
 
 namespace LorraVo
@@ -137,7 +136,7 @@ namespace LorraVo
             AppLogoProvider.Initialize("AppLogo");
 
             //Localization
-            Calsafen.BrateZa.Common.Localization.Localization.ResourceManagerService.RegisterManager("LorraVo", Lang.ResourceManager);
+            Calsafen.RaySuite.Common.Localization.Localization.ResourceManagerService.RegisterManager("LorraVo", Lang.ResourceManager);
             // Runs before the previous interface language is restored and before log4net is
             // configured, so the later steps start from the moved config files.
             MigrateConfiguration();

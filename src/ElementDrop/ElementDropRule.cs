@@ -3,8 +3,8 @@ using System.Linq;
 
 using DragDropHandling;
 
-using Raynet.RaySuite.Common.DragDrop;
-using Raynet.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.DragDrop;
+using Calsafen.RaySuite.Common.Localization.Localization;
 
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.ChecklistManagement;

@@ -10,8 +10,8 @@ using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Controls.tree;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
 using LorraVo.Locale;
-using Raynet.RaySuite.Common.DragDrop;
-using Raynet.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.DragDrop;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using DragDropHandling;
 
 namespace ElementMoveDrop

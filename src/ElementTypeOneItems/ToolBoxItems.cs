@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
-using Raynet.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 
 namespace ElementTypeOneItems
 {

@@ -2,8 +2,8 @@ using System.Runtime.CompilerServices;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Locale;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
-using Raynet.RaySuite.Common.Localization.Localization;
-using Raynet.RaySuite.Common.Practises.Mvvm;
+using Calsafen.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.Practises.Mvvm;
 
 namespace ElementTypeThousandTwentyFourItems
 {

@@ -3,9 +3,7 @@ using System.Runtime.CompilerServices;
 
 using Calsafen.RaySuite.Common.Practises.EventAggregator;
 
-using LorraVo.Core.Framework;
 using LorraVo.Presentation.Checklist.ViewModel;
-using LorraVo.Presentation.Screen.Project.ViewModel.Project;
 
 namespace LorraVo.Messaging {
   /// <summary>

@@ -16,7 +16,6 @@ using AppBackstage;
 
 using log4net;
 
-using NDesk.Options;
 
 using Calsafen.RaySuite.Common.Controls.BackStage;
 using Calsafen.RaySuite.Common.Controls.BackStage.Bits;

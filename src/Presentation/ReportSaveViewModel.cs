@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Interactivity;
 using Microsoft.Win32;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Core.Services.RayFlow;

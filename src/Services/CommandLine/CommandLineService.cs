@@ -1,5 +1,5 @@
 using log4net;
-using NDesk.Options;
+using Mono.Options;
 using LorraVo.Core.Services.Configuration;
 using LorraVo.Core.Services.PostProcessAction;
 using LorraVo.Core.Services.Report;

@@ -1,4 +1,3 @@
-using RayCryptLib;
 using LorraVo.Core;
 using LorraVo.Data.Checklists;
 using Calsafen.RaySuite.Common.Core.Services;

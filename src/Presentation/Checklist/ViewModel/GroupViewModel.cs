@@ -16,10 +16,10 @@ using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Screen.Viewer.ViewModel;
 using LorraVo.Services;
 using LorraVo.Services.Dialogs;
-using Raynet.RaySuite.Common.Core.Services;
-using Raynet.RaySuite.Common.Localization;
-using Raynet.RaySuite.Common.Practises.Mvvm;
-using Raynet.RaySuite.Common.VirtualMachines.Domain;
+using Calsafen.RaySuite.Common.Core.Services;
+using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Practises.Mvvm;
+using Calsafen.RaySuite.Common.VirtualMachines.Domain;
 using ZetaLongPaths;
 
 namespace LorraVo.Presentation.Checklist.ViewModel

@@ -1,8 +1,8 @@
 using System.Windows;
 
-using Raynet.RaySuite.Common.Core.Services;
-using Raynet.RaySuite.Common.Localization.Localization;
-using Raynet.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
+using Calsafen.RaySuite.Common.Core.Services;
+using Calsafen.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
 
 namespace LorraVo.Presentation.Screen.Editor.Helpers
 {

@@ -29,7 +29,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
     using Screen.Settings.ViewModel;
     using LorraVo.Plugins.Services;
     using LorraVo.Plugins.Delegates;
-    using NDesk.Options;
     using LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop;
     using LorraVo.Presentation.Controls.tree;
     using LorraVo.Presentation.Screen.Editor.View;

@@ -1,5 +1,5 @@
-using Raynet.RaySuite.Common.Localization;
-using Raynet.RaySuite.Common.Practises.Mvvm;
+using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Practises.Mvvm;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
 using LorraVo.Data.Definition.Condition;

@@ -1,4 +1,4 @@
-using Raynet.RaySuite.Common.PresentationFramework;
+using Calsafen.RaySuite.Common.PresentationFramework;
 using LorraVo.Data;
 using LorraVo.Plugins;
 using System;

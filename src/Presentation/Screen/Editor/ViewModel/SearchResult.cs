@@ -1,7 +1,7 @@
-using Raynet.RaySuite.Common.RayFlow.Element;
-using Raynet.RaySuite.Common.RayFlow.Settings;
-using Raynet.RaySuite.Common.Utils.ExtensionMethods;
-using Raynet.RaySuite.Common.Utils.Number;
+using Calsafen.RaySuite.Common.RayFlow.Element;
+using Calsafen.RaySuite.Common.RayFlow.Settings;
+using Calsafen.RaySuite.Common.Utils.ExtensionMethods;
+using Calsafen.RaySuite.Common.Utils.Number;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
 using LorraVo.Data.Definition;

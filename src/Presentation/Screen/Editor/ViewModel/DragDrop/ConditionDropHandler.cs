@@ -15,8 +15,8 @@ using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Controls.tree;
 
 using LorraVo.Services;
-using Raynet.RaySuite.Common.DragDrop;
-using Raynet.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.DragDrop;
+using Calsafen.RaySuite.Common.Localization.Localization;
 
 namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 {

@@ -8,7 +8,7 @@ using LorraVo.Locale;
 
 using LorraVo.Presentation.Controls.tree;
 
-using Raynet.RaySuite.Common.DragDrop;
+using Calsafen.RaySuite.Common.DragDrop;
 
 namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 {

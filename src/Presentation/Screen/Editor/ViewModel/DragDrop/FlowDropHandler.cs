@@ -8,8 +8,8 @@ using ElementDrop;
 using ElementMoveDrop;
 using GroupDrop;
 
-using Raynet.RaySuite.Common.DragDrop;
-using Raynet.RaySuite.Common.Localization.Localization;
+using Calsafen.RaySuite.Common.DragDrop;
+using Calsafen.RaySuite.Common.Localization.Localization;
 
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Controls.tree;
@@ -87,7 +87,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
       {
         // Any exception from a rule, such as its ApplicationException for an unrecognized target,
         // is shown to the user rather than leaving the drop.
-        _editor.RayScreen.RayApplication.MessageBoxService.Show(new Raynet.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox.MessageBoxTextData("Couldn't perform the chosen action", MessageBoxImage.Hand, MessageBoxButton.OK) { More = ex.Message });
+        _editor.RayScreen.RayApplication.MessageBoxService.Show(new Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox.MessageBoxTextData("Couldn't perform the chosen action", MessageBoxImage.Hand, MessageBoxButton.OK) { More = ex.Message });
       }
         // Also reached when no rule accepts the drop.
         return true;

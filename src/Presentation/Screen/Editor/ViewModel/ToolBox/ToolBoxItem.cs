@@ -3,7 +3,7 @@ using LorraVo.Core.Base.Checklist.Xml.Checklist.Element;
 using LorraVo.Core.Interfaces;
 using LorraVo.Data.Definition.Element;
 
-using Raynet.RaySuite.Common.Practises.Mvvm;
+using Calsafen.RaySuite.Common.Practises.Mvvm;
 
 namespace LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox
 {

@@ -2,7 +2,7 @@ using log4net;
 using log4net.Config;
 using log4net.Core;
 using Microsoft.Win32;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.Localization.Localization.Storage;
 using Calsafen.RaySuite.Common.PresentationFramework.Services;
 using Calsafen.LorraVo.License;
@@ -140,7 +140,7 @@ namespace LorraVo
             // Runs before the previous interface language is restored and before log4net is
             // configured, so the later steps start from the moved config files.
             MigrateConfiguration();
-            Localization.LocalizationHelper.RestorePreviousUserInterfaceLanguage(new LorraVoLocalizationStorage());
+            LocalizationHelper.RestorePreviousUserInterfaceLanguage(new LorraVoLocalizationStorage());
 
             //Log4Net Startup
             string log4netConfig = ZlpPathHelper.Combine(ZlpPathHelper.GetDirectoryPathNameFromFilePath(Assembly.GetEntryAssembly().Location), @"log4net.xml");
@@ -167,7 +167,7 @@ namespace LorraVo
             }
             catch (Exception ex)
             {
-                string MessageText = Localization.LocalizationHelper.GetLocalizedString("LorraVo", "Error_IsLicensedProvider");
+                string MessageText = LocalizationHelper.GetLocalizedString("LorraVo", "Error_IsLicensedProvider");
                 Log.Fatal(MessageText, ex);
                 Environment.Exit(-1);
             }
@@ -262,10 +262,10 @@ namespace LorraVo
                     Log.InfoFormat("Attached console => encoding: {0}/{1}", Console.OutputEncoding.EncodingName, Console.OutputEncoding.CodePage);
                     // GetIn Command Line Mode => write Outputstream "KeysSendet" so CommandPrompt aware of application exit.
 
-                    Console.WriteLine(Localization.LocalizationHelper.CurrentCulture.Name);
+                    Console.WriteLine(LocalizationHelper.CurrentCulture.Name);
                     // Switches output to code page 850 unless the console already uses 850 or 852,
                     // or the culture is az-Cyrl-AZ.
-                    if (Console.OutputEncoding.CodePage != 850 && Console.OutputEncoding.CodePage != 852 && !string.Equals(Localization.LocalizationHelper.CurrentCulture.Name, "az-Cyrl-AZ"))
+                    if (Console.OutputEncoding.CodePage != 850 && Console.OutputEncoding.CodePage != 852 && !string.Equals(LocalizationHelper.CurrentCulture.Name, "az-Cyrl-AZ"))
                     {
                         Console.OutputEncoding = Encoding.GetEncoding(850);
                         Log.Info("Set console encoding to 850");
@@ -330,9 +330,9 @@ namespace LorraVo
                 {
                     try
                     {
-                        LorraVoApplication.Instance.MessageBoxService.Show(new MessageBoxTextData(Localization.LocalizationHelper.GetLocalizedString("LorraVo", "RayPlug_DialogReport_Error"), System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxButton.OK) { More = ex.Message });
+                        LorraVoApplication.Instance.MessageBoxService.Show(new MessageBoxTextData(LocalizationHelper.GetLocalizedString("LorraVo", "RayPlug_DialogReport_Error"), System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxButton.OK) { More = ex.Message });
                         
-                        Log.Error(Localization.LocalizationHelper.GetLocalizedString("LorraVo", "RayPlug_DialogReport_Error"), ex);
+                        Log.Error(LocalizationHelper.GetLocalizedString("LorraVo", "RayPlug_DialogReport_Error"), ex);
                         // If showing or logging throws, Handled stays false and the exception
                         // continues as unhandled.
                         args.Handled = true;
@@ -345,10 +345,10 @@ namespace LorraVo
             {
                 // This handler only logs. It cannot keep the process alive.
                 Exception ex = (Exception)args.ExceptionObject;
-                Log.Fatal(Localization.LocalizationHelper.GetLocalizedString("LorraVo", "RayPlug_DialogReport_Error"), ex);
+                Log.Fatal(LocalizationHelper.GetLocalizedString("LorraVo", "RayPlug_DialogReport_Error"), ex);
             };
 
-            SplashScreenHelper.SetProgress(Localization.LocalizationHelper.GetLocalizedString("LorraVo", "SplashScreenTempFiles"), 5);
+            SplashScreenHelper.SetProgress(LocalizationHelper.GetLocalizedString("LorraVo", "SplashScreenTempFiles"), 5);
 
             // Without a license the splash screen is closed and no main window is created.
             if (LorraVo.License.LicenseService.Instance.GetLicense(null, true, true) == null)
@@ -367,7 +367,7 @@ namespace LorraVo
             {
                 // A failure while creating or showing the main window is logged as fatal, not
                 // rethrown.
-                Log.Fatal(Localization.LocalizationHelper.GetLocalizedString("LorraVo", "AppMainWindowException"), ex);
+                Log.Fatal(LocalizationHelper.GetLocalizedString("LorraVo", "AppMainWindowException"), ex);
             }
         }
 

@@ -11,7 +11,7 @@ using LorraVo.Presentation.Common.ViewModel;
 using LorraVo.Presentation.Controls.tree;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
-using Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
+using static Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
 using Calsafen.RaySuite.Common.Localization.Localization;
 using LorraVo.Plugins.Model;
 
@@ -55,14 +55,14 @@ namespace EditorDropBehaviors
                     // empty space. Everything else is refused.
                     if (dropInfo.DropType != DropType.None && (groupDropTarget == null || dropInfo.DropType != DropType.Before))
                     {
-                        dropInfo.DropType = DropType.NotSpecified;
+                        dropInfo.DropType = DropType.Disallow;
                         dragInfo.ToolTip = LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "INVALID_TARGET_FOR_NEW_GROUP");
                     }
                     return;
                 }
 
                 // An element item may go before or after a non-group node, or in place on a group.
-                if ((groupDropTarget == null && (dropInfo.DropType == DropType.Before || dropInfo.DropType == DropType.After)) || (groupDropTarget != null && dropInfo.DropType == DropType.InPlace))
+                if ((groupDropTarget == null && (dropInfo.DropType == DropType.Before || dropInfo.DropType == DropType.After)) || (groupDropTarget != null && dropInfo.DropType == DropType.InsertInto))
                 {
                     return;
                 }
@@ -75,7 +75,7 @@ namespace EditorDropBehaviors
                     return;
                 }
 
-                dropInfo.DropType = DropType.NotSpecified;
+                dropInfo.DropType = DropType.Disallow;
                 dragInfo.ToolTip = _unknownToolboxObjectTypeToolTip;
             }
             else
@@ -83,7 +83,7 @@ namespace EditorDropBehaviors
                 var pluginSource = dragInfo.DraggedObjects.Cast<object>().FirstOrDefault() as IFunction;
                 if (pluginSource == null)
                 {
-                    dropInfo.DropType = DropType.NotSpecified;
+                    dropInfo.DropType = DropType.Disallow;
                     dragInfo.ToolTip = _unknownToolboxObjectTypeToolTip;
                 }
                 else
@@ -93,10 +93,10 @@ namespace EditorDropBehaviors
                     if (dropInfo.DropType != DropType.None)
                     {
                         var itemDropTarget = (dropInfo.DropObject is TreeNode ? ((TreeNode)dropInfo.DropObject).Tag : dropInfo.DropObject) as BaseElementViewModel;
-                        if (itemDropTarget != null && dropInfo.DropType == DropType.InPlace && ((pluginSource.AllowedElementType & itemDropTarget.Type) != itemDropTarget.Type))
+                        if (itemDropTarget != null && dropInfo.DropType == DropType.InsertInto && ((pluginSource.AllowedElementType & itemDropTarget.Type) != itemDropTarget.Type))
                         {
                             dragInfo.ToolTip = LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "INVALID_PLUGIN_FOR_TARGET_NAME");
-                            dropInfo.DropType = DropType.NotSpecified;
+                            dropInfo.DropType = DropType.Disallow;
                         }
                     }
                 }
@@ -134,19 +134,19 @@ namespace EditorDropBehaviors
 
             LorraVo.Data.Definition.Checklist checklist = ChecklistService.Instance.CurrentChecklist;
 
-             // The new element gets the first type the mask allows, in the order AutoItem,
-             // MeasureItem, NoteItem, and CheckItem if none of them is allowed. For example, a
-             // mask of MeasureItem|NoteItem gives MeasureItem.
-             ElementType type = ElementType.CheckItem;
-            if (source.AllowedElementType.HasFlag(ElementType.AutoItem))
-                type = ElementType.AutoItem;
-            else if (source.AllowedElementType.HasFlag(ElementType.MeasureItem))
+             // The new element gets the first type the mask allows, in the order MultiOption,
+             // DataField, Information, and Checkpoint if none of them is allowed. For example, a
+             // mask of DataField|Information gives DataField.
+             ElementType type = ElementType.Checkpoint;
+            if (source.AllowedElementType.HasFlag(ElementType.MultiOption))
+                type = ElementType.MultiOption;
+            else if (source.AllowedElementType.HasFlag(ElementType.DataField))
             {
-                type = ElementType.MeasureItem;
+                type = ElementType.DataField;
             }
-            else if (source.AllowedElementType.HasFlag(ElementType.NoteItem))
+            else if (source.AllowedElementType.HasFlag(ElementType.Information))
             {
-                type = ElementType.NoteItem;
+                type = ElementType.Information;
             }
 
             // A None drop appends to the last group. A group is created at index 0 first when the
@@ -166,12 +166,12 @@ namespace EditorDropBehaviors
             {
                 targetGroup = targetViewModel.GroupViewModel.Group;
 
-                // Before inserts above the target element (MoveType.Up), and After inserts below
-                // it (MoveType.Down).
-                targetElement = ChecklistService.Instance.CreateElementInCurrentChecklist(targetViewModel.BaseElement , dInfo.DropType == DropType.Before ? MoveType.Up : MoveType.Down, type);
+                // Before inserts above the target element (MoveType.Insert), and After inserts below
+                // it (MoveType.Append).
+                targetElement = ChecklistService.Instance.CreateElementInCurrentChecklist(targetViewModel.BaseElement , dInfo.DropType == DropType.Before ? MoveType.Insert : MoveType.Append, type);
                 targetElement.InternalText = source.Name;
             }
-            else if (targetViewModel != null && dInfo.DropType == DropType.InPlace)
+            else if (targetViewModel != null && dInfo.DropType == DropType.InsertInto)
             {
                 // An in-place drop reuses the existing element, so no new element is created.
                 targetGroup = targetViewModel.GroupViewModel.Group;
@@ -278,11 +278,11 @@ namespace EditorDropBehaviors
             // An in-place drop on an element is not supported and throws.
             if (dInfo.DropType == DropType.After)
             {
-                moveType = MoveType.Down;
+                moveType = MoveType.Append;
             }
             else if (dInfo.DropType == DropType.Before)
             {
-                moveType = MoveType.Up;
+                moveType = MoveType.Insert;
             }
             else
             {

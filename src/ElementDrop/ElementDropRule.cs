@@ -36,7 +36,7 @@ namespace ElementDrop
         return false;
       }
 
-      if (!(dropInfo.DropObject is GroupViewModel))
+      if (!((dropInfo.DropObject is TreeNode ? ((TreeNode)dropInfo.DropObject).Tag : dropInfo.DropObject) is GroupViewModel))
       {
         return false;
       }
@@ -58,7 +58,7 @@ namespace ElementDrop
       // Only the first dragged element is validated against the target group, while DoDrop moves
       // every dragged element.
       BaseElementViewModel draggedElement = dragInfo.DraggedObjects.OfType<TreeNode>().Select(x => x.Tag).FirstOrDefault() as BaseElementViewModel;
-      GroupViewModel dropOverGroup = (GroupViewModel)dropInfo.DropObject;
+      GroupViewModel dropOverGroup = (GroupViewModel)(dropInfo.DropObject is TreeNode ? ((TreeNode)dropInfo.DropObject).Tag : dropInfo.DropObject);
       string errorMsg = MoveValidationHelper.IsElementMoveValid(draggedElement.BaseElement, dropOverGroup.Group);
       // A non-empty message means the move is refused, and it becomes the tooltip.
       if (!errorMsg.IsNullOrEmpty())
@@ -72,7 +72,7 @@ namespace ElementDrop
 
     public bool DoDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
     {
-      GroupViewModel dropOverGroup = dropInfo.DropObject as GroupViewModel;
+      GroupViewModel dropOverGroup = (dropInfo.DropObject is TreeNode ? ((TreeNode)dropInfo.DropObject).Tag : dropInfo.DropObject) as GroupViewModel;
       if (dropOverGroup == null)
         throw new ApplicationException(LocalizationHelper.GetLocalizedString("Global", @"Unrecognized Drop Type"));
 

@@ -17,8 +17,8 @@ using DragDropHandling;
 namespace ElementMoveDrop
 {
     /// <summary>
-    /// Moves a dragged element in the checklist tree: Move puts it into the target element, Append
-    /// after it.
+    /// Moves a dragged element in the checklist tree: InsertInto puts it into the target element,
+    /// After after it.
     /// </summary>
     internal class ElementMoveDropHandler : IDragDropHandler
     {
@@ -35,8 +35,7 @@ namespace ElementMoveDrop
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
-            // Link passes here but Handle turns it into NoDrop, so it never moves anything.
-            if (dropInfo.DropType != DragAndDropManager.DropType.Move && dropInfo.DropType != DragAndDropManager.DropType.Append && dropInfo.DropType != DragAndDropManager.DropType.Link)
+            if (dropInfo.DropType != DragAndDropManager.DropType.InsertInto && dropInfo.DropType != DragAndDropManager.DropType.After)
             {
                 return false;
             }
@@ -68,11 +67,11 @@ namespace ElementMoveDrop
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Handle(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
-            if (dropInfo.DropType == DragAndDropManager.DropType.Owner || dropInfo.DropType == DragAndDropManager.DropType.NoDrop || dropInfo.DropType == DragAndDropManager.DropType.Link)
+            if (dropInfo.DropType == DragAndDropManager.DropType.Disallow)
             {
                 // The message is cleared so a refused hover shows no stale text.
                 dragInfo.ToolTip = null;
-                dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+                dropInfo.DropType = DragAndDropManager.DropType.Disallow;
                 return;
             }
 
@@ -87,7 +86,7 @@ namespace ElementMoveDrop
                     BaseElementViewModel;
             if (dropNodeVm == null)
             {
-                dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+                dropInfo.DropType = DragAndDropManager.DropType.Disallow;
                 dragInfo.ToolTip = null;
                 return;
             }
@@ -96,18 +95,14 @@ namespace ElementMoveDrop
             MoveType moveType;
             switch (dropInfo.DropType)
             {
-                case DragAndDropManager.DropType.Move:
+                case DragAndDropManager.DropType.InsertInto:
                     moveType = MoveType.Into;
                     break;
-                case DragAndDropManager.DropType.Append:
-                    moveType = MoveType.After;
-                    break;
-                // Never hit in Handle, since Link returned above.
-                case DragAndDropManager.DropType.Link:
-                    moveType = MoveType.Into;
+                case DragAndDropManager.DropType.After:
+                    moveType = MoveType.Append;
                     break;
                 default:
-                    dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+                    dropInfo.DropType = DragAndDropManager.DropType.Disallow;
                     return;
             }
 
@@ -118,7 +113,7 @@ namespace ElementMoveDrop
                 moveType);
             if (!toolTip.IsNullOrEmpty())
             {
-                dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+                dropInfo.DropType = DragAndDropManager.DropType.Disallow;
                 dragInfo.ToolTip = toolTip;
                 return;
             }
@@ -152,17 +147,14 @@ namespace ElementMoveDrop
             MoveType moveType;
             switch (dropInfo.DropType)
             {
-                case DragAndDropManager.DropType.Move:
+                case DragAndDropManager.DropType.InsertInto:
                     moveType = MoveType.Into;
                     break;
-                case DragAndDropManager.DropType.Append:
-                    moveType = MoveType.After;
-                    break;
-                case DragAndDropManager.DropType.Link:
-                    moveType = MoveType.Into;
+                case DragAndDropManager.DropType.After:
+                    moveType = MoveType.Append;
                     break;
                 default:
-                    // Owner, NoDrop and any other type have no move meaning.
+                    // Any other type has no move meaning.
                     throw new NotSupportedException();
             }
 

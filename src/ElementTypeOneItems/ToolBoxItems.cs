@@ -6,7 +6,7 @@ using Calsafen.RaySuite.Common.Localization.Localization;
 namespace ElementTypeOneItems
 {
     /// <summary>
-    /// Toolbox entry for eKontrEl, labelled by the element_type_1 text; one of
+    /// Toolbox entry for Checkpoint, labelled by the element_type_1 text; one of
     /// ToolBoxGroups.BasicItems.
     /// </summary>
     class OneTypeToolBoxItem : ToolBoxItem
@@ -20,7 +20,7 @@ namespace ElementTypeOneItems
         public override ElementType BaseElementType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ElementType.eKontrEl; }
+            get { return ElementType.Checkpoint; }
         }
     }
 }
@@ -28,7 +28,7 @@ namespace ElementTypeOneItems
 namespace ElementTypeTwoItems
 {
     /// <summary>
-    /// Toolbox entry for eInfoEl, labelled by the element_type_2 text; listed first in
+    /// Toolbox entry for Information, labelled by the element_type_2 text; listed first in
     /// ToolBoxGroups.BasicItems.
     /// </summary>
     class TwoTypeToolBoxItem : ToolBoxItem
@@ -42,7 +42,7 @@ namespace ElementTypeTwoItems
         public override ElementType BaseElementType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ElementType.eInfoEl; }
+            get { return ElementType.Information; }
         }
     }
 }
@@ -50,7 +50,7 @@ namespace ElementTypeTwoItems
 namespace ElementTypeFourItems
 {
     /// <summary>
-    /// Toolbox entry for eEingabeEl, labelled by the element_type_4 text; one of
+    /// Toolbox entry for DataField, labelled by the element_type_4 text; one of
     /// ToolBoxGroups.BasicItems.
     /// </summary>
     class FourTypeToolBoxItem : ToolBoxItem
@@ -64,7 +64,7 @@ namespace ElementTypeFourItems
         public override ElementType BaseElementType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ElementType.eEingabeEl; }
+            get { return ElementType.DataField; }
         }
     }
 }
@@ -72,7 +72,7 @@ namespace ElementTypeFourItems
 namespace ElementTypeEightItems
 {
     /// <summary>
-    /// Toolbox entry for eAuswahlEl, labelled by the element_type_8 text; listed last in
+    /// Toolbox entry for MultiOption, labelled by the element_type_8 text; listed last in
     /// ToolBoxGroups.BasicItems.
     /// </summary>
     class EightTypeToolBoxItem : ToolBoxItem
@@ -86,7 +86,7 @@ namespace ElementTypeEightItems
         public override ElementType BaseElementType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ElementType.eAuswahlEl; }
+            get { return ElementType.MultiOption; }
         }
     }
 }

@@ -8,7 +8,7 @@ using Calsafen.RaySuite.Common.Practises.Mvvm;
 namespace ElementTypeThousandTwentyFourItems
 {
     /// <summary>
-    /// Toolbox entry for the group type eKontrElGrupp; ToolBoxGroups lists it under GroupItems,
+    /// Toolbox entry for the group type Group; ToolBoxGroups lists it under GroupItems,
     /// apart from the four basic element entries.
     /// </summary>
     class ThousandTwentyFourTypeToolBoxItem : ToolBoxItem
@@ -22,7 +22,7 @@ namespace ElementTypeThousandTwentyFourItems
         public override ElementType BaseElementType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ElementType.eKontrElGrupp; }
+            get { return ElementType.Group; }
         }
     }
 }

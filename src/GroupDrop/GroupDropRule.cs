@@ -32,7 +32,7 @@ namespace GroupDrop
     public bool CanDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
     {
       // InsertInto passes here so this rule claims the hover, but Handle turns it into Disallow.
-      if (dropInfo.DropType != DragAndDropManager.DropType.Append && dropInfo.DropType != DragAndDropManager.DropType.Insert && dropInfo.DropType != DragAndDropManager.DropType.InsertInto)
+      if (dropInfo.DropType != DragAndDropManager.DropType.After && dropInfo.DropType != DragAndDropManager.DropType.Before && dropInfo.DropType != DragAndDropManager.DropType.InsertInto)
       {
         return false;
       }
@@ -76,10 +76,10 @@ namespace GroupDrop
       MoveType moveType;
       switch (dropInfo.DropType)
       {
-        case DragAndDropManager.DropType.Insert:
+        case DragAndDropManager.DropType.Before:
           moveType = MoveType.Insert;
           break;
-        case DragAndDropManager.DropType.Append:
+        case DragAndDropManager.DropType.After:
           moveType = MoveType.Append;
           break;
         default:
@@ -112,7 +112,7 @@ namespace GroupDrop
         throw new IndexOutOfRangeException(LocalizationHelper.GetLocalizedString("Global", @"Couldn't find group with drop type."));
 
       // With the drop group at index 2, Insert gives position 2 and Append gives position 3.
-      if (dropInfo.DropType == DragAndDropManager.DropType.Append)
+      if (dropInfo.DropType == DragAndDropManager.DropType.After)
         position++;
 
       foreach (GroupViewModel group in dragInfo.DraggedObjects.OfType<TreeNode>().Select(x => x.Tag).OfType<GroupViewModel>())
@@ -123,7 +123,7 @@ namespace GroupDrop
         {
           // Each group moves relative to the drop group itself. Position only serves the skip
           // check above.
-          service.MoveGroup(group.Group, dropOverGroup.Group, dropInfo.DropType == DragAndDropManager.DropType.Insert ? MoveType.Insert : MoveType.Append);
+          service.MoveGroup(group.Group, dropOverGroup.Group, dropInfo.DropType == DragAndDropManager.DropType.Before ? MoveType.Insert : MoveType.Append);
         }
       }
       return true;

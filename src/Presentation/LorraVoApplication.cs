@@ -1043,9 +1043,9 @@ namespace LorraVo.Presentation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnChecklistChanged(object sender, ChecklistChangedEventArgs e)
         {
-            // Add and Replace also refresh the certificate properties, because the certificate
+            // New and TitleChanged also refresh the certificate properties, because the certificate
             // belongs to the loaded checklist.
-            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Add || e.Operation == ChecklistChangedEventArgs.ListOperation.Replace)
+            if (e.Operation == ChecklistChangedEventArgs.ListOperation.New || e.Operation == ChecklistChangedEventArgs.ListOperation.TitleChanged)
             {
                 this.UpdateBackStage();
                 this.RaisePropertyChanged(nameof(this.OpenedFile));
@@ -1054,7 +1054,7 @@ namespace LorraVo.Presentation
                 this.RaisePropertyChanged(nameof(this.Title));
             }
 
-            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Remove)
+            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Reset)
             {
                 this.UpdateBackStage();
                 // When the checklist is removed, the command-line report path is cleared, so later

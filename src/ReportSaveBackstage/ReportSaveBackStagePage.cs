@@ -35,15 +35,15 @@ namespace ReportSaveBackstage
 
         void checklistService_CurrentChecklistChangedEvent(object sender, ChecklistChangedEventArgs args)
         {
-            // Only Add and Remove can change whether a checklist is active. Other operations leave
+            // Only New and Reset can change whether a checklist is active. Other operations leave
             // IsEnabled alone.
-            if (args.Operation == ChecklistChangedEventArgs.ListOperation.Remove ||
-                args.Operation == ChecklistChangedEventArgs.ListOperation.Add)
+            if (args.Operation == ChecklistChangedEventArgs.ListOperation.Reset ||
+                args.Operation == ChecklistChangedEventArgs.ListOperation.New)
             {
                 RaisePropertyChanged("IsEnabled");
             }
             // The view model is refreshed only for a newly added checklist. It may be null.
-            if (args.Operation == ChecklistChangedEventArgs.ListOperation.Add &&
+            if (args.Operation == ChecklistChangedEventArgs.ListOperation.New &&
                 ReportSaveViewModel != null)
             {
                 ReportSaveViewModel.Refresh();

@@ -1,5 +1,5 @@
 using log4net;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using LorraVo.Core;
 using LorraVo.Data;
 using LorraVo.Data.Definition;
@@ -199,7 +199,7 @@ namespace LorraVo.Services
 			// If element not found return true for cannot run this step
 			if ( element == null )
 			{
-				Log.WarnFormat( Localization.LocalizationHelper.GetLocalizedString( "LorraVo", "LorraVo-0133" ), parameter.Input, checklist.ChecklistFile );
+				Log.WarnFormat( LocalizationHelper.GetLocalizedString( "LorraVo", "LorraVo-0133" ), parameter.Input, checklist.ChecklistFile );
 				return true;
 			}
 
@@ -207,7 +207,7 @@ namespace LorraVo.Services
 			switch ( element.Type )
 			{
 				case ElementType.Checkpoint:
-					ret = ( (CheckpointElement) element ).Status == CheckpointState.NotSet;
+					ret = ( (CheckpointElement) element ).Status == CheckpointState.Void;
 					break;
 
 				case ElementType.MultiOption:

@@ -246,13 +246,13 @@ namespace LorraVo.Services
         private static string GetElementType(ElementType type)
         {
             var parts = new List<string>();
-            if ((type & ElementType.Option) != 0)
+            if ((type & ElementType.MultiOption) != 0)
                 parts.Add(LocalizationHelper.GetLocalizedString("LorraVo.Data", "Option"));
-            if ((type & ElementType.Item) != 0)
+            if ((type & ElementType.Checkpoint) != 0)
                 parts.Add(LocalizationHelper.GetLocalizedString("LorraVo.Data", "Item"));
-            if ((type & ElementType.Loop) != 0)
+            if ((type & ElementType.Information) != 0)
                 parts.Add(LocalizationHelper.GetLocalizedString("LorraVo.Data", "Loop"));
-            if ((type & ElementType.SetValue) != 0)
+            if ((type & ElementType.DataField) != 0)
                 parts.Add(LocalizationHelper.GetLocalizedString("LorraVo.Data", "Function"));
             // The type names are joined with the localized "or". Ending3 follows when more than
             // one type is named and Ending2 otherwise, including when no flag is set.

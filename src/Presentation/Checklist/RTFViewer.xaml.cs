@@ -3,7 +3,6 @@ using log4net;
 using Calsafen.RaySuite.Common.Controls.Shell;
 using Calsafen.RaySuite.Common.Localization;
 using Calsafen.RaySuite.Common.Localization.Localization;
-using Calsafen.RaySuite.Common.Localization.Providers;
 using System;
 using System.IO;
 using System.Windows;

@@ -6,7 +6,6 @@ using LorraVo.Core.Services.Report;
 using LorraVo.Core.Services.Report.Enums;
 using LorraVo.Data;
 using LorraVo.Data.Definition.Plugin;
-using LorraVo.Data.Definition.Plugin.Interfaces;
 using LorraVo.Presentation.Checklist.ViewModel;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using Calsafen.RaySuite.Common.Core.Services;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LorraVo.Data.Checklists;
 using Calsafen.RaySuite.Common.Core.Services;
 using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
 using LorraVo.Presentation.Checklist.ViewModel;

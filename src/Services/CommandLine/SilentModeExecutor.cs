@@ -9,7 +9,7 @@ using LorraVo.Core.Services.Report;
 using LorraVo.Core.Services.Status;
 using LorraVo.Data.Definition;
 using LorraVo.Plugins.Services;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.Practises.EventAggregator;
 using Calsafen.RaySuite.Common.RayFlow.Helpers;
 using Calsafen.RaySuite.Common.VirtualMachines.Services;
@@ -94,13 +94,13 @@ namespace LorraVo.Services.CommandLine
                 // Check if checklist path is set.
                 if (string.IsNullOrEmpty(CommandLineService.Instance.ChecklistFile))
                 {
-                    throw new ArgumentException(Localization.LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_MissingArgument_Checklist));
+                    throw new ArgumentException(LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_MissingArgument_Checklist));
                 }
 
                 // Check if the checklist file exists.
                 if (!ZlpIOHelper.FileExists(CommandLineService.Instance.ChecklistFile))
                 {
-                    throw new FileNotFoundException(Localization.LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_NotExistingChecklist));
+                    throw new FileNotFoundException(LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_NotExistingChecklist));
                 }
 
                 Checklist checklist = null;
@@ -122,7 +122,7 @@ namespace LorraVo.Services.CommandLine
                 {
                     throw new Exception(
                         string.Format(
-                            Localization.LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_VmNotAvailable),
+                            LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_VmNotAvailable),
                             CommandLineService.Instance.MachineName));
                 }
 
@@ -138,7 +138,7 @@ namespace LorraVo.Services.CommandLine
                     // A rejected login ends the run with StatusError.
                     if (!RayFlowConnectorService.Instance.IsAuthenticated)
                     {
-                        throw new Exception(Localization.LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_RayFlowInvalidLogin));
+                        throw new Exception(LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_RayFlowInvalidLogin));
                     }
 
                     // The connector keeps the password exactly as given on the command line, not
@@ -192,7 +192,7 @@ namespace LorraVo.Services.CommandLine
                     }
                     else
                     {
-                        throw new ArgumentException(Localization.LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_MissingArgument_RFPackageId));
+                        throw new ArgumentException(LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_MissingArgument_RFPackageId));
                     }
                 }
 

@@ -1,5 +1,4 @@
 using LorraVo.Core;
-using LorraVo.Data.Checklists;
 using Calsafen.RaySuite.Common.Core.Services;
 using IMessageBoxService = Calsafen.RaySuite.Common.Core.Services.IMessageBoxService;
 

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Calsafen.RaySuite.Common.Localization;
-using Calsafen.RaySuite.Common.Localization.Providers;
 using System.Management.Automation;
 using System.Net.Configuration;
 

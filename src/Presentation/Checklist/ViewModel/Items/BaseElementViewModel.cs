@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using log4net;
 using Calsafen.RaySuite.Common.Core.Services;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 using Calsafen.RaySuite.Common.PresentationFramework.Services;
 using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
@@ -112,10 +112,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             _configurationService.ConfigurationChangedEvent += ConfigurationChanged;
             // Any property change on the model refreshes the BaseElement and Title bindings.
             BaseElement.PropertyChanged += BaseElementPropertyChanged;
-            _messageBoxResetAll = new MessageBoxTextData(Localization.GetString("ResetAllQuestion"),
+            _messageBoxResetAll = new MessageBoxTextData(LocalizationHelper.GetResource("ResetAllQuestion"),
                                                          MessageBoxImage.Warning, MessageBoxButton.YesNoCancel);
-            _messageHelpUrl = Localization.GetString("HelpUrl");
-            _messageHelp = Localization.GetString("Help");
+            _messageHelpUrl = LocalizationHelper.GetResource("HelpUrl");
+            _messageHelp = LocalizationHelper.GetResource("Help");
         }
 
         private void BaseElementPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -137,7 +137,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 // Setting true on an inactive element throws.
                 if (value && !_active)
                 {
-                    throw new InvalidOperationException(Localization.GetString("NoActiveInvertable"));
+                    throw new InvalidOperationException(LocalizationHelper.GetResource("NoActiveInvertable"));
                 }
                 _active = value;
                 RaisePropertyChanged(nameof(Active));
@@ -495,7 +495,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             // replacing the first.
             if (HasPlugin)
             {
-                throw new InvalidOperationException(string.Format(Localization.GetString("HasAlreadyPlugin"), BaseElement.DisplayName));
+                throw new InvalidOperationException(string.Format(LocalizationHelper.GetResource("HasAlreadyPlugin"), BaseElement.DisplayName));
             }
 
             string pluginName = null;
@@ -640,7 +640,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             // A blank or whitespace-only ID gets the empty-value message.
             if (string.IsNullOrWhiteSpace(value))
             {
-                errorMessage = string.Format(Localization.GetString("EmptyValueForElementId"), BaseElement.DisplayName);
+                errorMessage = string.Format(LocalizationHelper.GetResource("EmptyValueForElementId"), BaseElement.DisplayName);
             }
             // A value equal to the current ID, compared with the invariant culture, skips the
             // duplicate check. Any other non-null value is checked. The exception message from the
@@ -789,7 +789,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 Logger.Error(ex);
                 // A failed paste is logged and shown to the user. It never propagates to the
                 // command.
-                _messageBoxService.ShowErrorMessage(Localization.GetString("PasteError"));
+                _messageBoxService.ShowErrorMessage(LocalizationHelper.GetResource("PasteError"));
             }
         }
 
@@ -852,7 +852,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                     {
                         _viewerViewModel.RayScreen.RayApplication.BackgroundWorkService.NewJob(token =>
                         {
-                            token.Message = Localization.GetString("ElementBusy");
+                            token.Message = LocalizationHelper.GetResource("ElementBusy");
                             token.Progress = 0;
                             message = ExecuteFunction(false, parameterValue);
                         }).Start(JobOptions.StatusBarExclusive | JobOptions.DialogExclusive);
@@ -867,7 +867,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                     }
                     if (message != null)
                     {
-                        DialogHelper.ShowWarning(_messageBoxService, Localization.GetString("Error"), message);
+                        DialogHelper.ShowWarning(_messageBoxService, LocalizationHelper.GetResource("Error"), message);
                     }
                 }
             });
@@ -913,8 +913,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(string.Format(Localization.GetString("FailedToOpenFile"), HelpFile), ex);
-                    DialogHelper.ShowError(_messageBoxService, Localization.GetString("Error"), Localization.GetString("OpenHelpFailed"));
+                    Logger.Warn(string.Format(LocalizationHelper.GetResource("FailedToOpenFile"), HelpFile), ex);
+                    DialogHelper.ShowError(_messageBoxService, LocalizationHelper.GetResource("Error"), LocalizationHelper.GetResource("OpenHelpFailed"));
                 }
             }
 
@@ -928,8 +928,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(string.Format(Localization.GetString("FailedToOpenFile"), HelpFile), ex);
-                    DialogHelper.ShowError(_messageBoxService, Localization.GetString("Error"), Localization.GetString("OpenHelpRtfFailed"));
+                    Logger.Warn(string.Format(LocalizationHelper.GetResource("FailedToOpenFile"), HelpFile), ex);
+                    DialogHelper.ShowError(_messageBoxService, LocalizationHelper.GetResource("Error"), LocalizationHelper.GetResource("OpenHelpRtfFailed"));
                 }
             }
 
@@ -945,14 +945,14 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(string.Format(Localization.GetString("FailedToOpenFile"), HelpFile), ex);
-                    DialogHelper.ShowError(_messageBoxService, Localization.GetString("Error"), Localization.GetString("OpenHelpUrlFailed"));
+                    Logger.Warn(string.Format(LocalizationHelper.GetResource("FailedToOpenFile"), HelpFile), ex);
+                    DialogHelper.ShowError(_messageBoxService, LocalizationHelper.GetResource("Error"), LocalizationHelper.GetResource("OpenHelpUrlFailed"));
                 }
             }
 
             if (!success)
             {
-                DialogHelper.ShowWarning(_messageBoxService, Localization.GetString("CannotOpenHelpTitle"), Localization.GetString("CannotOpenHelp"));
+                DialogHelper.ShowWarning(_messageBoxService, LocalizationHelper.GetResource("CannotOpenHelpTitle"), LocalizationHelper.GetResource("CannotOpenHelp"));
             }
         }
 
@@ -1037,15 +1037,15 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 {
                     // The failure text has the form "<RuleElement><DisplayName>: <ErrorMessage>".
                     // Any exception message is appended on a new line and logged.
-                    messageBoxText = Localization.GetString("RuleElement") + 
+                    messageBoxText = LocalizationHelper.GetResource("RuleElement") + 
                                      BaseElement.DisplayName + 
                                      ": " + 
                                      BaseElement.Function.ErrorMessage;
 
                     if (BaseElement.Function.HasException)
                     {
-                        messageBoxText += Environment.NewLine + Localization.GetString("ExceptionWithColon") + BaseElement.Function.Exception.Message;
-                        Logger.Error(Localization.GetString("FunctionFailed"), BaseElement.Function.Exception);
+                        messageBoxText += Environment.NewLine + LocalizationHelper.GetResource("ExceptionWithColon") + BaseElement.Function.Exception.Message;
+                        Logger.Error(LocalizationHelper.GetResource("FunctionFailed"), BaseElement.Function.Exception);
                     }
 
                     return messageBoxText;
@@ -1055,8 +1055,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             {
                 // Exceptions thrown while running are turned into the same element-prefixed text
                 // instead of propagating.
-                Logger.Error(Localization.GetString("FunctionFailed"), ex);
-                messageBoxText = Localization.GetString("RuleElement") + BaseElement.DisplayName + ": " + ex.Message;
+                Logger.Error(LocalizationHelper.GetResource("FunctionFailed"), ex);
+                messageBoxText = LocalizationHelper.GetResource("RuleElement") + BaseElement.DisplayName + ": " + ex.Message;
             }
 
             return messageBoxText;

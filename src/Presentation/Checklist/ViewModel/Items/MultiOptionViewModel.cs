@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using log4net;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 using LorraVo.Data.Definition;
@@ -178,7 +178,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 // and plus 2 both exist, the new option gets suffix 3.
                 do
                 {
-                    optionName = Localization.LocalizationHelper.GetLocalizedString("LorraVo", "NewOptionName") + (i++);
+                    optionName = LocalizationHelper.GetLocalizedString("LorraVo", "NewOptionName") + (i++);
                 }
                 while (_multiOptionElement.Options.Contains(optionName));
 
@@ -189,8 +189,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             }
             catch (Exception ex)
             {
-                Log.Error(Localization.LocalizationHelper.GetLocalizedString("LorraVo", "ErrorOnAddingNewOption"), ex);
-                DialogHelper.ShowError(ViewerViewModel.RayScreen.RayApplication.MessageBoxService, Localization.LocalizationHelper.GetLocalizedString("LorraVo", "Error"), Localization.LocalizationHelper.GetLocalizedString("LorraVo", "ErrorOnAddingNewOption") + " ");
+                Log.Error(LocalizationHelper.GetLocalizedString("LorraVo", "ErrorOnAddingNewOption"), ex);
+                DialogHelper.ShowError(ViewerViewModel.RayScreen.RayApplication.MessageBoxService, LocalizationHelper.GetLocalizedString("LorraVo", "Error"), LocalizationHelper.GetLocalizedString("LorraVo", "ErrorOnAddingNewOption") + " ");
             }
         }
 

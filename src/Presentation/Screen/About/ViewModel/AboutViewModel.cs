@@ -15,7 +15,6 @@ using LorraVo.Models;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.RayScript;
 using LorraVo.Core.Services.Licensing;
-using LorraVo.Data.Enums;
 using LorraVo.License;
 using LorraVo.Presentation.Screen.Home.ViewModel;
 using LorraVo.Services.Dialogs;

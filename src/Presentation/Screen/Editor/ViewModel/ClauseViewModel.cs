@@ -6,7 +6,7 @@ using LorraVo.Data.Definition.Condition;
 using Calsafen.RaySuite.Common.PresentationFramework;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Checklist.ViewModel;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using LorraVo.Presentation.Checklist;
 
 namespace LorraVo.Presentation.Screen.Editor.ViewModel
@@ -97,7 +97,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 {
                     Exception ex =
                         new Exception(
-                            Localization.LocalizationHelper.GetLocalizedString("LorraVo.Strings.EditorStrings",
+                            LocalizationHelper.GetLocalizedString("LorraVo.Strings.EditorStrings",
                                 "clauseNoParentErrorText"));
                     // The exception is logged before it is thrown, so it reaches the log even if a
                     // caller catches it.

@@ -7,7 +7,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
     using Microsoft.Win32;
     using Ookii.Dialogs.Wpf;
     using Calsafen.RaySuite.Common.Core.Services;
-    using Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
+    using static Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
     using Calsafen.RaySuite.Common.PresentationFramework;
     using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
     using System;
@@ -618,16 +618,16 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
             switch (newItem.Type)
             {
-                case ElementType.CHECK:
+                case ElementType.Checkpoint:
                     newElementVM = new CheckpointViewModel(newItem, _viewer);
                     break;
-                case ElementType.INFORMATION:
+                case ElementType.Information:
                     newElementVM = new InformationViewModel(newItem, _viewer);
                     break;
-                case ElementType.DATAFIELD:
+                case ElementType.DataField:
                     newElementVM = new DataFieldViewModel(newItem, _viewer);
                     break;
-                case ElementType.MULTIOPTION:
+                case ElementType.MultiOption:
                     newElementVM = new MultiOptionViewModel(newItem, _viewer);
                     break;
                 default:
@@ -647,16 +647,16 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
             switch (newItem.Type)
             {
-                case ElementType.CHECK:
+                case ElementType.Checkpoint:
                     newElementVM = new CheckpointViewModel(newItem, _viewer);
                     break;
-                case ElementType.INFORMATION:
+                case ElementType.Information:
                     newElementVM = new InformationViewModel(newItem, _viewer);
                     break;
-                case ElementType.DATAFIELD:
+                case ElementType.DataField:
                     newElementVM = new DataFieldViewModel(newItem, _viewer);
                     break;
-                case ElementType.MULTIOPTION:
+                case ElementType.MultiOption:
                     newElementVM = new MultiOptionViewModel(newItem, _viewer);
                     break;
                 default:
@@ -845,7 +845,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         {
             // A cleared checklist drops the shared view model, so the next screen opening fetches
             // it again.
-            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Clear)
+            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Reset)
             {
                 ChecklistViewModel = null;
             }
@@ -1214,7 +1214,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 var baseElement = SelectedItem as BaseElementViewModel;
                 // Information elements never offer a plugin, and neither do groups nor an empty
                 // selection.
-                return baseElement != null && baseElement.Type != ElementType.INFORMATION;
+                return baseElement != null && baseElement.Type != ElementType.Information;
             }
         }
 

@@ -93,25 +93,25 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         {
             get
             {
-                // With type None, no element is reported even if Input still holds an id. With any
+                // With type Text, no element is reported even if Input still holds an id. With any
                 // other type, the result is null if no element has that id.
-                if (FunctionParameter.ParameterType == ParameterType.None) return null;
+                if (FunctionParameter.ParameterType == ParameterType.Text) return null;
                 else return mEditor.ChecklistViewModel.AllElementViewModels.Values.FirstOrDefault((c) =>
                     c.ElementId == FunctionParameter.Input);
             }
             set
             {
-                // Clearing the link only switches the type to None and leaves Input as it was.
+                // Clearing the link only switches the type to Text and leaves Input as it was.
                 // Unlink additionally resets the parameter.
                 if (value == null)
                 {
-                    this.ParameterType = ParameterType.None;
+                    this.ParameterType = ParameterType.Text;
                 }
                 else
                 {
                     // The type is set before the id. The Input setter marks the document dirty
                     // only when the id actually changes.
-                    this.ParameterType = ParameterType.Relative;
+                    this.ParameterType = ParameterType.ChecklistItem;
                     this.Input = value.ElementId;
                 }
                 RaisePropertyChanged("ConnectedElement");
@@ -128,7 +128,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 {
                     // The type is cleared first, then the parameter is reset. All properties are
                     // then re-raised, since the reset can change values behind several bindings.
-                    this.ParameterType = ParameterType.None;
+                    this.ParameterType = ParameterType.Text;
                     FunctionParameter.Reset();
                     RaiseAllPropertiesChanged();
                 }));

@@ -1,4 +1,4 @@
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
@@ -73,16 +73,16 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             {
                 Options = new List<string>
                 {
-                    Localization.LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCOk), 
-                    Localization.LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCFailed)
+                    LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCOk), 
+                    LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCFailed)
                 };
             }
 
             // Index 0 reads as not negated and index 1 as negated, in display order.
             NegateOptions = new List<string>
             {
-                Localization.LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCIs),
-                Localization.LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCIsNot)
+                LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCIs),
+                LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCIsNot)
             };
         }
 
@@ -101,7 +101,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
                 // Reached when the lookup found no element, or found an option element of another
                 // type.
-                throw new NotSupportedException(Localization.LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCElementTypeNotFound));
+                throw new NotSupportedException(LocalizationHelper.GetLocalizedString(Properties.Resources.QC, Properties.Resources.QCElementTypeNotFound));
             }
 
             set

@@ -1,12 +1,9 @@
 using Calsafen.RaySuite.Common.RayFlow.Element;
 using Calsafen.RaySuite.Common.RayFlow.Settings;
-using Calsafen.RaySuite.Common.Utils.ExtensionMethods;
-using Calsafen.RaySuite.Common.Utils.Number;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
-using LorraVo.Data.Templates;
 using LorraVo.Presentation.Checklist.ViewModel;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using System;
@@ -71,16 +68,16 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 // Groups, and element types outside these four, get no icon, so null is returned.
                 if (Element != null)
                 {
-                    if (Element.Type == Data.Definition.Element.ElementType.CheckpointElement)
+                    if (Element.Type == Data.Definition.Element.ElementType.Checkpoint)
                         resource = "CheckpointElement.png";
 
-                    if (Element.Type == Data.Definition.Element.ElementType.FileUploadElement)
+                    if (Element.Type == Data.Definition.Element.ElementType.Information)
                         resource = "FileUploadElement.png";
 
-                    if (Element.Type == Data.Definition.Element.ElementType.MultiOptionElement)
+                    if (Element.Type == Data.Definition.Element.ElementType.MultiOption)
                         resource = "MultiOptionElement.png";
 
-                    if (Element.Type == Data.Definition.Element.ElementType.TextInputElement)
+                    if (Element.Type == Data.Definition.Element.ElementType.DataField)
                         resource = "TextInputElement.png";
 
                 }

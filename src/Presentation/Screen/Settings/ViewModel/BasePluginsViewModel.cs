@@ -6,7 +6,7 @@ using System.Windows.Input;
 using log4net;
 using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
-using Calsafen.RaySuite.Common.Localization;
+using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 using LorraVo.Core;
 using LorraVo.Core.Helpers;
@@ -161,12 +161,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // On a duplicate, the file of the chosen name is removed again from the target
                     // folder before the error is shown.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
@@ -205,7 +205,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             }
             catch (Exception ex)
             {
-                Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
+                Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
                 DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
             }
         }
@@ -279,12 +279,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // On a duplicate, the file of the chosen name is removed again from the target
                     // folder.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
@@ -336,7 +336,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // On a duplicate, the folder of the chosen name is removed again from the
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (InvalidOperationException ex)
@@ -347,12 +347,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         ? ex.InnerException 
                         : ex;
 
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
@@ -442,7 +442,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // On a duplicate, the folder of the chosen name is removed again from the
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (InvalidOperationException ex)
@@ -453,12 +453,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         ? ex.InnerException
                         : ex;
 
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
                     DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
@@ -492,17 +492,17 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             }
             catch (Exception ex)
             {
-                Logger.Warn(Localization.LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
+                Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
                 DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
             }
         }
 
         /// <summary>
-        /// Only an Opened operation refreshes the lists; other checklist changes are ignored.
+        /// Only a New operation refreshes the lists; other checklist changes are ignored.
         /// </summary>
         private void HandleChecklistChanged(object sender, ChecklistChangedEventArgs e)
         {
-            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Opened)
+            if (e.Operation == ChecklistChangedEventArgs.ListOperation.New)
             {
                 UpdatePluginLists();
             }

@@ -45,7 +45,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
             // Without an element view model behind the dragged node there is nothing to link.
             if (draggedElement == null)
             {
-                dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+                dropInfo.DropType = DragAndDropManager.DropType.Disallow;
                 return;
             }
 
@@ -66,27 +66,23 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
             }
 
             var clause = dropInfo.DropObject as ClauseViewModel;
-            // A valid reference with no clause target is refused unless the drop is a Link; the
+            // A valid reference with no clause target is refused unless the drop is InsertInto; the
             // switch below then sets the info8 message.
-            if (dragInfo.ToolTip.IsNullOrEmpty() && clause == null && dropInfo.DropType != DragAndDropManager.DropType.Link)
-                dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+            if (dragInfo.ToolTip.IsNullOrEmpty() && clause == null && dropInfo.DropType != DragAndDropManager.DropType.InsertInto)
+                dropInfo.DropType = DragAndDropManager.DropType.Disallow;
 
             switch (dropInfo.DropType)
             {
-                case DragAndDropManager.DropType.Append:
+                case DragAndDropManager.DropType.After:
                 {
                     break;
                 }
-                case DragAndDropManager.DropType.Move:
-                {
-                    break;
-                }
-                case DragAndDropManager.DropType.Link:
+                case DragAndDropManager.DropType.InsertInto:
                 {
                     break;
                 }
                 default:
-                    // NoDrop and any other non-move type land here, so the user sees the info8
+                    // Disallow and any other non-move type land here, so the user sees the info8
                     // message.
                     dragInfo.ToolTip = LocalizationHelper.GetLocalizedString("DragDropHandler", "info8");
                     break;
@@ -95,7 +91,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
             // Any message, from the reference check or from info8, blocks the drop.
             if (!dragInfo.ToolTip.IsNullOrEmpty())
             {
-                dropInfo.DropType = DragAndDropManager.DropType.NoDrop;
+                dropInfo.DropType = DragAndDropManager.DropType.Disallow;
             }
         }
 
@@ -115,7 +111,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                 {
                     switch (dropInfo.DropType)
                     {
-                        case DragAndDropManager.DropType.Link:
+                        case DragAndDropManager.DropType.InsertInto:
                             // A new clause is added first so that Condition.Last() below is that
                             // new clause.
                             if (clause == null)
@@ -137,7 +133,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                             }
                             break;
                     }
-                    // Raised and reported as success for every drop type, though only Link changes
+                    // Raised and reported as success for every drop type, though only InsertInto changes
                     // the condition.
                     selectedGroup.RaisePropertyChanged("GroupComplete");
                     return true;
@@ -147,10 +143,10 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
             }
 
 
-            // For a selected element only Link changes anything; other types fall through.
+            // For a selected element only InsertInto changes anything; other types fall through.
             switch (dropInfo.DropType)
             {
-                case DragAndDropManager.DropType.Link:
+                case DragAndDropManager.DropType.InsertInto:
                     if (clause == null)
                     {
                         ChecklistService.Instance.AddClauseToCondition(selectedElement.BaseElement);
@@ -170,7 +166,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                     return true;
             }
 
-            // A non-Link drop without a clause target throws; one onto a clause returns false with
+            // A non-InsertInto drop without a clause target throws; one onto a clause returns false with
             // no change.
             if (clause == null)
             {

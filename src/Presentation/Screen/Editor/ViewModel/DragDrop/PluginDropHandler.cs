@@ -1,5 +1,5 @@
 using System.Linq;
-using Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
+using static Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Plugins.Model;
 
@@ -22,16 +22,16 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
         {
             // Before, After and None are refused, so a plugin can only land directly on an
             // element.
-            if (dropInfo.DropType != DropType.InPlace)
+            if (dropInfo.DropType != DropType.InsertInto)
             {
-                dropInfo.DropType = DropType.NotSpecified;
+                dropInfo.DropType = DropType.Disallow;
                 return;
             }
 
             var function = dragInfo.DraggedObjects.Cast<object>().FirstOrDefault() as IFunction;
             if (function == null)
             {
-                dropInfo.DropType = DropType.NotSpecified;
+                dropInfo.DropType = DropType.Disallow;
                 return;
             }
 
@@ -42,18 +42,18 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                 // other type is refused.
                 if (dropInfo.DropType != DropType.None)
                 {
-                    dropInfo.DropType = DropType.NotSpecified;
+                    dropInfo.DropType = DropType.Disallow;
                 }
                 return;
             }
 
             // AllowedElementType is a flag mask, and the target's type must be fully inside it.
-            // For example, a mask of AutoItem|MeasureItem accepts MeasureItem but refuses
-            // NoteItem.
+            // For example, a mask of MultiOption|DataField accepts DataField but refuses
+            // Information.
             if ((function.AllowedElementType & dropViewModel.Type) != dropViewModel.Type)
             {
                 dragInfo.ToolTip = Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "INVALID_PLUGIN_FOR_TARGET_NAME");
-                dropInfo.DropType = DropType.NotSpecified;
+                dropInfo.DropType = DropType.Disallow;
             }
         }
 

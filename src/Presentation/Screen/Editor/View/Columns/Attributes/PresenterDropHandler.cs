@@ -47,7 +47,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes
                 }
 
             }
-            dropInfo.DropType = DragAndDropManager.DropType.None;
+            dropInfo.DropType = DragAndDropManager.DropType.Disallow;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes
                 var model = (FunctionParameterViewModel)((FrameworkElement)dropInfo.DropObject).DataContext;
                
                 model.Input = draggedElement.ElementId;
-                model.ParameterType = ParameterType.AttributeOrElement;
+                model.ParameterType = ParameterType.ChecklistItem;
             }
 
             return true;

@@ -31,10 +31,10 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes.Presenters
         public static readonly DependencyProperty BaseElementProperty = BaseElementPropertyKey.DependencyProperty;
 
         /// <summary>
-        /// The default Static must stay in step with IsStatic defaulting to true, because the
+        /// The default Text must stay in step with IsStatic defaulting to true, because the
         /// change callback does not run for a default value.
         /// </summary>
-        public static readonly DependencyProperty ParameterTypeProperty = DependencyProperty.Register("ParameterType", typeof(ParameterType), typeof(StringPresenter), new PropertyMetadata(ParameterType.Static, ParameterType_OnChanged));
+        public static readonly DependencyProperty ParameterTypeProperty = DependencyProperty.Register("ParameterType", typeof(ParameterType), typeof(StringPresenter), new PropertyMetadata(ParameterType.Text, ParameterType_OnChanged));
         private static readonly DependencyPropertyKey IsStaticPropertyKey = DependencyProperty.RegisterReadOnly("IsStatic", typeof(bool), typeof(StringPresenter), new PropertyMetadata(true));
         public static readonly DependencyProperty IsStaticProperty = IsStaticPropertyKey.DependencyProperty;
         public static readonly DependencyProperty CheckListProperty = DependencyProperty.Register("CheckList", typeof(ChecklistViewModel), typeof(StringPresenter), new PropertyMetadata(null, CheckListProperty_OnChanged));
@@ -159,13 +159,13 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes.Presenters
         }
 
         /// <summary>
-        /// BaseElement is cleared first so that switching to Static leaves no stale reference. In
+        /// BaseElement is cleared first so that switching to Text leaves no stale reference. In
         /// reference mode it is then resolved from the current Input.
         /// </summary>
         private static void ParameterType_OnChanged(DependencyObject s, DependencyPropertyChangedEventArgs e)
         {
             var presenter = (StringPresenter)s;
-            presenter.IsStatic = (ParameterType)e.NewValue == ParameterType.Static;
+            presenter.IsStatic = (ParameterType)e.NewValue == ParameterType.Text;
             presenter.BaseElement = null;
             if (!presenter.IsStatic)
             {

@@ -7,6 +7,7 @@ using System.Windows;
 using Calsafen.RaySuite.Common.Core.Services;
 using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
+using Calsafen.RaySuite.Common.RayFlow.Exceptions;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
 using LorraVo.Data.Definition;

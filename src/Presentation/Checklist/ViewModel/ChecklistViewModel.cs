@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using log4net;
-using LorraVo.Core.Delegates;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Core.Services.Configuration;

@@ -15,7 +15,6 @@ using Calsafen.RaySuite.Common.Practises.Mvvm;
 using Calsafen.RaySuite.Common.PresentationFramework.Services;
 using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
 using LorraVo.Core;
-using LorraVo.Core.Delegates;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services;
 using LorraVo.Core.Services.ChecklistManagement;

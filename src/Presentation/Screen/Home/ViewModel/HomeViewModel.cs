@@ -20,7 +20,6 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
     
     using LorraVo.Presentation.Screen.Viewer;
     using LorraVo.Core.Helpers;
-    using LorraVo.Core.Delegates;
     using LorraVo.Core.Services.Configuration;
     using LorraVo.Data;
     using LorraVo.Services;

@@ -1,0 +1,465 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security;
+using System.Xml.Linq;
+using Calsafen.RaySuite.Common.Localization.Localization;
+using LorraVo.Core.Helpers;
+using LorraVo.Core.Services.Xml;
+using LorraVo.Data.Definition;
+using LorraVo.Data.Definition.Condition;
+using LorraVo.Data.Definition.Element;
+using log4net;
+using ListOperation = LorraVo.Core.Services.ChecklistManagement.ChecklistChangedEventArgs.ListOperation;
+
+namespace LorraVo.Core.Services.ChecklistManagement
+{
+    /// <summary>
+    /// The current checklist. A checklist file is a zip package of the checklist XML with its help, image and
+    /// resource files (and certificate); while open it is unpacked in <see cref="DirectoryHelper.WorkingDirectory"/>.
+    /// </summary>
+    public class ChecklistService : IChecklistService
+    {
+        internal const string ChecklistEntry = "Checklist.xml";
+        private const string ReadOnlyEntry = "ReadOnly";
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ChecklistService));
+
+        private Checklist current;
+        private bool isProject;
+        private bool structureReadOnly;
+        private string[] saved;
+
+        #region lifecycle
+
+        private ChecklistService()
+        {
+        }
+
+        public static IChecklistService Instance { get; } = new ChecklistService();
+
+        /// <summary>
+        /// Hook for the security part: signs the unpacked checklist folder with the private key the password opens.
+        /// </summary>
+        public static Action<string, SecureString> Signer { get; set; }
+
+        #endregion
+
+        public event EventHandler<ChecklistChangedEventArgs> CurrentChecklistChangedEvent;
+
+        #region state
+
+        public Checklist CurrentChecklist => this.current;
+
+        public bool HasActiveChecklist => this.current != null;
+
+        public bool IsDirty => this.current != null && !this.Snapshot().SequenceEqual(this.saved);
+
+        public bool IsStateDirty => this.current != null && this.Snapshot()[1] != this.saved[1];
+
+        public bool IsProject => this.current != null && this.isProject;
+
+        public bool HasStateInformation => this.current != null && (this.current.Bypassed || this.current.AllElements.Any(e => !e.IsDefaultState));
+
+        public bool IsStructureReadOnly => this.current != null && this.structureReadOnly;
+
+        public bool HasCertificate => this.current != null && File.Exists(DirectoryHelper.CertificateFile);
+
+        #endregion
+
+        #region files
+
+        public void Load(string path)
+        {
+            var directory = NewWorkingDirectory();
+            Checklist checklist;
+            bool withState;
+            try
+            {
+                ZipFile.ExtractToDirectory(path, directory);
+                var xml = Path.Combine(directory, ChecklistEntry);
+                checklist = XmlChecklistDeserializer.Load(xml);
+                withState = XElement.Load(xml).Element("Answer") != null;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Loading " + path + " failed.", ex);
+                DeleteDirectory(directory);
+                var exception = new ChecklistLoadException(string.Format(LocalizationHelper.GetLocalizedString("LorraVo", "ChecklistLoadFailed"), path), ex);
+                exception.SetDetails(new List<string> { ex.Message });
+                throw exception;
+            }
+            this.SetCurrent(checklist, directory, path, withState, File.Exists(Path.Combine(directory, ReadOnlyEntry)));
+        }
+
+        public void CreateNew(string path)
+        {
+            var checklist = ChecklistFactory.NewChecklist(path);
+            var directory = NewWorkingDirectory();
+            WritePackage(checklist, directory, path, false, false, null);
+            this.SetCurrent(checklist, directory, path, false, false);
+        }
+
+        public void SaveAs(string path, bool includeState, bool asCurrentFile, SecureString signingPassword, bool structureReadOnly = false)
+        {
+            try
+            {
+                WritePackage(this.current, DirectoryHelper.WorkingDirectory, path, includeState, structureReadOnly, signingPassword);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Saving " + path + " failed.", ex);
+                var exception = new ChecklistSaveException(string.Format(LocalizationHelper.GetLocalizedString("LorraVo", "ChecklistSaveFailed"), path), ex);
+                exception.SetDetails(new List<string> { ex.Message });
+                throw exception;
+            }
+            if (asCurrentFile)
+            {
+                this.current.ChecklistFile = path;
+                this.isProject = includeState;
+                this.structureReadOnly = structureReadOnly;
+                this.saved = this.Snapshot();
+                this.Raise(ListOperation.TitleChanged);
+            }
+        }
+
+        public void DiscardCurrentChecklist()
+        {
+            this.current = null;
+            SwitchWorkingDirectory(NewWorkingDirectory());
+            this.Raise(ListOperation.Reset);
+        }
+
+        /// <summary>
+        /// Writes the checklist into the folder and packs the folder into the file.
+        /// </summary>
+        internal static void WritePackage(Checklist checklist, string directory, string path, bool includeState, bool readOnly, SecureString signingPassword)
+        {
+            Directory.CreateDirectory(directory);
+            XmlChecklistSerializer.Save(checklist, Path.Combine(directory, ChecklistEntry), includeState);
+            var marker = Path.Combine(directory, ReadOnlyEntry);
+            if (readOnly)
+            {
+                File.WriteAllText(marker, string.Empty);
+            }
+            else
+            {
+                File.Delete(marker);
+            }
+            if (signingPassword != null)
+            {
+                if (Signer == null)
+                {
+                    throw new NotSupportedException(LocalizationHelper.GetLocalizedString("LorraVo", "SigningNotAvailable"));
+                }
+                Signer(directory, signingPassword);
+            }
+            var package = Path.Combine(DirectoryHelper.TempDirectory, Guid.NewGuid().ToString("N") + ".zip");
+            Directory.CreateDirectory(DirectoryHelper.TempDirectory);
+            ZipFile.CreateFromDirectory(directory, package);
+            File.Move(package, path, true);
+        }
+
+        private static string NewWorkingDirectory()
+        {
+            return Path.Combine(DirectoryHelper.TempDirectory, Guid.NewGuid().ToString("N"));
+        }
+
+        private static void SwitchWorkingDirectory(string directory)
+        {
+            var old = DirectoryHelper.WorkingDirectory;
+            DirectoryHelper.WorkingDirectory = directory;
+            DeleteDirectory(old);
+        }
+
+        private static void DeleteDirectory(string directory)
+        {
+            try
+            {
+                if (Directory.Exists(directory))
+                {
+                    Directory.Delete(directory, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warn("Folder could not be removed: " + directory, ex);
+            }
+        }
+
+        private void SetCurrent(Checklist checklist, string directory, string path, bool withState, bool readOnly)
+        {
+            SwitchWorkingDirectory(directory);
+            checklist.ChecklistFile = path;
+            checklist.HelpFiles = FileHelper.GetHelpFiles();
+            checklist.ImageFiles = FileHelper.GetImageFiles();
+            this.current = checklist;
+            this.isProject = withState;
+            this.structureReadOnly = readOnly;
+            this.saved = this.Snapshot();
+            this.Raise(ListOperation.New);
+        }
+
+        /// <summary>
+        /// The checklist as text: structure and files, then the given answers; compared to tell whether it changed.
+        /// </summary>
+        private string[] Snapshot()
+        {
+            var checklist = this.current;
+            var directory = DirectoryHelper.WorkingDirectory;
+            var root = new XElement("Checklist",
+                new XAttribute("Title", checklist.Title ?? string.Empty),
+                new XAttribute("Text", checklist.InternalText ?? string.Empty),
+                new XAttribute("Format", checklist.ReportFileFormat ?? string.Empty),
+                new XAttribute("BypassAllowed", checklist.BypassAllowed),
+                new XAttribute("BypassAdvice", checklist.BypassAdvice ?? string.Empty),
+                new XElement("Answer", new XAttribute("Bypassed", checklist.Bypassed), new XAttribute("BypassReason", checklist.BypassReason ?? string.Empty)),
+                checklist.Groups.Select(g => XElement.Parse(XmlChecklistSerializer.GetXmlStringFromGroup(g))),
+                Directory.Exists(directory)
+                    ? Directory.GetFiles(directory, "*", SearchOption.AllDirectories).Select(f => new FileInfo(f))
+                        .Where(f => f.Name != ChecklistEntry && f.Name != ReadOnlyEntry)
+                        .Select(f => new XElement("File", Path.GetRelativePath(directory, f.FullName), f.Length, f.LastWriteTimeUtc.Ticks))
+                    : null);
+            var answered = new HashSet<string>(checklist.AllElements.Where(e => !e.IsDefaultState).Select(e => e.ElementId ?? string.Empty));
+            var answers = root.Descendants("Answer").ToList();
+            var state = string.Concat(answers.Where(a => a.Parent == root || answered.Contains((string)a.Parent.Attribute("Id") ?? string.Empty))
+                .Select(a => a.ToString(SaveOptions.DisableFormatting)));
+            answers.Remove();
+            return new[] { root.ToString(SaveOptions.DisableFormatting), state };
+        }
+
+        #endregion
+
+        #region changes
+
+        public void ResetCurrentChecklist()
+        {
+            foreach (var group in this.current.Groups)
+            {
+                group.Reset();
+            }
+            this.current.Bypassed = false;
+            this.current.BypassReason = null;
+            this.Raise(ListOperation.ValueChanged);
+        }
+
+        public void SetTitle(string title)
+        {
+            this.current.Title = title;
+            this.Raise(ListOperation.TitleChanged);
+        }
+
+        public Group CreateGroupInCurrentChecklist(int index)
+        {
+            var group = ChecklistFactory.Instance.CreateChecklistGroup(this.current, index, null);
+            this.Raise(ListOperation.GroupInserted, group, null, this.current.Groups.IndexOf(group));
+            return group;
+        }
+
+        public BaseElement CreateElementInCurrentChecklist(Group group, ElementType type)
+        {
+            var element = this.NewElement(type);
+            group.Items.Add(element);
+            this.Raise(ListOperation.ResultReset, element.Group, element);
+            return element;
+        }
+
+        public BaseElement CreateElementInCurrentChecklist(BaseElement reference, MoveType moveType, ElementType type)
+        {
+            var element = this.NewElement(type);
+            Place(element, reference, moveType);
+            this.Raise(ListOperation.ResultReset, element.Group, element);
+            return element;
+        }
+
+        public void MoveElement(BaseElement element, BaseElement target, MoveType moveType)
+        {
+            if (target == element || element.Children.Traverse.Contains(target))
+            {
+                throw new ArgumentException(LocalizationHelper.GetLocalizedString("LorraVo", "MoveIntoItself"), nameof(target));
+            }
+            var oldGroup = element.Group;
+            Siblings(element).Remove(element);
+            Place(element, target, moveType);
+            this.Raise(ListOperation.ElementReset, element.Group, element);
+            if (oldGroup != element.Group)
+            {
+                this.RaiseGroupItemsChanged(oldGroup);
+            }
+        }
+
+        public void MoveGroup(Group group, Group target, MoveType moveType)
+        {
+            if (group == target)
+            {
+                return;
+            }
+            var groups = this.current.Groups;
+            groups.Remove(group);
+            groups.Insert(groups.IndexOf(target) + (moveType == MoveType.Insert ? 0 : 1), group);
+            this.Raise(ListOperation.GroupChanged, group);
+        }
+
+        public void RemoveGroup(Group group)
+        {
+            this.current.Groups.Remove(group);
+            this.Raise(ListOperation.GroupRemoved, group);
+        }
+
+        public void RemoveElement(BaseElement element)
+        {
+            var group = element.Group;
+            Siblings(element).Remove(element);
+            this.RaiseGroupItemsChanged(group);
+        }
+
+        public void IncreaseIndention(BaseElement element)
+        {
+            if (!element.CanIncreaseIndention)
+            {
+                return;
+            }
+            var siblings = Siblings(element);
+            var previous = siblings[siblings.IndexOf(element) - 1];
+            siblings.Remove(element);
+            previous.Children.Add(element);
+            this.Raise(ListOperation.ElementReset, element.Group, element);
+        }
+
+        public void DecreaseIndention(BaseElement element)
+        {
+            var parent = element.Parent;
+            if (parent == null)
+            {
+                return;
+            }
+            var following = parent.Children.Skip(parent.Children.IndexOf(element) + 1).ToList();
+            parent.Children.Remove(element);
+            Place(element, parent, MoveType.Append);
+            foreach (var sibling in following)
+            {
+                parent.Children.Remove(sibling);
+                element.Children.Add(sibling);
+            }
+            this.Raise(ListOperation.ElementReset, element.Group, element);
+        }
+
+        public void AddClauseToCondition(Group group)
+        {
+            (group.Condition ??= new ConditionTerm()).Add(new ConjunctiveClause());
+            this.Raise(ListOperation.GroupChanged, group);
+        }
+
+        public void AddClauseToCondition(BaseElement element)
+        {
+            (element.Condition ??= new ConditionTerm()).Add(new ConjunctiveClause());
+            this.Raise(ListOperation.ElementChanged, element.Group, element);
+        }
+
+        public void AddLiteralToCondition(Group group, ConjunctiveClause clause, string elementId)
+        {
+            clause.Add(this.NewLiteral(elementId));
+            this.Raise(ListOperation.GroupChanged, group);
+        }
+
+        public void AddLiteralToCondition(BaseElement element, ConjunctiveClause clause, string elementId)
+        {
+            clause.Add(this.NewLiteral(elementId));
+            this.Raise(ListOperation.ElementChanged, element.Group, element);
+        }
+
+        public void RemoveLiteralFromCondition(Group group, ConjunctiveClause clause, ConditionLiteral literal)
+        {
+            clause.Remove(literal);
+            this.Raise(ListOperation.GroupChanged, group);
+        }
+
+        public void RemoveLiteralFromCondition(BaseElement element, ConjunctiveClause clause, ConditionLiteral literal)
+        {
+            clause.Remove(literal);
+            this.Raise(ListOperation.ElementChanged, element.Group, element);
+        }
+
+        public void RefreshOrder()
+        {
+            this.Raise(ListOperation.GroupChanged);
+            foreach (var group in this.current.Groups)
+            {
+                this.RaiseGroupItemsChanged(group);
+            }
+        }
+
+        public void RaiseCurrentChecklistChanged(ChecklistChangedEventArgs args)
+        {
+            this.CurrentChecklistChangedEvent?.Invoke(this, args);
+        }
+
+        /// <summary>The list the element stands in.</summary>
+        internal static IList<BaseElement> Siblings(BaseElement element)
+        {
+            return element.Parent != null ? element.Parent.Children : element.Group.Items;
+        }
+
+        /// <summary>Puts a detached element before, after or under the target.</summary>
+        internal static void Place(BaseElement element, BaseElement target, MoveType moveType)
+        {
+            if (moveType == MoveType.Into)
+            {
+                target.Children.Add(element);
+                return;
+            }
+            var siblings = Siblings(target);
+            siblings.Insert(siblings.IndexOf(target) + (moveType == MoveType.Insert ? 0 : 1), element);
+        }
+
+        private BaseElement NewElement(ElementType type)
+        {
+            BaseElement element;
+            switch (type)
+            {
+                case ElementType.Checkpoint:
+                    element = new CheckpointElement();
+                    break;
+                case ElementType.Information:
+                    element = new InformationElement();
+                    break;
+                case ElementType.DataField:
+                    element = new DataFieldElement();
+                    break;
+                case ElementType.MultiOption:
+                    element = new MultiOptionElement();
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(type), type, null);
+            }
+            element.SetElementId(ChecklistFactory.NewId(this.current.AllElements.Select(e => e.ElementId), type.ToString()));
+            return element;
+        }
+
+        private ConditionLiteral NewLiteral(string elementId)
+        {
+            var reference = this.current.AllElements.FirstOrDefault(e => e.ElementId == elementId) as IOptionElement;
+            return new ConditionLiteral(elementId, reference?.Options.FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Has the screens bring the group's element list in line (an element reset of its first element).
+        /// </summary>
+        private void RaiseGroupItemsChanged(Group group)
+        {
+            var first = group.Items.FirstOrDefault();
+            if (first != null)
+            {
+                this.Raise(ListOperation.ElementReset, group, first);
+            }
+        }
+
+        private void Raise(ListOperation operation, Group group = null, BaseElement element = null, int index = -1)
+        {
+            this.RaiseCurrentChecklistChanged(new ChecklistChangedEventArgs(operation, group, element, index));
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using Calsafen.RaySuite.Common.RayFlow;
+using LorraVo.Core.Services.ChecklistManagement;
+using LorraVo.Core.Services.PostProcessAction;
+using LorraVo.Core.Services.RayFlow;
+using LorraVo.Core.Services.Report;
+using LorraVo.Data.Definition;
+using LorraVo.Data.Definition.Element;
+using Xunit;
+
+namespace LorraVo.Tests.Report
+{
+    /// <summary>
+    /// Post-process actions on the current checklist of the checklist service (hence its collection), uploading to
+    /// the RayFlow stand-in server: a temp folder with project "prj" and package "pkg".
+    /// </summary>
+    [Collection("ChecklistService")]
+    public class PostProcessActionTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateTempSubdirectory().FullName;
+        private readonly IChecklistService checklists = ChecklistService.Instance;
+        private readonly Connector connector = new Connector();
+        private readonly PostProcessActionService service;
+
+        public PostProcessActionTests()
+        {
+            this.service = new PostProcessActionService(this.checklists, this.connector, new ReportSettingsService(Path.Combine(this.dir, "ReportProfiles.json")));
+        }
+
+        /// <summary>Opens a new checklist "Audit" with one checkpoint, answered as given.</summary>
+        private void Open(bool? answer)
+        {
+            var path = Path.Combine(this.dir, "Audit.rqct");
+            this.checklists.CreateNew(path);
+            var checkpoint = (CheckpointElement)this.checklists.CreateElementInCurrentChecklist(this.checklists.CurrentChecklist.Groups[0], ElementType.Checkpoint);
+            checkpoint.Selection = answer;
+        }
+
+        [Fact]
+        public void CanExecuteFollowsTheOutcomeSwitches()
+        {
+            var configuration = this.service.Configuration;
+            configuration.ExecuteOnSuccess = true;
+            Assert.False(this.service.HasConfiguration || this.service.CanExecute(ChecklistStatus.Passed));
+            this.Open(null);
+            Assert.False(this.service.CanExecute(ChecklistStatus.Passed));
+
+            configuration.Enabled = true;
+            var statuses = Enum.GetValues<ChecklistStatus>();
+            Assert.Equal(new[] { ChecklistStatus.Passed, ChecklistStatus.Unknown }, statuses.Where(this.service.CanExecute));
+            (configuration.ExecuteOnSuccess, configuration.ExecuteOnFail) = (false, true);
+            Assert.Equal(new[] { ChecklistStatus.Failed }, statuses.Where(this.service.CanExecute));
+            (configuration.ExecuteOnFail, configuration.ExecuteOnUnfinished) = (false, true);
+            Assert.Equal(new[] { ChecklistStatus.Void, ChecklistStatus.Undefined }, statuses.Where(this.service.CanExecute));
+        }
+
+        [Fact]
+        public void ExecuteUploadsTheReportIntoThePackageForAnEnabledOutcome()
+        {
+            var package = Directory.CreateDirectory(Path.Combine(this.dir, "server", "prj", "pkg")).FullName;
+            this.connector.Info = new RayFlowInfo(Path.Combine(this.dir, "server"));
+            this.connector.Info.Login("user", "secret");
+            this.connector.PreferredProject = this.connector.Info.GetProject("prj");
+            var configuration = this.service.Configuration;
+            (configuration.Enabled, configuration.ExecuteOnSuccess, configuration.UploadReportToRayFlow, configuration.RayFlowPackageId) = (true, true, true, "pkg");
+            var finished = 0;
+            this.checklists.CurrentChecklistChangedEvent += (s, e) => finished += e.Operation == ChecklistChangedEventArgs.ListOperation.PostProcessActionsFinished ? 1 : 0;
+
+            this.Open(false);
+            this.service.Execute();
+            Assert.Empty(Directory.GetFiles(package));
+
+            this.checklists.CurrentChecklist.AllElements.OfType<CheckpointElement>().Single().Selection = true;
+            this.service.Execute();
+            var report = Assert.Single(Directory.GetFiles(package));
+            Assert.StartsWith("Audit_Report_", Path.GetFileName(report));
+            Assert.Contains("Passed", ReportTests.ReadText(report));
+            Assert.Equal(1, finished);
+        }
+
+        public void Dispose()
+        {
+            this.checklists.DiscardCurrentChecklist();
+            Directory.Delete(this.dir, true);
+        }
+
+        /// <summary>
+        /// A connector of its own (the real one is a single instance that the RayFlow tests use): uploads through the
+        /// stand-in server's package.
+        /// </summary>
+        private class Connector : IRayFlowConnectorService
+        {
+            public RayFlowInfo Info { get; set; }
+
+            public RayFlowProjectInfo PreferredProject { get; set; }
+
+            public RayFlowTaskInfo CurrentPackage { get; set; }
+
+            public bool IsAuthenticated => this.Info != null && this.Info.IsAuthenticated;
+
+            public string UserName { get; set; }
+
+            public string Password { get; set; }
+
+            public void Initialize(RayFlowInfo info, RayFlowProjectInfo preferredProject)
+            {
+            }
+
+            public void Initialize(string userName, string password, string projectId, string packageId, string url)
+            {
+            }
+
+            public void PushFileToRayflow(string file, RayFlowTaskInfo package, RayFlowDepotInfo depot)
+            {
+                package.UploadFile(file, depot);
+            }
+        }
+    }
+}

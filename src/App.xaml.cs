@@ -16,7 +16,7 @@ using LorraVo.Plugins.Model;
 using LorraVo.Plugins.Services;
 using LorraVo.Presentation;
 using LorraVo.Services.CommandLine;
-using LorraVo.Services.Dialogs.DialogHelper;
+using static LorraVo.Services.Dialogs.DialogHelper;
 using LorraVo.Utils;
 using System;
 using System.Configuration;
@@ -267,6 +267,7 @@ namespace LorraVo
                     // or the culture is az-Cyrl-AZ.
                     if (Console.OutputEncoding.CodePage != 850 && Console.OutputEncoding.CodePage != 852 && !string.Equals(LocalizationHelper.CurrentCulture.Name, "az-Cyrl-AZ"))
                     {
+                        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                         Console.OutputEncoding = Encoding.GetEncoding(850);
                         Log.Info("Set console encoding to 850");
                     }

@@ -93,6 +93,7 @@ namespace LorraVo
     /// </summary>
     public const string PluginFilesFilter = "DLL files (.dll)|*.dll";
 
+    /// <summary>
     /// Image Files Filter
     /// </summary>
     public const string ImageFilesFilter = "PNG Files (.png)|*.png";
@@ -152,6 +153,70 @@ namespace LorraVo
     /// Ein Bezeichner für den Applicaation-Dialog für Fehlermeldungen.
     /// </summary>
     public const string DialogStringApplication = "application";
+
+    /// <summary>
+    /// The localization category of the application's texts (the registered Lang resources).
+    /// </summary>
+    public const string LocalizationCategory = "LorraVo";
+
+    /// <summary>
+    /// Joins a message and the details that follow it.
+    /// </summary>
+    public const string SentencePart = ": ";
+
+    /// <summary>
+    /// Title of error message boxes.
+    /// </summary>
+    public const string Error = "Error";
+
+    /// <summary>
+    /// The open dialogs' file filters.
+    /// </summary>
+    public static class FileExtension
+    {
+      public const string All = DefaultLoadFilter;
+
+      public const string Report = DefaultChecklistFilter;
+
+      public const string Project = DefaultProjectFilter;
+    }
+
+    /// <summary>
+    /// Identifiers.
+    /// </summary>
+    public static class Ids
+    {
+      /// <summary>
+      /// The ids the screens are registered under; RayFlow is the RayFlow backstage page.
+      /// </summary>
+      public static class Screen
+      {
+        public const string Start = ScreenIdHome;
+
+        public const string View = ScreenIdChecklist;
+
+        public const string ViewViewer = ScreenIdEditor;
+
+        public const string Settings = ScreenIdSettings;
+
+        public const string About = ScreenIdAbout;
+
+        public const string RayFlow = "RayFlow";
+      }
+    }
   }
 
+  /// <summary>
+  /// The bracket tokens of hint texts (hidden strings: placeholders).
+  /// </summary>
+  public static class Styles
+  {
+    public const string OpenBracket = "<open-bracket>";
+
+    public const string ClosingBracket = "<closing-bracket>";
+
+    public const string NeuOpen = "<neu-open>";
+
+    public const string NeuClosed = "<neu-closed>";
+  }
 }

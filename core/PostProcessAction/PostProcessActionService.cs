@@ -93,13 +93,16 @@ namespace LorraVo.Core.Services.PostProcessAction
             this.checklistService.RaiseCurrentChecklistChanged(new ChecklistChangedEventArgs(ChecklistChangedEventArgs.ListOperation.PostProcessActionsFinished));
         }
 
+        /// <remarks>Not done yet: the RayFlow stand-in has no member that sets a package's data field.</remarks>
         public void ExecuteDatafieldUpdates()
         {
             var package = this.GetPackage();
+            var elements = this.checklistService.CurrentChecklist.AllElements.OfType<LorraVo.Data.Definition.Element.DataFieldElement>().ToList();
             foreach (var field in this.Configuration.RayFlowFields.Where(f => !f.Key.IsNullOrEmpty()))
             {
-                Log.Info($"RayFlow data field {field.Key} of package {package.Id}: {field.Value}");
-                throw new NotSupportedException("The RayFlow stand-in has no data fields yet.");
+                // The value names a data field of the checklist, whose answer is sent; any other value is sent as it is.
+                var element = elements.FirstOrDefault(e => e.ElementId == field.Value);
+                package.SetDataField(field.Key, element != null ? element.Data : field.Value);
             }
         }
 

@@ -9,6 +9,14 @@ namespace AboutScreenHosting
     internal class AboutScreen : RayScreen<LorraVo.Presentation.Screen.About.View.AboutView, LorraVo.Presentation.Screen.About.ViewModel.AboutViewModel>
     {
         /// <summary>
+        /// Creates the about screen; before it is left, the application is asked (CanClose).
+        /// </summary>
+        public AboutScreen()
+        {
+            ScreenClosing += ViewModel_Closing;
+        }
+
+        /// <summary>
         /// Gibt an, ob der Anwender eine passende Hilfe öffnen kann.
         /// </summary>
         /// <returns>Anwender kann Hilfe öffnen (true) oder nicht (false).</returns>

@@ -7,7 +7,6 @@ using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Presentation.Checklist.ViewModel;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
-using LorraVo.Presentation.Common.ViewModel;
 using LorraVo.Presentation.Controls.tree;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;

@@ -12,6 +12,8 @@ using System.Windows.Media;
 
 using App.EditorHelp;
 
+using AboutScreenHosting;
+
 using AppBackstage;
 
 using log4net;
@@ -36,7 +38,6 @@ using Calsafen.RaySuite.Common.RayFlow.Ui.Services;
 using Calsafen.RaySuite.Common.VirtualMachines.Domain;
 using Calsafen.RaySuite.Common.VirtualMachines.Services;
 
-using LorraVo.Configuration;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services;
 using LorraVo.Core.Services.ChecklistManagement;
@@ -50,11 +51,9 @@ using LorraVo.Data;
 using LorraVo.Data.Definition;
 using LorraVo.Messaging;
 using LorraVo.Plugins.Services;
-using LorraVo.Presentation.Api.Mvvm;
+using LorraVo.Presentation.Screen;
 using LorraVo.Presentation.Screen.Backstage.View;
-using LorraVo.Presentation.Screen.DatafieldConfiguration.View;
-using LorraVo.Presentation.Screen.Edit.View;
-using LorraVo.Presentation.Screen.Edit.ViewModel;
+using LorraVo.Presentation.Screen.Home;
 using LorraVo.Presentation.Screen.Settings;
 using LorraVo.Presentation.Screen.Settings.ViewModel;
 using LorraVo.Presentation.Screen.Viewer;
@@ -141,6 +140,68 @@ namespace LorraVo.Presentation
         private ICommand showCertificateCommand;
 
         private ICommand createAndUploadReportCommand;
+        #endregion
+
+        #region Constructor
+        /// <summary>
+        /// Creates the application: its services, screens and subscriptions, and the command-line RayFlow login.
+        /// </summary>
+        public LorraVoApplication(IMessageBoxService messageBoxService, IBackgroundWorkService backgroundWorkService)
+            : base(messageBoxService, backgroundWorkService)
+        {
+            Instance = this;
+            this.checklistManager = ChecklistService.Instance;
+            this.loadSaveService = LoadSaveService.Instance;
+            this.reportSettingsService = ReportSettingsService.Instance;
+            this.postProcessActionService = PostProcessActionService.Instance;
+            this.shadowCopyService = ShadowCopyService.Instance;
+            this.cryptoService = CryptoService.Instance;
+            this.rayFlowConnectorService = RayFlowConnectorService.Instance;
+
+            // The settings and about screens ask CanClose themselves; the viewer and editor are joined here.
+            var viewer = new ViewerScreen();
+            var editor = new EditorHelpScreen();
+            viewer.ScreenClosing += (s, e) => this.CanClose(e);
+            editor.ScreenClosing += (s, e) => this.CanClose(e);
+            this.RegisterScreen(Constants.Ids.Screen.Start, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Home"), new HomeScreen());
+            this.RegisterScreen(Constants.Ids.Screen.View, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Viewer"), viewer);
+            this.RegisterScreen(Constants.Ids.Screen.ViewViewer, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Editor"), editor);
+            this.RegisterScreen(Constants.Ids.Screen.Settings, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Settings"), new SettingsScreen());
+            this.RegisterScreen(Constants.Ids.Screen.About, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "About"), new AboutScreen());
+
+            this.checklistManager.CurrentChecklistChangedEvent += this.OnChecklistChanged;
+            this.EventAggregator.GetEvent<RayFlowLoginEvent>().Subscribe(this.LoginCompleted);
+            this.EventAggregator.GetEvent<RayFlowConfigurationEvent>().Subscribe(this.ConfigurationChanged);
+            this.EventAggregator.GetEvent<RayFlowAuthenticatedEvent>().Subscribe(this.RayFlowAuthenticated);
+            this.PropertyChanged += this.OnApplicationPropertyChanged;
+            this.PropertyChanged += (s, e) =>
+            {
+                // Each entity service that becomes the application's is listened to once.
+                if (e.PropertyName == nameof(this.RayFlowEntityService) && this.RayFlowEntityService != null)
+                {
+                    this.RayFlowEntityService.PropertyChanged -= this.OnRayFlowEntityServicePropertyChanged;
+                    this.RayFlowEntityService.PropertyChanged += this.OnRayFlowEntityServicePropertyChanged;
+                }
+            };
+            this.RayFlowEntityService = new LorraVoRayFlowEntityService(this, this.GoToRayFlowSettings);
+            base.SettingsProvider = new SettingsProvider();
+            this.HelpProvider = new HelpProvider();
+
+            if (!string.IsNullOrEmpty(CommandLineService.Instance.RayFlowUser) && !string.IsNullOrEmpty(CommandLineService.Instance.RayFlowPassword))
+            {
+                // The login ends before the main window shows, so the window's login check sees its result.
+                var worker = new RayFlowLoginWorker { rayFlowService = new LorraVoRayFlowEntityService(this, this.GoToRayFlowSettings), app = this };
+                var login = Task.Run(new Action(worker.Login));
+                login.Wait();
+                worker.OnLoginCompleted(login);
+            }
+
+            // A checklist named on the command line opens in the viewer (MainWindow goes to Start otherwise).
+            if (CommandLineService.Instance.ValidChecklist)
+            {
+                this.GoTo(Constants.Ids.Screen.View);
+            }
+        }
         #endregion
 
         /// <summary>
@@ -948,7 +1009,7 @@ namespace LorraVo.Presentation
                 });
 
                 reportJob.CancellingMode = CancellingMode.UpdateUiWithoutCancellButton;
-                reportJob.Start(JobOptions.Silent);
+                reportJob.Start(JobOptions.Silent | JobOptions.WaitForCompletion);
             }
             catch (Exception ex)
             {
@@ -985,7 +1046,7 @@ namespace LorraVo.Presentation
                     });
 
                     rayflowJob.CancellingMode = CancellingMode.UpdateUiWithoutCancellButton;
-                    rayflowJob.Start(JobOptions.Silent);
+                    rayflowJob.Start(JobOptions.Silent | JobOptions.WaitForCompletion);
                 }
             }
             catch (Exception ex)

@@ -13,7 +13,7 @@ using LorraVo.Core.Services.Configuration;
 using LorraVo.Core.Services.Licensing;
 using LorraVo.Core.Services.RayFlow;
 using LorraVo.Data.Messaging;
-using LorraVo.Core.Utils;
+using LorraVo.Utils;
 using LorraVo.Services.CommandLine;
 
 namespace LorraVo.Presentation
@@ -140,7 +140,7 @@ namespace LorraVo.Presentation
             SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 90);
             if (CommandLineService.Instance.ValidChecklist == false)
             {
-                _LorraVoApplication.GoTo("CreateChecklist", true);
+                _LorraVoApplication.GoTo(Constants.Ids.Screen.Start, true);
             }
             SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 91);
         }

@@ -201,6 +201,17 @@ namespace LorraVo.Presentation
                 }
             }
 
+        /// <summary>
+        /// The report file given on the command line, which the export writes without asking; null if none.
+        /// </summary>
+        public string FilePath
+            {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                return string.IsNullOrEmpty(_commandLineService.ReportPath) ? null : _commandLineService.ReportPath;
+                }
+            }
+
         #endregion
 
         #region Commands
@@ -462,7 +473,7 @@ namespace LorraVo.Presentation
                         {
                         // Opens the report with the shell's associated program. A failure here is
                         // reported, but the written report stays on disk.
-                        Process.Start(filePath);
+                        Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
                         }
                     catch (Exception ex)
                         {

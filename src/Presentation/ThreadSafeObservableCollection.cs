@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using log4net;
-using LorraVo.Core.ViewModel;
 using System.Windows.Threading;
 
 namespace LorraVo.Presentation

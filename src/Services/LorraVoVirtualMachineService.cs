@@ -115,8 +115,18 @@ namespace LorraVo.Services
                 return File.OpenRead(checklist);
             };
 
+            // The guest asks for its library files first; they were sent when it was initialised.
+            LorraVoServer.FilesRequestEventHandler filesHandler = (sender, eventArgs) =>
+            {
+                eventArgs.SendingChannel.Send(new FilesReadyMessage());
+                eventArgs.ReceivingChannel.Receive<NextFileRequestMessage>();
+                eventArgs.SendingChannel.Send(new FilesEndMessage());
+                eventArgs.ReceivingChannel.Receive<PackagingSuiteOkMessage>();
+            };
+
             lorraVoServer.OnResultReceived += resultHandler;
             lorraVoServer.OnChecklistRequestReceived += checklistHandler;
+            lorraVoServer.OnFilesRequestReceived += filesHandler;
 
             if (job != null)
             {
@@ -132,6 +142,7 @@ namespace LorraVo.Services
                 lorraVoServer.OnResultReceived -= resultHandler;
                 lorraVoServer.OnProgressReceived -= progressHandler;
                 lorraVoServer.OnChecklistRequestReceived -= checklistHandler;
+                lorraVoServer.OnFilesRequestReceived -= filesHandler;
             }
 
             if (result == null)
@@ -370,13 +381,18 @@ namespace LorraVo.Services
                     }
                 };
 
+                // After its files the guest asks for a checklist: an empty one, so it only deploys.
+                LorraVoServer.ChecklistRequestEventHandler emptyChecklistHandler = (sender, e) => Stream.Null;
+
                 ((LorraVoServer)Server).OnFilesRequestReceived += handler2;
+                ((LorraVoServer)Server).OnChecklistRequestReceived += emptyChecklistHandler;
 
                 string destination2 = Path.Combine(guestDir, "LorraVo.exe");
 
                 vm.RunProgramInGuest(destination2, arguments2, true);
 
                 ((LorraVoServer)Server).OnFilesRequestReceived -= handler2;
+                ((LorraVoServer)Server).OnChecklistRequestReceived -= emptyChecklistHandler;
 
                 // Also throws when the client never raised a files request, since resultOk is set
                 // only inside the handler.

@@ -21,7 +21,8 @@ namespace LorraVo.Report
                 .Append("table { border-collapse: collapse; width: 100%; } td, th { border: 1px solid #999; padding: 2px 4px; text-align: left; vertical-align: top; } .page { page-break-after: always; }</style>\n</head>\n<body>\n");
             if (content.LogoPath != null)
             {
-                html.Append("<img style=\"float: right\" src=\"data:image/").Append(Path.GetExtension(content.LogoPath).TrimStart('.').ToLowerInvariant())
+                var type = Path.GetExtension(content.LogoPath).TrimStart('.').ToLowerInvariant();
+                html.Append("<img style=\"float: right\" src=\"data:image/").Append(type == "jpg" ? "jpeg" : type)
                     .Append(";base64,").Append(Convert.ToBase64String(File.ReadAllBytes(content.LogoPath))).Append("\">\n");
             }
             if (content.HasSummary)

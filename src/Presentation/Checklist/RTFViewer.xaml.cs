@@ -1,4 +1,3 @@
-using System.Net.Configuration;
 using log4net;
 using Calsafen.RaySuite.Common.Controls.Shell;
 using Calsafen.RaySuite.Common.Localization;

@@ -23,5 +23,13 @@ namespace LorraVo.Presentation.Screen
         /// </summary>
         private static readonly string ChmHelpFile = 
             ZlpPathHelper.Combine(AppDomain.CurrentDomain.BaseDirectory, "help", "Plugin.chm");
+
+        /// <summary>
+        /// Opens <see cref="ChmHelpFile"/>.
+        /// </summary>
+        public HelpProvider()
+            : base(ChmHelpFile)
+        {
+        }
     }
 }

@@ -142,9 +142,9 @@ namespace LorraVo.Services.Dialogs
         /// </summary>
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="exception">The exception to show</param>
-        /// <param name="forceDetails">Force full exception string if no details available</param>
+        /// <param name="displayCheckForUpdates">Force full exception string if no details available</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ShowError(IMessageBoxService messageBoxService, Exception exception, bool forceDetails = false)
+        public static void ShowError(IMessageBoxService messageBoxService, Exception exception, bool displayCheckForUpdates = false)
         {
             // This is the default title, kept when the exception is none of the specific types
             // below.
@@ -179,7 +179,7 @@ namespace LorraVo.Services.Dialogs
             if (exceptionWithDetails != null)
             {
                 // An ExceptionWithDetails never gets the forced detail string, even when
-                // forceDetails is true. If its Details are null or empty, the box shows no details
+                // displayCheckForUpdates is true. If its Details are null or empty, the box shows no details
                 // at all.
                 details = !exceptionWithDetails.Details.IsNullOrEmpty()
                     ? exceptionWithDetails.Details
@@ -187,7 +187,7 @@ namespace LorraVo.Services.Dialogs
             }
             else
             {
-                if (forceDetails)
+                if (displayCheckForUpdates)
                 {
                     // The full string is built only for exceptions without their own Details and
                     // only when the caller asks for it.

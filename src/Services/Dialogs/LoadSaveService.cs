@@ -109,7 +109,7 @@ namespace LorraVo.Services.Dialogs
             // Show selection dialog
             OpenFileDialog openFileDialog = new OpenFileDialog
                 {
-                    Filter = filter ?? "(*.lorravo)|*.lorravo",
+                    Filter = filter ?? Constants.DefaultLoadFilter,
                     FilterIndex = 1,
                     Multiselect = false,
                     Title = title,
@@ -362,7 +362,7 @@ namespace LorraVo.Services.Dialogs
 
             SaveFileDialog saveFileDialog = new SaveFileDialog
             {
-                Filter = "(*.lorravo)|*.lorravo",
+                Filter = Constants.DefaultCreateFilter,
                 FilterIndex = 1,
                 Title = LocalizationHelper.GetLocalizedString(LocalizationConstants.Keys.LorraVo, "LoadSaveService.CreateChecklistDialog.Title"),
                 InitialDirectory = GetWorkingLoadSaveDirectory()

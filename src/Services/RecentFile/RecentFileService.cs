@@ -229,7 +229,7 @@ namespace LorraVo.Services.RecentFile
                 LorraVoApplication.Instance.BackStageControl.Close();
 
             LoadSaveService.Instance.Load(LorraVoApplication.Instance.MessageBoxService, LorraVoApplication.Instance.BackgroundWorkService, item.File);
-            LorraVoApplication.Instance.GoTo("StartPage", true);
+            LorraVoApplication.Instance.GoTo(Constants.Ids.Screen.View, true);
         }
 
         public void Explorer(IRecentItem item)

@@ -34,6 +34,17 @@ namespace Calsafen.RaySuite.Common.RayFlow
         {
             File.Copy(file, Path.Combine(depot == null ? this.folder : depot.Folder, Path.GetFileName(file)), true);
         }
+
+        /// <summary>
+        /// Sets a data field of the package; the fields are kept as name=value lines in the package's DataFields.txt.
+        /// </summary>
+        public void SetDataField(string name, string value)
+        {
+            var path = Path.Combine(this.folder, "DataFields.txt");
+            var lines = File.Exists(path) ? File.ReadAllLines(path).Where(l => !l.StartsWith(name + "=")).ToList() : new List<string>();
+            lines.Add(name + "=" + value);
+            File.WriteAllLines(path, lines);
+        }
     }
 
     /// <summary>

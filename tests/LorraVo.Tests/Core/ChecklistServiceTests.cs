@@ -124,7 +124,7 @@ namespace LorraVo.Tests.Core
             this.service.Load(this.NewChecklistFile());
             var current = this.service.CurrentChecklist;
             var broken = Path.Combine(this.folder, "broken.rqct");
-            File.WriteAllText(broken, "<Checklist/>");
+            File.WriteAllText(broken, "<Checklist>");
 
             var exception = Assert.Throws<ChecklistLoadException>(() => this.service.Load(broken));
             Assert.False(string.IsNullOrEmpty(exception.Details));

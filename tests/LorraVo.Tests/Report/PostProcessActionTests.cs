@@ -80,6 +80,26 @@ namespace LorraVo.Tests.Report
             Assert.Equal(1, finished);
         }
 
+        [Fact]
+        public void DatafieldUpdatesSendTheNamedDataFieldsAnswerOrTheText()
+        {
+            var package = Directory.CreateDirectory(Path.Combine(this.dir, "server", "prj", "pkg")).FullName;
+            this.connector.Info = new RayFlowInfo(Path.Combine(this.dir, "server"));
+            this.connector.Info.Login("user", "secret");
+            this.connector.PreferredProject = this.connector.Info.GetProject("prj");
+            this.service.Configuration.RayFlowPackageId = "pkg";
+            this.Open(null);
+            var field = (DataFieldElement)this.checklists.CreateElementInCurrentChecklist(this.checklists.CurrentChecklist.Groups[0], ElementType.DataField);
+            field.SetElementId("serial");
+            field.Data = "SN-1";
+            (this.service.Configuration.RayFlowFields[0].Key, this.service.Configuration.RayFlowFields[0].Value) = ("Camera Serial", "serial");
+            (this.service.Configuration.RayFlowFields[1].Key, this.service.Configuration.RayFlowFields[1].Value) = ("Sample Field1", "fixed");
+
+            this.service.ExecuteDatafieldUpdates();
+
+            Assert.Equal(new[] { "Camera Serial=SN-1", "Sample Field1=fixed" }, File.ReadAllLines(Path.Combine(package, "DataFields.txt")));
+        }
+
         public void Dispose()
         {
             this.checklists.DiscardCurrentChecklist();

@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Calsafen.RaySuite.Common.Localization.Localization;
-using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.Xml;
 using LorraVo.Data.Definition;
 
@@ -41,15 +39,7 @@ namespace LorraVo.Core.Services.ChecklistManagement
 
         public void CreateNewChecklist(string path)
         {
-            var directory = Path.Combine(DirectoryHelper.TempDirectory, Guid.NewGuid().ToString("N"));
-            try
-            {
-                ChecklistService.WritePackage(NewChecklist(path), directory, path, false, false, null);
-            }
-            finally
-            {
-                Directory.Delete(directory, true);
-            }
+            ChecklistService.WriteFile(NewChecklist(path), null, path, false, false, null);
         }
 
         public BaseElement CopyChecklistElement(string elementId, BaseElement parent, int index)

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Security;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using System.Xml.Linq;
 using Calsafen.RaySuite.Common.Localization.Localization;
 using LorraVo.Core.Helpers;
+using LorraVo.Core.Services.Security;
 using LorraVo.Core.Services.Xml;
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Condition;
@@ -17,13 +19,15 @@ using ListOperation = LorraVo.Core.Services.ChecklistManagement.ChecklistChanged
 namespace LorraVo.Core.Services.ChecklistManagement
 {
     /// <summary>
-    /// The current checklist. A checklist file is a zip package of the checklist XML with its help, image and
-    /// resource files (and certificate); while open it is unpacked in <see cref="DirectoryHelper.WorkingDirectory"/>.
+    /// The current checklist. A checklist file is the checklist XML with its help, image and resource files embedded
+    /// (<c>File</c> elements), a <c>ReadOnly</c> attribute and, when signed, an enveloped XML signature; while open, the
+    /// files are in <see cref="DirectoryHelper.WorkingDirectory"/> and the signer's certificate in
+    /// <see cref="DirectoryHelper.CertificateFile"/>.
     /// </summary>
     public class ChecklistService : IChecklistService
     {
-        internal const string ChecklistEntry = "Checklist.xml";
-        private const string ReadOnlyEntry = "ReadOnly";
+        private const string FileElement = "File";
+        private const string ReadOnlyAttribute = "ReadOnly";
         private static readonly ILog Log = LogManager.GetLogger(typeof(ChecklistService));
 
         private Checklist current;
@@ -38,11 +42,6 @@ namespace LorraVo.Core.Services.ChecklistManagement
         }
 
         public static IChecklistService Instance { get; } = new ChecklistService();
-
-        /// <summary>
-        /// Hook for the security part: signs the unpacked checklist folder with the private key the password opens.
-        /// </summary>
-        public static Action<string, SecureString> Signer { get; set; }
 
         #endregion
 
@@ -74,13 +73,29 @@ namespace LorraVo.Core.Services.ChecklistManagement
         {
             var directory = NewWorkingDirectory();
             Checklist checklist;
-            bool withState;
+            XmlElement root;
             try
             {
-                ZipFile.ExtractToDirectory(path, directory);
-                var xml = Path.Combine(directory, ChecklistEntry);
-                checklist = XmlChecklistDeserializer.Load(xml);
-                withState = XElement.Load(xml).Element("Answer") != null;
+                var document = new XmlDocument { PreserveWhitespace = true };
+                document.Load(path);
+                var certificate = CryptoService.Instance.CheckChecklistSignature(document);
+                checklist = XmlChecklistDeserializer.Load(path);
+                root = document.DocumentElement;
+                Directory.CreateDirectory(directory);
+                foreach (XmlElement file in root.SelectNodes(FileElement))
+                {
+                    var target = Path.GetFullPath(Path.Combine(directory, file.GetAttribute("Folder"), Path.GetFileName(file.GetAttribute("Name"))));
+                    if (!target.StartsWith(Path.GetFullPath(directory) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    {
+                        throw new InvalidDataException(file.GetAttribute("Folder"));
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.WriteAllBytes(target, Convert.FromBase64String(file.InnerText));
+                }
+                if (certificate != null)
+                {
+                    File.WriteAllBytes(Path.Combine(directory, Path.GetFileName(DirectoryHelper.CertificateFile)), certificate.RawData);
+                }
             }
             catch (Exception ex)
             {
@@ -90,22 +105,23 @@ namespace LorraVo.Core.Services.ChecklistManagement
                 exception.SetDetails(new List<string> { ex.Message });
                 throw exception;
             }
-            this.SetCurrent(checklist, directory, path, withState, File.Exists(Path.Combine(directory, ReadOnlyEntry)));
+            this.SetCurrent(checklist, directory, path, root["Answer"] != null, root.GetAttribute(ReadOnlyAttribute) == "true");
         }
 
         public void CreateNew(string path)
         {
             var checklist = ChecklistFactory.NewChecklist(path);
             var directory = NewWorkingDirectory();
-            WritePackage(checklist, directory, path, false, false, null);
+            WriteFile(checklist, directory, path, false, false, null);
             this.SetCurrent(checklist, directory, path, false, false);
         }
 
         public void SaveAs(string path, bool includeState, bool asCurrentFile, SecureString signingPassword, bool structureReadOnly = false)
         {
+            XmlDocument document;
             try
             {
-                WritePackage(this.current, DirectoryHelper.WorkingDirectory, path, includeState, structureReadOnly, signingPassword);
+                document = WriteFile(this.current, DirectoryHelper.WorkingDirectory, path, includeState, structureReadOnly, signingPassword);
             }
             catch (Exception ex)
             {
@@ -116,6 +132,7 @@ namespace LorraVo.Core.Services.ChecklistManagement
             }
             if (asCurrentFile)
             {
+                SetCertificate(document);
                 this.current.ChecklistFile = path;
                 this.isProject = includeState;
                 this.structureReadOnly = structureReadOnly;
@@ -132,33 +149,49 @@ namespace LorraVo.Core.Services.ChecklistManagement
         }
 
         /// <summary>
-        /// Writes the checklist into the folder and packs the folder into the file.
+        /// Writes the checklist with the folder's files (not the certificate; a null folder has none) to the file; signs it when a password is given.
         /// </summary>
-        internal static void WritePackage(Checklist checklist, string directory, string path, bool includeState, bool readOnly, SecureString signingPassword)
+        internal static XmlDocument WriteFile(Checklist checklist, string directory, string path, bool includeState, bool readOnly, SecureString signingPassword)
         {
-            Directory.CreateDirectory(directory);
-            XmlChecklistSerializer.Save(checklist, Path.Combine(directory, ChecklistEntry), includeState);
-            var marker = Path.Combine(directory, ReadOnlyEntry);
+            Directory.CreateDirectory(DirectoryHelper.TempDirectory);
+            var temporary = Path.Combine(DirectoryHelper.TempDirectory, Guid.NewGuid().ToString("N") + ".xml");
+            XmlChecklistSerializer.Save(checklist, temporary, includeState);
+            var document = new XmlDocument { PreserveWhitespace = true };
+            document.Load(temporary);
+            var root = document.DocumentElement;
             if (readOnly)
             {
-                File.WriteAllText(marker, string.Empty);
+                root.SetAttribute(ReadOnlyAttribute, "true");
             }
-            else
+            var files = Directory.Exists(directory) ? Directory.GetFiles(directory, "*", SearchOption.AllDirectories) : Array.Empty<string>();
+            foreach (var file in files.Where(f => f != Path.Combine(directory, Path.GetFileName(DirectoryHelper.CertificateFile))))
             {
-                File.Delete(marker);
+                var element = document.CreateElement(FileElement);
+                element.SetAttribute("Folder", Path.GetRelativePath(directory, Path.GetDirectoryName(file)));
+                element.SetAttribute("Name", Path.GetFileName(file));
+                element.InnerText = Convert.ToBase64String(File.ReadAllBytes(file));
+                root.AppendChild(element);
             }
             if (signingPassword != null)
             {
-                if (Signer == null)
-                {
-                    throw new NotSupportedException(LocalizationHelper.GetLocalizedString("LorraVo", "SigningNotAvailable"));
-                }
-                Signer(directory, signingPassword);
+                CryptoService.Instance.SignChecklist(document, signingPassword);
             }
-            var package = Path.Combine(DirectoryHelper.TempDirectory, Guid.NewGuid().ToString("N") + ".zip");
-            Directory.CreateDirectory(DirectoryHelper.TempDirectory);
-            ZipFile.CreateFromDirectory(directory, package);
-            File.Move(package, path, true);
+            document.Save(temporary);
+            File.Move(temporary, path, true);
+            return document;
+        }
+
+        /// <summary>
+        /// Puts the certificate of the saved file's signature in the working directory (removes it when unsigned).
+        /// </summary>
+        private static void SetCertificate(XmlDocument document)
+        {
+            DirectoryHelper.RemoveFile(DirectoryHelper.CertificateFile);
+            var certificate = document.DocumentElement.GetElementsByTagName("X509Certificate", SignedXml.XmlDsigNamespaceUrl);
+            if (certificate.Count > 0)
+            {
+                File.WriteAllBytes(DirectoryHelper.CertificateFile, Convert.FromBase64String(certificate[0].InnerText));
+            }
         }
 
         private static string NewWorkingDirectory()
@@ -218,7 +251,6 @@ namespace LorraVo.Core.Services.ChecklistManagement
                 checklist.Groups.Select(g => XElement.Parse(XmlChecklistSerializer.GetXmlStringFromGroup(g))),
                 Directory.Exists(directory)
                     ? Directory.GetFiles(directory, "*", SearchOption.AllDirectories).Select(f => new FileInfo(f))
-                        .Where(f => f.Name != ChecklistEntry && f.Name != ReadOnlyEntry)
                         .Select(f => new XElement("File", Path.GetRelativePath(directory, f.FullName), f.Length, f.LastWriteTimeUtc.Ticks))
                     : null);
             var answered = new HashSet<string>(checklist.AllElements.Where(e => !e.IsDefaultState).Select(e => e.ElementId ?? string.Empty));

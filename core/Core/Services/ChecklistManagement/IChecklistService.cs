@@ -44,7 +44,7 @@ namespace LorraVo.Core.Services.ChecklistManagement
         /// <summary>
         /// Writes the checklist to the file, with its answers when <paramref name="includeState"/>. With
         /// <paramref name="asCurrentFile"/> the file becomes the checklist's file (else a copy is written, e.g. for a
-        /// remote run). A <paramref name="signingPassword"/> signs the file through <see cref="ChecklistService.Signer"/>.
+        /// remote run). A <paramref name="signingPassword"/> signs the file with the current signing profile.
         /// </summary>
         void SaveAs(string path, bool includeState, bool asCurrentFile, SecureString signingPassword, bool structureReadOnly = false);
 

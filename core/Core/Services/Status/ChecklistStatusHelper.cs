@@ -47,8 +47,8 @@ namespace LorraVo.Core.Services.Status
         /// <summary>
         /// Counts the open entries of the visible elements (checkpoints marked "don't evaluate" and data fields
         /// without restraint are never open). The status is Failed when an evaluated checkpoint failed (not as an
-        /// exception), else Undefined while entries are open (Void while nothing is answered yet), else Passed when
-        /// a checkpoint was evaluated, else Unknown.
+        /// exception), else Undefined while entries are open (Void while nothing is answered yet) unless the checklist
+        /// is bypassed, else Passed when a checkpoint was evaluated, else Unknown.
         /// </summary>
         public static ChecklistSummary GetChecklistSummary(Checklist checklist)
         {
@@ -80,7 +80,7 @@ namespace LorraVo.Core.Services.Status
 
             var open = summary.VoidCheckpoints + summary.VoidDatafields + summary.VoidMultiOptions + summary.MissingFailureComments + summary.MissingExceptReasons;
             summary.ChecklistStatus = failed.Any() ? ChecklistStatus.Failed
-                : open > 0 ? (visible.All(e => e.IsDefaultState) ? ChecklistStatus.Void : ChecklistStatus.Undefined)
+                : open > 0 && !checklist.Bypassed ? (visible.All(e => e.IsDefaultState) ? ChecklistStatus.Void : ChecklistStatus.Undefined)
                 : checkpoints.Any() ? ChecklistStatus.Passed : ChecklistStatus.Unknown;
 
             var lines = new List<string> { Text("ChecklistStatus_" + summary.ChecklistStatus) };

@@ -154,6 +154,12 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             m_ChecklistService.CurrentChecklistChangedEvent += OnCurrentChecklistChanged;
 
             viewerViewModel.RayScreen.RayApplication.EventAggregator.GetEvent<UpdateSupportingFileEvent>().Subscribe(OnUpdateSupportingFileSubscribe);
+
+            // A checklist opened before the viewer was first shown is mirrored now.
+            if (m_ChecklistService.HasActiveChecklist)
+            {
+                OnCurrentChecklistChanged(m_ChecklistService, new ChecklistChangedEventArgs(ChecklistChangedEventArgs.ListOperation.New));
+            }
         }
 
        
@@ -658,7 +664,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         {
             // Adds and removes group view models to match the model's group list.
             StructureHelper.SynchronizeViewModelToModel( GroupViewModels, m_Model.Groups,
-                                                         group => new GroupViewModel( group, null, true ) );
+                                                         group => new GroupViewModel( group, m_ViewerViewModel, true ) );
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -694,12 +700,13 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                     case ChecklistChangedEventArgs.ListOperation.ElementChanged:
                         break;
                     case ChecklistChangedEventArgs.ListOperation.ValueChanged:
-                        // A value change forces every element view model through
-                        // ElementReset(true); the status is then recomputed once for all of them.
+                        // The values changed in the model: every element view model re-reads them,
+                        // then visibility and the status are recomputed once for all of them.
                         foreach( BaseElementViewModel baseElementViewModel in GroupViewModels.SelectMany( x => x.Items ) )
                         {
-                            baseElementViewModel.ElementReset( true );
+                            baseElementViewModel.RaiseAllPropertiesChanged();
                         }
+                        UpdateVisbility( null );
                         UpdateStatus();
 
                         Log.Debug( LocalizationHelper.GetLocalizedString( "QualityChecklist", "viewer_log_forced_reset" ) );
@@ -1094,6 +1101,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             {
                 // The setter requires a loaded checklist.
                 m_Model.Bypassed = value;
+                RaisePropertyChanged( "Bypassed" );
                 RaisePropertyChanged( "ExecuteOnSuccess" );
                 RaisePropertyChanged( "ExecuteOnUnfinished" );
             }
@@ -1115,6 +1123,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             set
             {
                 m_Model.BypassReason = value;
+                RaisePropertyChanged( "BypassReason" );
                 RaisePropertyChanged( "ExecuteOnSuccess" );
                 RaisePropertyChanged( "ExecuteOnUnfinished" );
             }
@@ -1204,6 +1213,14 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         [MethodImpl( MethodImplOptions.NoInlining)]
         public void UpdateStatus()
         {
+            // Plug-in runs report from worker threads; the commands' CanExecuteChanged must reach
+            // the UI thread.
+            if( !Application.Current.Dispatcher.CheckAccess() )
+            {
+                Application.Current.Dispatcher.Invoke( UpdateStatus );
+                return;
+            }
+
             // Without an active checklist nothing is recomputed, and the previous counts and
             // targets stay as they are.
             if( m_ChecklistService.HasActiveChecklist )
@@ -1676,9 +1693,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandExportChecklist( object parameter )
         {
-            // Whether export is possible is decided by the post-process service from the current
-            // status.
-            return m_PostProcessActionService.CanExecute( Status );
+            // Whether export is possible is decided by the licence and by the post-process
+            // service from the current status.
+            return RayFlowLicensed && m_PostProcessActionService.CanExecute( Status );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining)]
@@ -1965,9 +1982,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 return;
             }
 
-            // This checks only the configuration's Enabled flag, not ExecuteEnabled, so the
-            // licence is not consulted at this point.
-            if (m_PostProcessActionService.Configuration.Enabled)
+            // ExecuteEnabled needs the configuration's Enabled flag and the RayFlow licence.
+            if (ExecuteEnabled)
             {
                 CommandExportChecklist(null);
             }

@@ -47,7 +47,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
 		public void RaiseDisplayNameChanged()
 		{
-			base.RaisePropertyChanged(StringTable.GetString(36002));
+			base.RaisePropertyChanged(StringTable.Nx1nXtn1ZX(36002));
 		}
 
 		/// <summary>

@@ -144,12 +144,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 {
                     _isExpanded = value;
                     RaisePropertyChanged("IsExpanded");
-                    // The viewer's TotalAmount depends on which groups are expanded, so it is
-                    // refreshed on every change.
-                    if (_viewerViewModel != null)
-                    {
-                        _viewerViewModel.RaisePropertyChanged("TotalAmount");
-                    }
                 }
             }
         }
@@ -171,7 +165,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// </summary>
         public void RaisePropertyChangesFromModel()
         {
-            RaisePropertyChanged("HasPlugin");
             RaisePropertyChanged("IsVisible");
             RaisePropertyChanged("IsExpanderAvailable");
             RaisePropertyChanged("HasCondition");
@@ -431,16 +424,12 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                        (_resetGroupCommand = new RelayCommand(
                            delegate
                            {
-                               // Only items whose own reset command can execute are reset. The
-                               // checklist counters are refreshed afterwards, even if nothing was
-                               // reset.
+                               // Only items whose own reset command can execute are reset; each
+                               // reset recomputes the checklist status.
                                foreach (var item in from item in Items where item.ResetElementCommand.CanExecute(null) select item)
                                {
                                    item.ResetElementCommand.Execute(null);
                                }
-
-                               _viewerViewModel.ChecklistViewModel.RaisePropertyChanged("ItemCounter");
-                               _viewerViewModel.ChecklistViewModel.RaisePropertyChanged("RemainingItemCounter");
                            },
                            o => Items.Any(item => !item.BaseElement.IsDefaultState)));
             }
@@ -460,9 +449,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                                {
                                    SelectedBaseElement.ResetElementCommand.Execute(null);
                                }
-
-                               _viewerViewModel.ChecklistViewModel.RaisePropertyChanged("ItemCounter");
-                               _viewerViewModel.ChecklistViewModel.RaisePropertyChanged("RemainingItemCounter");
                            },
                            o => SelectedBaseElement != null && !SelectedBaseElement.BaseElement.IsDefaultState));
             }
@@ -519,6 +505,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                         }
                         element.RaiseAllPropertiesChanged();
                     }
+
+                    ChecklistViewModel.UpdateStatus();
+                    ChecklistViewModel.UpdateVisbility(null);
                 }
                 catch (Exception ex)
                 {
@@ -565,6 +554,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                                    // interactive plug-ins. Yes runs everything.
                                    if (PlugInExecutionHelper.RunNeedsTrailingInteraction(list))
                                    {
+                                       // The shared message lists this group's interactive plug-ins.
+                                       ChecklistViewModel.trailingInteractionData.More = string.Join(Environment.NewLine,
+                                           list.Where(PlugInExecutionHelper.NeedsUserInterAction).Select(x => x.Key.DisplayName + ": " + x.Key.InternalText));
                                        MessageBoxResult result = messageBoxService.Show(ChecklistViewModel.trailingInteractionData);
                                        mayRun = (result != MessageBoxResult.Cancel);
                                        skipInteractive = (result == MessageBoxResult.No);
@@ -587,7 +579,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                                                error = RunAllFunction(token);
                                                token.Progress = 100;
-                                           }).Start();
+                                           }).Start(JobOptions.WaitForCompletion);
                                        }
                                        else
                                        {
@@ -603,18 +595,17 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                                                    token.Message = LocalizationHelper.GetLocalizedString("Plugins.Method", "Headline.FunctionRuns");
                                                    token.Progress = 0;
                                                    error = PlugInExecutionHelper.RunList(list, skipInteractive, token);
-                                               }).Start();
+                                               }).Start(JobOptions.WaitForCompletion);
                                            }
                                            else
                                            {
-                                               error = PlugInExecutionHelper.RunList(list, skipInteractive);
+                                               error = PlugInExecutionHelper.RunList(list, skipInteractive, null);
                                            }
                                        }
 
-                                       // When a background job was started above, this check runs
-                                       // as soon as the job is started. A non-empty error is
-                                       // appended directly after the localized prefix, with no
-                                       // separator.
+                                       // The jobs above are waited for, so their error is known
+                                       // here. A non-empty error is appended directly after the
+                                       // localized prefix, with no separator.
                                        if (!error.IsNullOrEmpty())
                                        {
                                            DialogHelper.ShowWarning(messageBoxService,

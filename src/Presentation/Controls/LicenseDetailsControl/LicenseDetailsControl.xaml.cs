@@ -1,6 +1,4 @@
 using LorraVo.License.Types;
-using LorraVo.Plugins.Common.LicenseTypes;
-using LorraVo.Presentation.ViewModels;
 using Calsafen.RaySuite.Common.License;
 using Calsafen.RaySuite.Common.License.Controls;
 using System;

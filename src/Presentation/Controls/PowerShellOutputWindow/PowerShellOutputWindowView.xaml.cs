@@ -1,15 +1,11 @@
 using System.Collections.Generic;
-using LorraVo.Plugins.Common.Interfaces;
 using LorraVo.Presentation.Controls.LicenseDetailsControl;
-using LorraVo.Presentation.UserControls;
-using LorraVo.Presentation.UserControls.ConsoleControl;
 using Calsafen.RaySuite.Common.Controls.Shell;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Calsafen.RaySuite.Common.Localization;
 using System.Management.Automation;
-using System.Net.Configuration;
 
 namespace LorraVo.Presentation.Controls.PowerShellOutputWindow
 {

@@ -13,7 +13,15 @@ namespace LorraVo.Presentation.Screen.Home
         /// <summary>
         /// The checklist service instance.
         /// </summary>
-        private readonly IChecklistService checklistService;
+        private readonly IChecklistService checklistService = ChecklistService.Instance;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="HomeScreen"/> class.
+        /// </summary>
+        public HomeScreen()
+        {
+            this.ScreenOpened += this.HomeScreen_ScreenOpened;
+        }
 
         #region Override methods
 

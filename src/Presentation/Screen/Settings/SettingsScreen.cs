@@ -11,6 +11,14 @@ namespace LorraVo.Presentation.Screen.Settings
     public class SettingsScreen : RayScreen<SettingsControl, SettingsViewModel>
     {
         /// <summary>
+        /// Initializes a new instance of the <see cref="SettingsScreen"/> class.
+        /// </summary>
+        public SettingsScreen()
+        {
+            this.ScreenClosing += this.SettingsScreenScreenClosing;
+        }
+
+        /// <summary>
         /// Gets a value indicating whether this instance can open help.
         /// </summary>
         protected override bool CanOpenHelp()

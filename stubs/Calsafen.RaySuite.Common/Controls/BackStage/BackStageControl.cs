@@ -59,6 +59,14 @@ namespace Calsafen.RaySuite.Common.Controls.BackStage
         }
 
         /// <summary>
+        /// True while the backstage is shown.
+        /// </summary>
+        public bool IsOpened
+        {
+            get { return this.owner != null; }
+        }
+
+        /// <summary>
         /// Shows the backstage in place of the window's content, at its checked page.
         /// </summary>
         public void Show(Window window)

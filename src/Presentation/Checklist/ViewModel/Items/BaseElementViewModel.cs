@@ -794,12 +794,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
 
         private void ExecuteResetElement(object parameter)
         {
-            // The model is reset before the view model state. The checklist's Errors and Checks
-            // counters are then re-announced because they depend on this element.
+            // The model is reset before the view model state, which recomputes the status.
             BaseElement.Reset();
             ElementReset();
-            ViewerViewModel.ChecklistViewModel.RaisePropertyChanged("Errors");
-            ViewerViewModel.ChecklistViewModel.RaisePropertyChanged("Checks");
         }
 
         /// <summary>
@@ -854,7 +851,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                             token.Message = LocalizationHelper.GetResource("ElementBusy");
                             token.Progress = 0;
                             message = ExecuteFunction(false, parameterValue);
-                        }).Start(JobOptions.StatusBarExclusive | JobOptions.DialogExclusive);
+                        }).Start(JobOptions.StatusBarExclusive | JobOptions.DialogExclusive | JobOptions.WaitForCompletion);
                     }
                     else if (BaseElement.Function.ExpectedRuntime == ExpectedRuntime.RemoteBlockingAll)
                     {

@@ -17,23 +17,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             _checkpointElement = (CheckpointElement)baseElement;
         }
 
-        public string ElementID
-        {
-            get
-            {
-                return _checkpointElement.ElementId;
-            }
-            set
-            {
-                if (_checkpointElement.ElementId == value)
-                    return;
-
-                _checkpointElement.SetElementId(value);
-                RaisePropertyChanged(() => ElementID);
-            }
-        }
-
-
         /// <summary>
         /// Read-only and not raised on its own. It is refreshed only when Selection, SwitchValue or
         /// a reset re-raise it.

@@ -17,6 +17,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void ElementReset(bool updateStatus = true) {
       this.RaisePropertyChanged("Data");
+      if (updateStatus) {
+        this.ViewerViewModel.ChecklistViewModel.UpdateStatus();
+      }
     }
 
     public string DefaultValue {
@@ -35,23 +38,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
       }
     }
 
-    public string ElementID {
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      get {
-        return this.baseElement.ElementId;
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      set {
-        if (this.baseElement.ElementId == value) {
-          return;
-        }
-
-        this.baseElement.SetElementId(value);
-        this.RaisePropertyChanged("ElementId");
-      }
-    }
-
     public bool NoRestraint {
       [MethodImpl(MethodImplOptions.NoInlining)]
       get {
@@ -63,7 +49,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
         this.baseElement.NoRestraint = value;
         // The checklist status is recomputed on every change of this flag.
         this.ViewerViewModel.ChecklistViewModel.UpdateStatus();
-        this.RaisePropertyChanged("IgnoreCheckFinal");
+        this.RaisePropertyChanged("NoRestraint");
       }
     }
 

@@ -23,19 +23,5 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
         public override void ElementReset(bool updateStatus = true)
         {
         }
-        public string ElementID
-        {
-            get { return _informationElement.ElementId; }
-            set
-            {
-                // Skips unchanged IDs so no change notification is raised.
-                if (_informationElement.ElementId == value)
-                    return;
-
-                _informationElement.SetElementId(value);
-                RaisePropertyChanged(() => ElementID);
-            }
-        }
-
     }
 }

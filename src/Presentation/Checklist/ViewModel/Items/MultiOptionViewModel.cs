@@ -44,24 +44,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
 
 
 
-        public string ElementID
-        {
-            get
-            {
-                return _multiOptionElement.ElementId;
-            }
-            set
-            {
-                if (_multiOptionElement.ElementId == value)
-                    return;
-
-                _multiOptionElement.SetElementId(value);
-                RaisePropertyChanged(() => ElementID);
-            }
-        }
-
-
-
         public override void ElementReset(bool updateStatus = true)
         {
             _multiOptionElement.Reset();
@@ -93,6 +75,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             {
                 Options.Add(new OptionLabel(this, opti));
             }
+            // A list showing the labels selects the selected one again.
+            RaisePropertyChanged(() => SelectedOptionLabel);
         }
 
         public ICommand AddOptionCommand
@@ -161,6 +145,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             get { return Options.FirstOrDefault(c=>c.DisplayName == SelectedOption); }
             set
             {
+                // While BuildLabels refills the labels, a list showing them reports its lost
+                // selection as null; that changes no answer.
+                if (value == null && Options.Count == 0)
+                    return;
                 // A null label clears the selection.
                 SelectedOption = (value != null) ? value.DisplayName : null;
                 RaisePropertyChanged(()=>SelectedOptionLabel);
@@ -200,6 +188,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             {
                 var option = (OptionLabel) c;
                 _multiOptionElement.Options.Remove(option.DisplayName);
+                // A removed selection is cleared (this also recomputes the status).
+                if (SelectedOption == option.DisplayName)
+                    SelectedOption = null;
                 // Clears the default when the removed option was the default, or when the default
                 // was already absent.
                 if (!_multiOptionElement.Options.Contains(_multiOptionElement.DefaultValue))

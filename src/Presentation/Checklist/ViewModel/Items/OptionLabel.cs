@@ -43,7 +43,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       set {
-        if (this.label == value) {
+        // A name another option already has is refused.
+        if (this.label == value || !this.IsValid(value)) {
           return;
         }
 
@@ -55,6 +56,11 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
         }
 
         this.multiOption.BuildLabels();
+
+        // A selected option stays selected under its new name.
+        if (this.multiOption.SelectedOption == this.label) {
+          this.multiOption.SelectedOption = value;
+        }
 
         // UpdateReferences
         List<ConditionTerm> allConditions = this.baseElement.Checklist.AllElements

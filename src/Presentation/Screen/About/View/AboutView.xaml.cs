@@ -69,7 +69,7 @@ namespace LorraVo.Presentation.Screen.About.View
 
                 // A negative licence state shows as "0" instead of its number.
                 if ((int) licState >= 0)
-                    return licState.ToString("0");
+                    return licState.ToString("D");
                 
                 return "0";
             }

@@ -11,9 +11,7 @@ using Calsafen.RaySuite.Common.License.Controls;
 using Calsafen.RaySuite.Common.License.Enums;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 using Calsafen.RaySuite.Common.PresentationFramework;
-using LorraVo.Models;
 using LorraVo.Core.Helpers;
-using LorraVo.Core.RayScript;
 using LorraVo.Core.Services.Licensing;
 using LorraVo.License;
 using LorraVo.Presentation.Screen.Home.ViewModel;
@@ -83,7 +81,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
             RaisePropertyChanged("TroubleshootingInfo");
         }
 
-        private static readonly Lazy<ICommand> _visitWebsiteCommand = new Lazy<ICommand>(() => new RelayCommand((param) => Process.Start("http://www.calsafen.de")));
+        private static readonly Lazy<ICommand> _visitWebsiteCommand = new Lazy<ICommand>(() => new RelayCommand((param) => Process.Start(new ProcessStartInfo("http://www.calsafen.de") { UseShellExecute = true })));
 
         private static ICommand _openFolder = null;
         /// <summary>
@@ -101,7 +99,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
                             {
                                 var path = p as string;
                                 if (!string.IsNullOrEmpty(path))
-                                    Process.Start(path);
+                                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                             }));
             }
         }
@@ -133,7 +131,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
         {
             get { return _support ??
                          (_support =
-                          new RelayCommand((param) => Process.Start("http://support.selnevan.de/redmine/projects/rwh-suite/wiki"))); }
+                          new RelayCommand((param) => Process.Start(new ProcessStartInfo("http://support.selnevan.de/redmine/projects/rwh-suite/wiki") { UseShellExecute = true }))); }
         }
 
         private ICommand _calsafen = null;
@@ -141,7 +139,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
         {
             get { return _calsafen ??
                          (_calsafen =
-                          new RelayCommand((param) => Process.Start("http://www.calsafen.de"))); }
+                          new RelayCommand((param) => Process.Start(new ProcessStartInfo("http://www.calsafen.de") { UseShellExecute = true }))); }
         }
 
         private ICommand _sampleRqct = null;
@@ -265,7 +263,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
 
             _loadService.Load(_messageBoxService, _backgroundworkService, _resultItemsExampleFilePath);
             // Navigates only after Load returns, whatever its outcome.
-            RayScreen.GoTo(AppScreens.Checklist, false);
+            RayScreen.GoTo(Constants.Ids.Screen.View, false);
         }
 
         private void LoadResultsWithPropertySample_OnClick(object c)
@@ -275,7 +273,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
 
             _loadService.Load(_messageBoxService, _backgroundworkService, _resultItemsExampleWithPropertyFilePath);
 
-            RayScreen.GoTo(AppScreens.Checklist, false);
+            RayScreen.GoTo(Constants.Ids.Screen.View, false);
         }
 
         #endregion
@@ -315,7 +313,7 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
 
                     var component2 =
                         new LicenseComponentItem(
-                            @"Screens\Settings",
+                            @"Addon",
                             LicenseService.Instance.GetLicenseTerm(@"Addon"), true);
 
                     // The "Addon" component is listed before the "Addon2" one. A new list is built
@@ -395,6 +393,8 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
             {
                 InstallationFolder = LocalizationHelper.GetLocalizedString(Localize.CommonLorraVoStringCategory, Localize.CommonLorraVoNotAvailablePlaceholderKey);
             }
+
+            ProfilesFolder = DirectoryHelper.ConfigDirectory;
         }
 
         #region properties

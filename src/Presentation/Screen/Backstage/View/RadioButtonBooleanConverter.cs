@@ -28,9 +28,9 @@ namespace LorraVo.Presentation.Screen.Backstage.View
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // This returns the button's own parameter and ignores value. A non-boolean parameter
-            // string throws.
-            return bool.Parse((string)parameter);
+            // Only the button being checked writes its parameter back; the one being unchecked
+            // leaves the value. A non-boolean parameter string throws.
+            return (bool)value ? bool.Parse((string)parameter) : Binding.DoNothing;
         }
     }
 }

@@ -3,11 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using Calsafen.RaySuite.Common;
 using Calsafen.RaySuite.Common.Animation;
-using Calsafen.RaySuite.Common.Controls.Commands;
 using Calsafen.RaySuite.Common.PresentationFramework;
 using LorraVo.Data;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
-using Calsafen.RaySuite.Common.Controls.Commands.Ribbon;
 using Calsafen.RaySuite.Common.Controls.Shell;
 namespace LorraVo.Presentation.Screen.Editor.View
 {

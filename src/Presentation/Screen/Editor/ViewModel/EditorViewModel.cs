@@ -28,7 +28,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
     using Presentation.Checklist.ViewModel.Items;
     using Screen.Settings.ViewModel;
     using LorraVo.Plugins.Services;
-    using LorraVo.Plugins.Delegates;
     using LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop;
     using LorraVo.Presentation.Controls.tree;
     using LorraVo.Presentation.Screen.Editor.View;
@@ -36,7 +35,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
     using LorraVo.Presentation.Controls;
     using LorraVo.Messaging;
     using LorraVo.Core;
-    using LorraVo.Plugins.ExtensionMethods;
     using LorraVo.Plugins;
     using LorraVo.Core.Helpers;
     using LorraVo.Plugins.Model;
@@ -856,7 +854,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
         private void OpenViewerHandler(object obj)
         {
-            RayScreen.RayApplication.GoTo(LorraVo.Core.Constants.Screen_Viewer, true);
+            RayScreen.RayApplication.GoTo(LorraVo.Constants.Ids.Screen.View, true);
         }
 
         #endregion NAVIGATION
@@ -944,8 +942,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                     // work on the same object. It is fetched only while unset, which means on the
                     // first opening and again after the checklist was cleared.
                     ChecklistViewModel =
-                        ((ViewerViewModel)((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(Constants.Screen_Viewer)).Presenter).DataContext).ChecklistViewModel;
-                    _viewer = ((ViewerViewModel)((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(Constants.Screen_Viewer)).Presenter).DataContext);
+                        ((ViewerViewModel)((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(LorraVo.Constants.Ids.Screen.View)).Presenter).DataContext).ChecklistViewModel;
+                    _viewer = ((ViewerViewModel)((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(LorraVo.Constants.Ids.Screen.View)).Presenter).DataContext);
                     RaisePropertyChanged(() => ChecklistViewModel);
                     RaisePropertyChanged(() => ItemProperties);
                     RaisePropertyChanged(() => Function);

@@ -10,7 +10,6 @@ using LorraVo.Presentation.Checklist.ViewModel;
 using System.Windows.Input;
 using LorraVo.Data.Definition;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
-using LorraVo.Presentation.Core;
 
 namespace LorraVo.Presentation.Screen.Editor.ViewModel
 {

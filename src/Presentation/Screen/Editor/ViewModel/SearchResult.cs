@@ -1,5 +1,3 @@
-using Calsafen.RaySuite.Common.RayFlow.Element;
-using Calsafen.RaySuite.Common.RayFlow.Settings;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
 using LorraVo.Data.Definition;

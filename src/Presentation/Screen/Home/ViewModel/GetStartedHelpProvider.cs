@@ -27,5 +27,13 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
             ZlpPathHelper.Combine(DirectoryHelper.BaseDirectory, "Help", "LorraVo.chm");
 
         #endregion
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="GetStartedHelpProvider"/> class over the program's help file.
+        /// </summary>
+        public GetStartedHelpProvider()
+            : base(ChmHelpFile)
+        {
+        }
     }
 }

@@ -25,7 +25,6 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
     using LorraVo.Services;
     using LorraVo.Services.Dialogs;
     using LorraVo.Services.RecentFile;
-    using LorraVo.Services.Resources.Localization;
     using LorraVo.Core.Services.ChecklistManagement;
     
     using ZetaLongPaths;
@@ -147,6 +146,9 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
             // Adding or removing recent files must refresh IsRecentVisible, because its value
             // depends on the collection count.
             this.RecentFileManager.RecentFiles.CollectionChanged += this.RecentFileManager_RecentFiles_CollectionChanged;
+
+            // The view was bound before the application and the version were set.
+            this.RaiseAllPropertiesChanged();
         }
 
         #endregion
@@ -362,14 +364,14 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
         }
 
         /// <summary>
-        /// Opens the get started screen.
+        /// Opens the get started help.
         /// </summary>
         /// <param name="parameter">
         /// The parameter.
         /// </param>
         private void StartGetStartedScreen(object parameter = null)
         {
-            this.RayScreen.RayApplication.GoTo("LorraVo.GetStarted", true);
+            new GetStartedHelpProvider().ShowHelp();
         }
 
         /// <summary>
@@ -380,7 +382,7 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
         /// </param>
         private void ConfigurationScreen(object parameter = null)
         {
-            this.RayScreen.GoTo("RayCADCVE.Configuration", false);
+            this.RayScreen.GoTo(Constants.Ids.Screen.Settings, false);
         }
 
         /// <summary>
@@ -404,7 +406,7 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
             if (LorraVoApplication.Instance.BackStageControl != null && LorraVoApplication.Instance.BackStageControl.IsOpened)
                 LorraVoApplication.Instance.BackStageControl.Close();
 
-            this.RayScreen.GoTo("LorraVo.Viewer", false);
+            this.RayScreen.GoTo(Constants.Ids.Screen.View, false);
         }
 
         /// <summary>

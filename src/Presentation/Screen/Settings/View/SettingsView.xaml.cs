@@ -4,7 +4,9 @@ namespace LorraVo.Presentation.Screen.Settings.View
     using Calsafen.RaySuite.Common.PresentationFramework;
     using System.Windows;
     using System.Windows.Controls;
+    using System.Windows.Input;
     using Calsafen.RaySuite.Common.Controls.SwipeBar;
+    using LorraVo.Presentation.Screen.Settings.ViewModel;
 
     /// <summary>
     /// Interaction logic for SettingsView.xaml
@@ -25,6 +27,22 @@ namespace LorraVo.Presentation.Screen.Settings.View
             // Set on Loaded rather than in the constructor. RayScreen must implement
             // IRayScreenMvvm, and its Presenter must be a FrameworkElement.
             this.DataContext = ((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)this.RayScreen).Presenter).DataContext;
+        }
+
+        /// <summary>
+        /// Opens the formatting of the active report profile, edited through this screen's view model.
+        /// </summary>
+        private void FormattingButtonClick(object sender, RoutedEventArgs e)
+        {
+            new ReportProfileFormattingView { DataContext = this.DataContext, ResizeMode = ResizeMode.NoResize }.ShowDialog();
+        }
+
+        /// <summary>
+        /// A click on a licence-gated tab (the tab's name) shows the licence details when the edition is too low.
+        /// </summary>
+        private void LicensedTabPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ((SettingsViewModel)this.DataContext).ChangeTabCommand.Execute(((FrameworkElement)sender).Name);
         }
     }
 }

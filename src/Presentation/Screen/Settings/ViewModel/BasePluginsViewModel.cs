@@ -162,12 +162,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // folder before the error is shown.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             catch (Exception ex)
             {
                 Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
-                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
             }
         }
 
@@ -227,6 +227,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
         /// </summary>
         private void ReplaceDllPlugin(string newFilePath, bool local)
         {
+            // Without an open checklist (always so in the global scope) no element is relinked.
+            if (!_checklistService.HasActiveChecklist)
+            {
+                return;
+            }
+
             var plugin = FileHelper.GetDllPlugin(newFilePath, local);
 
             foreach (var element in ChecklistService.Instance.CurrentChecklist.AllElements)
@@ -280,12 +286,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // folder.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
             }
         }
@@ -337,7 +343,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -348,12 +354,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         : ex;
 
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, forceDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
             }
         }
@@ -369,6 +375,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
 
         private void ReplacePowerShellPlugin(string newFilePath, bool local)
         {
+            // Without an open checklist (always so in the global scope) no element is relinked.
+            if (!_checklistService.HasActiveChecklist)
+            {
+                return;
+            }
+
             var plugin = FileHelper.GetPowerShellPlugin(newFilePath, local);
 
             foreach (var element in ChecklistService.Instance.CurrentChecklist.AllElements)
@@ -443,7 +455,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -454,12 +466,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         : ex;
 
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, forceDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
                 }
             }
         }
@@ -493,7 +505,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             catch (Exception ex)
             {
                 Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
-                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
             }
         }
 

@@ -48,7 +48,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof (ReportSettingsService));
 
-        private const JobOptions SaveJobOptions = (JobOptions)18;
+        private const JobOptions SaveJobOptions = (JobOptions)18 | JobOptions.WaitForCompletion;
 
         private readonly IConfigurationService _configurationService;
         private readonly IKeyPairService _keyPairService;
@@ -134,7 +134,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             // The tab is set before navigating. ScreenOpening can still move index 3 back to 0
             // when plugin management is blocked.
             SelectedTab = payload.SettingsTabIndex;
-            _objApp.GoTo("Settings", true);
+            _objApp.GoTo(Constants.Ids.Screen.Settings, true);
         }
 
         public bool IsMachineAvailable
@@ -192,7 +192,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             return _configurationService.IsDirty
                    || _keyPairService.IsDirty
                    || _reportSettingsService.IsDirty
-                   || VirtualMachines.IsChanged;
+                   || (VirtualMachines != null && VirtualMachines.IsChanged);
         }
 
         /// <summary>
@@ -471,7 +471,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                        _objApp.MessageBoxService,
                                        Localization.Localization.Message_Title_SigningProfile,
                                        Localization.Localization.Message_SigningProfileHint,
-                                       Localization.Localization.Message_Button_CreateSigningProfile,
+                                       string.Empty,
                                        (r, s) => r != MessageBoxResult.OK || !string.IsNullOrEmpty(s));
 
                                // A cancelled dialog yields an empty or null name, and nothing is
@@ -919,9 +919,9 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                var name =
                                    DialogHelper.GetTextInput(
                                        _objApp.MessageBoxService,
-                                       Localization.Localization.Message_Title_SigningProfile,
-                                       Localization.Localization.Message_SigningProfileHint,
-                                       Localization.Localization.Message_Button_CreateSigningProfile,
+                                       Localization.Localization.Message_Title_ReportProfile,
+                                       Localization.Localization.Message_ReportProfileHint,
+                                       string.Empty,
                                        (r, s) => r != MessageBoxResult.OK || !string.IsNullOrEmpty(s));
 
                                if (!name.IsNullOrEmpty())
@@ -1168,7 +1168,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                 MessageBoxResult.No;
 
                             // The chosen language is compared with the baseline captured in
-                            // OnReady. The prompt comes before saving so the answer is known, but
+                            // OnReady and renewed on each accept. The prompt comes before saving so the answer is known, but
                             // the new language is saved whatever the answer.
                             if (_selectedLanguage != _language)
                             {
@@ -1184,6 +1184,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                             // Saving is started on every accept. Cancelling the checklist prompt
                             // below skips only the restart, not the save.
                             SaveSettings();
+                            _selectedLanguage = _language;
 
                             if (userHasAnsweredNewLanguageConfirmDialog == MessageBoxResult.Yes)
                             {
@@ -1215,7 +1216,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             {
                 return _goToUrl ??
                        (_goToUrl =
-                           new RelayCommand(x => { Process.Start(PrefixHttp(RayFlowUrl)); },
+                           new RelayCommand(x => { Process.Start(new ProcessStartInfo(PrefixHttp(RayFlowUrl)) { UseShellExecute = true }); },
                                y => !string.IsNullOrEmpty(_configurationService.RayFlowUrl)));
             }
         }
@@ -1248,6 +1249,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             _configurationService.DiscardChanges();
             _keyPairService.DiscardChanges();
             _reportSettingsService.DiscardChanges();
+            _language = _selectedLanguage;
 
             VirtualMachines.Load(_objApp.VirtualMachinesConfigurationService);
 
@@ -1264,7 +1266,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
         {
             // A new instance is launched from the application's executable before the current one
             // shuts down.
-            Process.Start(Application.ResourceAssembly.Location);
+            Process.Start(Environment.ProcessPath);
             Application.Current.Shutdown();
         }
 
@@ -1336,7 +1338,8 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
 
         private void SaveSettings()
         {
-            // Saving runs as a background job, so this method returns before anything is written.
+            // Saving runs as a background job; this method returns once it has ended, so a restart
+            // follows the save.
             _objApp.BackgroundWorkService.NewJob(SaveSettingsJob).Start(SaveJobOptions, default(CancellingMode));
         }
 

@@ -282,6 +282,9 @@ namespace LorraVo.Presentation.Screen.Viewer.View
 
         private void EditorViewControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Runs once: a later Loaded (each time the screen is shown again) must not subscribe
+            // again or reload the command-line checklist.
+            Loaded -= EditorViewControl_Loaded;
             var dataContext = ((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)RayScreen).Presenter).DataContext as ViewerViewModel;
             DataContext = dataContext;
 
@@ -324,7 +327,7 @@ namespace LorraVo.Presentation.Screen.Viewer.View
 
             // This runs after a failed load as well, and falls back to the launch screen when no
             // checklist is active.
-            RayScreen.RayApplication.GoTo(_checklistService.HasActiveChecklist ? "ChecklistViewHome" : "LaunchScreen", true);
+            RayScreen.RayApplication.GoTo(_checklistService.HasActiveChecklist ? Constants.Ids.Screen.View : Constants.Ids.Screen.Start, true);
         }
 
 

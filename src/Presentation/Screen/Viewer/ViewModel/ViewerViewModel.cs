@@ -11,7 +11,6 @@ using Calsafen.RaySuite.Common.Core.Services;
 using Calsafen.RaySuite.Common.Localization;
 using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.PresentationFramework;
-using Calsafen.RaySuite.Common.PresentationFramework.Mvvm;
 using Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox;
 using Calsafen.RaySuite.Common.Practises.EventAggregator;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
@@ -25,7 +24,6 @@ using LorraVo.Presentation.Checklist.ViewModel;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Services.CommandLine;
 using LorraVo.Services.Dialogs;
-using LorraVo.Services.StatusCheck;
 using LorraVo.Plugins.Services;
 
 #endregion
@@ -214,7 +212,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 
 					var job = RayScreen.RayApplication.BackgroundWorkService.NewJob(DiskReport);
 					job.CancellingMode = CancellingMode.Cancel;
-					job.Start(JobOptions.Silent);
+					job.Start(JobOptions.Silent | JobOptions.WaitForCompletion);
 
 					Logger.Debug(LocalizationHelper.GetLocalizedString(LocalizationConstants.ViewerLocalizationKey, "msgCmdLineDiskAsyncStarted"));
 
@@ -223,8 +221,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 					if (!_commandLineService.AutoReport)
 					{
 						// When only a disk report is requested, the process ends here with code 0
-						// right after the disk job is started, and the service-report steps below
-						// never run.
+						// once the disk job has ended, and the service-report steps below never run.
 						Environment.Exit(0);
 					}
 				}
@@ -250,7 +247,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 
 				var autoreportJob = RayScreen.RayApplication.BackgroundWorkService.NewJob(AutoReport);
 				autoreportJob.CancellingMode = CancellingMode.Cancel;
-				autoreportJob.Start(JobOptions.Silent);
+				autoreportJob.Start(JobOptions.Silent | JobOptions.WaitForCompletion);
 
 				Logger.Debug(LocalizationHelper.GetLocalizedString(LocalizationConstants.ViewerLocalizationKey, "msgCmdLineDiskAsyncStarted"));
 
@@ -442,7 +439,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			get
 			{
 				return _openEditorCommand ??
-						(_openEditorCommand = new RelayCommand(delegate(object o) { Application.GoTo(ScreenConstants.EditorScreen, true); }
+						(_openEditorCommand = new RelayCommand(delegate(object o) { Application.GoTo(Constants.Ids.Screen.ViewViewer, true); }
 								, delegate(object o) { return !IsChecklistReadOnly; }));
 			}
 		}
@@ -508,9 +505,9 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			{
 				// Navigates only when the viewer is not already the current screen. A null current
 				// screen counts as not being on the viewer.
-				if (Application.CurrentScreen == null || Application.CurrentScreen.Id != ScreenConstants.ViewerScreen)
+				if (Application.CurrentScreen == null || Application.CurrentScreen.Id != Constants.Ids.Screen.View)
 				{
-					RayScreen.GoTo(ScreenConstants.ViewerScreen, false);
+					RayScreen.GoTo(Constants.Ids.Screen.View, false);
 				}
 			}
 		}

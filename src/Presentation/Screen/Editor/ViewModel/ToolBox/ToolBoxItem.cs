@@ -1,6 +1,4 @@
 using System.Runtime.CompilerServices;
-using LorraVo.Core.Base.Checklist.Xml.Checklist.Element;
-using LorraVo.Core.Interfaces;
 using LorraVo.Data.Definition.Element;
 
 using Calsafen.RaySuite.Common.Practises.Mvvm;

@@ -1,6 +1,5 @@
 namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
 {
-    using Common.Core.ViewModel;
     using System.Windows.Controls;
     using System.Windows.Interactivity;
     using System.Windows.Media;
@@ -81,10 +80,9 @@ namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
                     model.PropertyChanged -= ModelPropertyChanged;
                 }
             }
-            else
-            {
-                UpdateAllItems();
-            }
+
+            // Any change of the list moves the shading of the items after it.
+            UpdateAllItems();
         }
 
         private void ModelPropertyChanged(object sender, PropertyChangedEventArgs e)

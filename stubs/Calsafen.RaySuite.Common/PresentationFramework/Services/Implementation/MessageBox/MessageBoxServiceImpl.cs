@@ -82,19 +82,20 @@ namespace Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation
                 if (!string.IsNullOrEmpty(textData?.More))
                 {
                     var details = new TextBox { Text = textData.More, IsReadOnly = true, TextWrapping = TextWrapping.Wrap, MaxHeight = 240, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
-                    body.Children.Add(new Expander { Header = "Details", Content = details, Margin = new Thickness(0, 8, 0, 0) });
+                    body.Children.Add(new Expander { Header = "Details", Content = details, IsExpanded = textData.IsMoreExpandedByDefault, Margin = new Thickness(0, 8, 0, 0) });
                 }
 
+                var ok = textData?.OkCaption ?? "OK";
                 var yes = textData?.YesCaption ?? "Yes";
                 var no = textData?.NoCaption ?? "No";
                 var cancel = textData?.CancelCaption ?? "Cancel";
                 switch (data.Buttons)
                 {
                     case MessageBoxButton.OK:
-                        this.AddButton(MessageBoxResult.OK, "OK");
+                        this.AddButton(MessageBoxResult.OK, ok);
                         break;
                     case MessageBoxButton.OKCancel:
-                        this.AddButton(MessageBoxResult.OK, "OK");
+                        this.AddButton(MessageBoxResult.OK, ok);
                         this.AddButton(MessageBoxResult.Cancel, cancel);
                         break;
                     case MessageBoxButton.YesNo:

@@ -18,6 +18,13 @@ namespace Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation
         /// </summary>
         public string More { get; set; }
 
+        /// <summary>
+        /// The details box is open when the message box shows.
+        /// </summary>
+        public bool IsMoreExpandedByDefault { get; set; }
+
+        public string OkCaption { get; set; }
+
         public string YesCaption { get; set; }
 
         public string NoCaption { get; set; }

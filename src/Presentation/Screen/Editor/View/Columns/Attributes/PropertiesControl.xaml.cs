@@ -11,7 +11,6 @@ using LorraVo.Data.Definition.Element;
 using LorraVo.Locale.Strings;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Screen.Editor.View.Columns.Attributes.Properties;
-using LorraVo.Presentation.XmlTreeView.ViewModel;
 using LorraVo.Data;
 
 namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes

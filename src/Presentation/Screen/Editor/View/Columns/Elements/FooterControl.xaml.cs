@@ -1,5 +1,4 @@
 using Calsafen.RaySuite.Common.PresentationFramework;
-using LorraVo.Presentation.Checklist.Columns;
 
 namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
 {

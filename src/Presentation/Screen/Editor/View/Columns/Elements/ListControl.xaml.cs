@@ -56,9 +56,6 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             if (vm.ChecklistViewModel != null)
             {
                 ListBox.Model = vm.ChecklistViewModel.RootModel;
-                // ItemsSource is set only here; a later ChecklistViewModel change replaces only
-                // the Model.
-                ListBox.ItemsSource = vm.ChecklistViewModel.GroupViewModels;
             }
         }
 

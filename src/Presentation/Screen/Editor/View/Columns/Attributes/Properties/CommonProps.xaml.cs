@@ -1,7 +1,6 @@
 using LorraVo.Presentation.Checklist.ViewModel;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
-using LorraVo.Presentation.Screen.Functions.ViewModel;
 using System.Windows;
 using Calsafen.RaySuite.Common;
 using Calsafen.RaySuite.Common.PresentationFramework;

@@ -9,6 +9,7 @@ using Calsafen.LorraVo.License;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.Languages;
 using LorraVo.Core.Services.Licensing;
+using LorraVo.Core.Services.Remote;
 using LorraVo.License.Model;
 using LorraVo.Locale;
 using LorraVo.Plugins;
@@ -313,6 +314,12 @@ namespace LorraVo
                 {
                     var sil = new SilentModeExecutor();
                     Environment.Exit(sil.Execute());
+                }
+
+                // Started in a virtual machine's guest: runs for the host's server, without a window.
+                if (RemoteClientService.Instance.Host != null)
+                {
+                    Environment.Exit(RemoteClientService.Instance.Run());
                 }
             }
               

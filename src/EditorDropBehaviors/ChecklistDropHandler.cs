@@ -233,6 +233,8 @@ namespace EditorDropBehaviors
             viewModel.SynchronizeViewModelToModel();
             _editorViewModel.RaisePropertyChanged(() => _editorViewModel.HeaderText);
             _editorViewModel.RaisePropertyChanged(() => _editorViewModel.Title);
+            _editorViewModel.RaisePropertyChanged(() => _editorViewModel.Function);
+            _editorViewModel.RaisePropertyChanged(() => _editorViewModel.Inputs);
             return;
         }
 

@@ -166,7 +166,8 @@ namespace LorraVo.Presentation
             this.RegisterScreen(Constants.Ids.Screen.Start, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Home"), new HomeScreen());
             this.RegisterScreen(Constants.Ids.Screen.View, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Viewer"), viewer);
             this.RegisterScreen(Constants.Ids.Screen.ViewViewer, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Editor"), editor);
-            this.RegisterScreen(Constants.Ids.Screen.Settings, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Settings"), new SettingsScreen());
+            var settings = new SettingsScreen();
+            this.RegisterScreen(Constants.Ids.Screen.Settings, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Settings"), settings);
             this.RegisterScreen(Constants.Ids.Screen.About, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "About"), new AboutScreen());
 
             this.checklistManager.CurrentChecklistChangedEvent += this.OnChecklistChanged;
@@ -195,6 +196,9 @@ namespace LorraVo.Presentation
                 login.Wait();
                 worker.OnLoginCompleted(login);
             }
+
+            // The settings view model is made at once, so that GoToSettingsEvent reaches it before the first visit.
+            _ = settings.Presenter;
 
             // A checklist named on the command line opens in the viewer (MainWindow goes to Start otherwise).
             if (CommandLineService.Instance.ValidChecklist)

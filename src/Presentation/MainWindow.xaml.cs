@@ -94,7 +94,7 @@ namespace LorraVo.Presentation
                     && string.IsNullOrEmpty(CommandLineService.Instance.RayFlowPassword) == false
                     && RayFlowConnectorService.Instance.IsAuthenticated == false)
                 {
-                    LorraVo.Services.Dialogs.DialogHelper.ShowWarning(_LorraVoApplication.MessageBoxService, "MainWindow.Message.Title.LoginFailed", "MainWindow.Message.LoginFailed");
+                    LorraVo.Services.Dialogs.DialogHelper.ShowWarning(_LorraVoApplication.MessageBoxService, LocalizationHelper.GetLocalizedString("App.Title", "MainWindow.Message.Title.LoginFailed"), LocalizationHelper.GetLocalizedString("App.Title", "MainWindow.Message.LoginFailed"));
                 }
 
                 CheckViewerInstallation();

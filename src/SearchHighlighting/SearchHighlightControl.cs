@@ -107,17 +107,12 @@ namespace SearchHighlighting
         }
 
         /// <summary>
-        /// Only a non-matching control is re-evaluated here. A plugin-name match can only turn it
-        /// into a match.
+        /// A plugin-name match turning on or off re-evaluates the control.
         /// </summary>
         private static void SearchCriteriaChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var myParentControl = (SearchHighlightControl)d;
-
-            if (myParentControl.MatchesSearchCriteria == false)
-            {
-                myParentControl.OnUpdateSearch();
-            }
+            myParentControl.OnUpdateSearch();
         }
 
         private void OnUpdateSearch()

@@ -4,6 +4,7 @@ using LorraVo.Core.Services.Configuration;
 using LorraVo.Core.Services.PostProcessAction;
 using LorraVo.Core.Services.Report;
 using LorraVo.Core.Services.Report.Enums;
+using LorraVo.Core.Services.Remote;
 using LorraVo.Data;
 using LorraVo.Data.Definition.Plugin;
 using LorraVo.Presentation.Checklist.ViewModel;
@@ -312,7 +313,20 @@ namespace LorraVo.Services.CommandLine
                                           "LocalizationHelper/00466E3E9864A55E9B852C668FA9439A", 
                                           "RAYREPORTER_CLISILENT"), 
                                       s => silent = s != null
-                                  }
+                                  },
+                                  // Hidden: the arguments of the program in a virtual machine's guest
+                                  // (LorraVoVirtualMachineService.RunCheckList); /A, run elevated, is
+                                  // only recognised.
+                                  { "H=", null, s => RemoteClientService.Instance.Host = s, true },
+                                  { "G=", null, s => RemoteClientService.Instance.ServerGuid = s, true },
+                                  { "L=", null, s => RemoteClientService.Instance.Language = s, true },
+                                  { "E=", null, s => RemoteClientService.Instance.ElementId = s, true },
+                                  { "URL=", null, s => RemoteClientService.Instance.RayFlowUrl = s, true },
+                                  { "USER=", null, s => RemoteClientService.Instance.RayFlowUser = s, true },
+                                  { "PWD=", null, s => RemoteClientService.Instance.RayFlowPassword = s, true },
+                                  { "PRJ=", null, s => RemoteClientService.Instance.RayFlowProjectId = s, true },
+                                  { "PKG=", null, s => RemoteClientService.Instance.RayFlowPackageId = s, true },
+                                  { "A", null, s => { }, true }
                               };
             // The option set is published only after all options are added.
             OptionSet = options;

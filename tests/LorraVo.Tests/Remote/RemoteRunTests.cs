@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
 using Calsafen.RaySuite.Common.Core.Services;
@@ -28,12 +29,13 @@ namespace LorraVo.Tests.Remote
     /// <summary>
     /// A checklist run on the stand-in virtual machine through the program's RunCheckList and its server. The program
     /// started in the guest is a script that hands its arguments to this process, where the guest side runs (so host
-    /// and guest share the checklist service, hence its collection).
+    /// and guest share the checklist service, hence its collection). The script is a shell script.
     /// </summary>
     [Collection("ChecklistService")]
+    [UnsupportedOSPlatform("windows")]
     public class RemoteRunTests : IDisposable
     {
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(120);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
         private readonly string folder = Directory.CreateTempSubdirectory("lorravo-remote-").FullName;
         private readonly CultureInfo uiCulture = CultureInfo.DefaultThreadCurrentUICulture;

@@ -476,15 +476,12 @@ namespace LorraVo.Core.Services.ChecklistManagement
         }
 
         /// <summary>
-        /// Has the screens bring the group's element list in line (an element reset of its first element).
+        /// Has the screens bring the group's element list in line (an element reset of its first element, none when it
+        /// is empty).
         /// </summary>
         private void RaiseGroupItemsChanged(Group group)
         {
-            var first = group.Items.FirstOrDefault();
-            if (first != null)
-            {
-                this.Raise(ListOperation.ElementReset, group, first);
-            }
+            this.Raise(ListOperation.ElementReset, group, group.Items.FirstOrDefault());
         }
 
         private void Raise(ListOperation operation, Group group = null, BaseElement element = null, int index = -1)

@@ -901,9 +901,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                         break;
                     case ChecklistChangedEventArgs.ListOperation.ResultReset:
                     case ChecklistChangedEventArgs.ListOperation.ElementReset:
-                        // The affected group is re-synchronised before its items are refreshed.
-                        // First throws if no group view model matches the element's group.
-                        GroupViewModel viewModel2 = GroupViewModels.First( x => x.Group == args.Element.Group );
+                        // The affected group is re-synchronised before its items are refreshed; an
+                        // emptied group comes without an element. First throws if no group view
+                        // model matches the group.
+                        GroupViewModel viewModel2 = GroupViewModels.First( x => x.Group == args.Group );
 
                         viewModel2.SynchronizeViewModelToModel();
 
@@ -930,7 +931,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                         if( args.Operation == ChecklistChangedEventArgs.ListOperation.ElementReset )
                         {
-                            Log.Debug( LocalizationHelper.GetLocalizedString( "QualityChecklist", "viewer_log_element_reset" ) + args.Element.DisplayName );
+                            Log.Debug( LocalizationHelper.GetLocalizedString( "QualityChecklist", "viewer_log_element_reset" ) + args.Element?.DisplayName );
                         }
                         else
                         {
@@ -1693,9 +1694,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandExportChecklist( object parameter )
         {
-            // Whether export is possible is decided by the licence and by the post-process
-            // service from the current status.
-            return RayFlowLicensed && m_PostProcessActionService.CanExecute( Status );
+            // Whether export is possible is decided by the post-process service from the current
+            // status.
+            return m_PostProcessActionService.CanExecute( Status );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining)]
@@ -1982,8 +1983,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 return;
             }
 
-            // ExecuteEnabled needs the configuration's Enabled flag and the RayFlow licence.
-            if (ExecuteEnabled)
+            // This checks only the configuration's Enabled flag, not ExecuteEnabled, so the
+            // licence is not consulted at this point.
+            if (m_PostProcessActionService.Configuration.Enabled)
             {
                 CommandExportChecklist(null);
             }

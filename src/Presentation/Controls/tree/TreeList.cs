@@ -24,7 +24,7 @@ namespace LorraVo.Presentation.Controls.tree
         public ObservableCollectionAdv<TreeNode> Rows { get; private set; }
 
         /// <summary>
-        /// The tree shown; setting it rebuilds the rows with the top level collapsed.
+        /// The tree shown; setting it rebuilds the rows with the top level expanded.
         /// </summary>
         public ITreeModel Model
         {
@@ -40,6 +40,10 @@ namespace LorraVo.Presentation.Controls.tree
                 this.Rows.Clear();
                 this.Root = new TreeNode(this, null, null);
                 this.Root.IsExpanded = true;
+                foreach (TreeNode node in this.Root.Nodes)
+                {
+                    node.IsExpanded = true;
+                }
             }
         }
 

@@ -841,9 +841,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
         private void _checklistService_CurrentChecklistChangedEvent(object sender, ChecklistChangedEventArgs e)
         {
-            // A cleared checklist drops the shared view model, so the next screen opening fetches
-            // it again.
-            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Reset)
+            // A cleared or newly loaded checklist drops the shared view model, so the next screen
+            // opening fetches it again.
+            if (e.Operation == ChecklistChangedEventArgs.ListOperation.Reset || e.Operation == ChecklistChangedEventArgs.ListOperation.New)
             {
                 ChecklistViewModel = null;
             }
@@ -897,6 +897,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             RayScreen.ScreenClosed += RayScreenOnScreenClosed;
 
             pluginService.PluginsChanged += pluginService_PluginsChanged;
+            // Plug-ins read before the editor opened are listed too.
+            pluginService_PluginsChanged(pluginService, EventArgs.Empty);
         }
 
         private Window _window;

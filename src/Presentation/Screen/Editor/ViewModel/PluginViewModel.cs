@@ -49,7 +49,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
                 if (name.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
                 {
-                    return name.Substring(0, name.Length - 6);
+                    return name.Substring(0, name.Length - 4);
                 }
 
                 return name;

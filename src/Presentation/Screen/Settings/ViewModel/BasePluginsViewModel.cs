@@ -162,12 +162,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // folder before the error is shown.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             catch (Exception ex)
             {
                 Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
-                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
             }
         }
 
@@ -286,12 +286,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // folder.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
         }
@@ -343,7 +343,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -354,12 +354,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         : ex;
 
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
         }
@@ -455,7 +455,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -466,12 +466,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         : ex;
 
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
                 }
             }
         }
@@ -505,7 +505,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             catch (Exception ex)
             {
                 Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
-                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, forceDetails: false);
+                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
             }
         }
 

@@ -8,7 +8,7 @@ namespace LorraVo.Presentation.Screen.Viewer.View
     public partial class RunHelpButtons : UserControl
     {
         /// <summary>
-        /// Markup holds only an empty grid, so this control has no behaviour of its own.
+        /// The markup's run and help buttons bind to the element view model it inherits as DataContext.
         /// </summary>
         public RunHelpButtons()
         {

@@ -90,6 +90,8 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			RayScreen.RayApplication.EventAggregator.GetEvent<CurrentVirtualMachineChangedEvent>().Subscribe(VirtualMachineChanged);
 
 			RayScreen.ScreenOpening += RayScreenOnScreenOpening;
+			// The view was bound before this view model had its checklist view model and application.
+			RaiseAllPropertiesChanged();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

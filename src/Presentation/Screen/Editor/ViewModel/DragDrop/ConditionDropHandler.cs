@@ -42,8 +42,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 
             var selectedElement = _mEditorViewModel.SelectedItem as BaseElementViewModel;
             var selectedGroup = _mEditorViewModel.SelectedItem as GroupViewModel;
-            // Without an element view model behind the dragged node there is nothing to link.
-            if (draggedElement == null)
+            // Without an element view model behind the dragged node, or with no element or group
+            // selected to take the condition, there is nothing to link.
+            if (draggedElement == null || (selectedElement == null && selectedGroup == null))
             {
                 dropInfo.DropType = DragAndDropManager.DropType.Disallow;
                 return;
@@ -65,7 +66,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                 dragInfo.ToolTip = StructureHelper.IsValidReference(selectedGroup.Group,  draggedElement.BaseElement);
             }
 
-            var clause = dropInfo.DropObject as ClauseViewModel;
+            var clause = dropInfo.DropObject as ClauseViewModel ?? (dropInfo.DropObject as LiteralViewModel)?.ParentClause;
             // A valid reference with no clause target is refused unless the drop is InsertInto; the
             // switch below then sets the info8 message.
             if (dragInfo.ToolTip.IsNullOrEmpty() && clause == null && dropInfo.DropType != DragAndDropManager.DropType.InsertInto)
@@ -98,7 +99,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DoDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
-            var clause = dropInfo.DropObject as ClauseViewModel;
+            var clause = dropInfo.DropObject as ClauseViewModel ?? (dropInfo.DropObject as LiteralViewModel)?.ParentClause;
             // First() throws on an empty drag; draggedElement is dereferenced unchecked below, and
             // Handle sets NoDrop when it is null.
             var dragged = dragInfo.DraggedObjects.First() as TreeNode;
@@ -123,13 +124,13 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                                     selectedGroup.Group, selectedGroup.Group.Condition.Last(),
                                     draggedElement.ElementId);
                                 // Refreshes the condition text shown in the editor.
-                                _mEditorViewModel.RaisePropertyChanged("GetConditionDsc");
+                                _mEditorViewModel.RaisePropertyChanged("ConditionViewModel");
                             }
                             else
                             {
                                 ChecklistService.Instance.AddLiteralToCondition(selectedGroup.Group, clause.Clause,
                                     draggedElement.ElementId);
-                                _mEditorViewModel.RaisePropertyChanged("GetConditionDsc");
+                                _mEditorViewModel.RaisePropertyChanged("ConditionViewModel");
                             }
                             break;
                     }
@@ -154,13 +155,13 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                         ChecklistService.Instance.AddLiteralToCondition(
                             selectedElement.BaseElement, selectedElement.BaseElement.Condition.Last(),
                             draggedElement.ElementId);
-                        _mEditorViewModel.RaisePropertyChanged("GetConditionDsc");
+                        _mEditorViewModel.RaisePropertyChanged("ConditionViewModel");
                     }
                     else
                     {
                         ChecklistService.Instance.AddLiteralToCondition(selectedElement.BaseElement, clause.Clause,
                             draggedElement.ElementId);
-                        _mEditorViewModel.RaisePropertyChanged("GetConditionDsc");
+                        _mEditorViewModel.RaisePropertyChanged("ConditionViewModel");
                     }
                     selectedElement.RaisePropertyChanged("GroupComplete");
                     return true;

@@ -93,6 +93,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 
             _editorViewModel.RaisePropertyChanged(() => _editorViewModel.HeaderText);
             _editorViewModel.RaisePropertyChanged(() => _editorViewModel.Title);
+            _editorViewModel.RaisePropertyChanged(() => _editorViewModel.Function);
+            _editorViewModel.RaisePropertyChanged(() => _editorViewModel.Inputs);
 
             return true;
         }

@@ -33,7 +33,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes
            // Required decides whether the text or the index is shown; any other value yields null.
            switch (Required)
            {
-               case RequiredInformation.ElementInformation:
+               case RequiredInformation.ElementName:
                    return element.InternalText;
                case RequiredInformation.ElementIndex:
                    return element.Index;

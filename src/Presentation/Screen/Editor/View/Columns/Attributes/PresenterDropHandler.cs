@@ -31,7 +31,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes
             if (dropInfo.DropType == DragAndDropManager.DropType.InsertInto)
             {
                 var draggedItem = dragInfo.DraggedObjects.FirstOrDefault() as TreeNode;
-                if (draggedItem != null)
+                if (draggedItem != null && draggedItem.Tag is BaseElementViewModel)
                 {
                     var draggedElement = draggedItem.Tag as BaseElementViewModel;
                     var model = (FunctionParameterViewModel)((FrameworkElement)dropInfo.DropObject).DataContext;

@@ -315,12 +315,6 @@ namespace LorraVo
                     var sil = new SilentModeExecutor();
                     Environment.Exit(sil.Execute());
                 }
-
-                // Started in a virtual machine's guest: runs for the host's server, without a window.
-                if (RemoteClientService.Instance.Host != null)
-                {
-                    Environment.Exit(RemoteClientService.Instance.Run());
-                }
             }
               
             Log.Info("Application startup");
@@ -365,6 +359,13 @@ namespace LorraVo
                 return;
             }
             
+            // Started in a virtual machine's guest (behind the licence check): runs for the host's server, without a window.
+            if (RemoteClientService.Instance.Host != null)
+            {
+                SplashScreenHelper.CloseSplashScrean();
+                Environment.Exit(RemoteClientService.Instance.Run());
+            }
+
             try
             {
                 MainWindow mainWindowView = new MainWindow(e.Args);

@@ -535,6 +535,7 @@ namespace LorraVo.Presentation
                 this.BackStageControl.Items.Add(new ApplicationBackstagePage<LorraVo.Presentation.Screen.Backstage.View.RayFlow>(Constants.Ids.Screen.RayFlow, this));
                 this.BackStageControl.Items.Add(new BackStageSeparator());
                 this.BackStageControl.Items.Add(new BackStageButton(LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Options"), new BackStageControl.BackStageCommand(this.BackStageControl, ShowOptions)));
+                this.BackStageControl.Items.Add(new BackStageButton(LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "About"), new BackStageControl.BackStageCommand(this.BackStageControl, new RelayCommand(c => this.GoTo(Constants.Ids.Screen.About)))));
                 this.BackStageControl.Items.Add(new BackStageButton(LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Close"), new BackStageControl.BackStageCommand(this.BackStageControl, CloseCommand)));
                 this.BackStageControl.Items.Add(new BackStageSeparator());
                 this.BackStageControl.Items.Add(this.BackStageControl.GetCloseButton());

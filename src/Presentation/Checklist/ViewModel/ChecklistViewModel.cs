@@ -745,6 +745,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                         RaisePropertyChanged("ExecuteOnSuccess");
                         RaisePropertyChanged("ExecuteOnUnfinished");
                         RaisePropertyChanged("ExecuteOnFail");
+                        RaisePropertyChanged("Bypassed");
+                        RaisePropertyChanged("BypassReason");
 
                         // The status is computed only after all groups and children are loaded, so
                         // the counts cover the whole checklist.

@@ -7,9 +7,9 @@ namespace LorraVo.Presentation.Screen.About.ViewModel
     {
         public const string CommonLorraVoStringCategory = Constants.LocalizationCategory;
 
-        public const string CommonLorraVoLicensedDllsKey = "About_LicensedDll";
+        public const string CommonLorraVoLicensedDllsKey = "LicensedDlls";
 
-        public const string CommonLorraVoNotAvailablePlaceholderKey = "About_NotAvailable";
+        public const string CommonLorraVoNotAvailablePlaceholderKey = "NotAvailable";
 
         /// <summary>
         /// The label of the "Addon2" licence component.

@@ -159,7 +159,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 ParentClause.Literals.Remove(this);
                 
                 ParentClause.BaseElementViewModel.RaiseConditionChanged();
-                ParentClause.BaseElementViewModel.RaisePropertyChanged(Properties.Resources.Condition);
+                ParentClause.BaseElementViewModel.RaisePropertyChanged(nameof(BaseElementViewModel.HasCondition));
             }
             else if (ParentClause.GroupViewModel != null)
             {
@@ -170,7 +170,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 ParentClause.Literals.Remove(this);
        
                 ParentClause.GroupViewModel.RaiseConditionChanged();
-                ParentClause.GroupViewModel.RaisePropertyChanged(Properties.Resources.Condition);
+                ParentClause.GroupViewModel.RaisePropertyChanged(nameof(LorraVo.Presentation.Checklist.ViewModel.GroupViewModel.HasCondition));
             }
         }
     }

@@ -136,7 +136,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                     }
                     // Raised and reported as success for every drop type, though only InsertInto changes
                     // the condition.
-                    selectedGroup.RaisePropertyChanged("GroupComplete");
+                    selectedGroup.RaisePropertyChanged(nameof(GroupViewModel.HasCondition));
                     return true;
                 }
                 // Reached only when the selection is neither an element nor a group.
@@ -163,7 +163,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
                             draggedElement.ElementId);
                         _mEditorViewModel.RaisePropertyChanged("ConditionViewModel");
                     }
-                    selectedElement.RaisePropertyChanged("GroupComplete");
+                    selectedElement.RaisePropertyChanged(nameof(BaseElementViewModel.HasCondition));
                     return true;
             }
 

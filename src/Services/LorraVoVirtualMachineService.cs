@@ -193,23 +193,10 @@ namespace LorraVo.Services
 
             if (sourceDir != null)
             {
-                // Every value is null, so each file lands directly in guestDir; a non-null value
-                // would place it in that subfolder.
-                var filesToCopy = new Dictionary<string, string>
-                                      {
-                                          { "LorraVo.exe", null },
-                                          { "Calsafen.RaySuite.Common.VirtualMachines.API.Vmware.Workstation.dll", null },
-                                          { "Calsafen.RaySuite.Common.VirtualMachines.API.Vmware.Core.dll", null },
-                                          { "Calsafen.RaySuite.Common.VirtualMachines.dll", null },
-                                          { "Calsafen.RaySuite.Common.Core.dll", null },
-                                          { "Calsafen.RaySuite.Common.dll", null },
-                                          { "log4net.dll", null },
-                                          { "System.Windows.Interactivity.dll", null },
-                                          { "System.Data.dll", null },
-                                          { "Ionic.Zip.dll", null },
-                                          { "RayCryptLib.dll", null },
-                                          { "EnvDTE.dll", null }
-                                      };
+                // The program's files, as this build lays them out beside the executable. Every value
+                // is null, so each file lands directly in guestDir; a non-null value would place it in
+                // that subfolder.
+                var filesToCopy = Directory.GetFiles(sourceDir).ToDictionary(f => Path.GetFileName(f), f => (string)null);
 
                 var filesToSend = new Dictionary<string, string>();
 
@@ -226,8 +213,7 @@ namespace LorraVo.Services
                     }
                 }
 
-                // Progress weights are 10 for setup, 100 per fixed file and 50 per library file.
-                // With the 12 fixed files and 4 libraries: 10 + 1200 + 200 = 1410.
+                // Progress weights are 10 for setup, 100 per program file and 50 per library file.
                 var totalWeight = 10d + filesToCopy.Count * 100d + filesToSend.Count * 50d;
                 var currentProgress = 0.0;
 
@@ -298,8 +284,7 @@ namespace LorraVo.Services
 
                         var length = new FileInfo(absFilePath).Length;
 
-                        // Over all files this adds 12 * 100 * 100 / totalWeight in total, e.g.
-                        // 120000 / 1410 ≈ 85.
+                        // Over all files this adds filesToCopy.Count * 100 * 100 / totalWeight in total.
                         currentProgress += filesToCopy.Count * 100 * 100d * length / (totalWeight * totalSize);
                         progressCallback((int)currentProgress);
 

@@ -7,11 +7,6 @@ namespace Resources2
     {
         public static string Nx1nXtn1ZX(int id)
         {
-            return GetString(id);
-        }
-
-        public static string GetString(int id)
-        {
             return "<string-" + id + ">";
         }
     }

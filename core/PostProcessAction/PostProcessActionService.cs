@@ -93,7 +93,6 @@ namespace LorraVo.Core.Services.PostProcessAction
             this.checklistService.RaiseCurrentChecklistChanged(new ChecklistChangedEventArgs(ChecklistChangedEventArgs.ListOperation.PostProcessActionsFinished));
         }
 
-        /// <remarks>Not done yet: the RayFlow stand-in has no member that sets a package's data field.</remarks>
         public void ExecuteDatafieldUpdates()
         {
             var package = this.GetPackage();

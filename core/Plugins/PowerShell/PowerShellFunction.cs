@@ -59,9 +59,11 @@ namespace LorraVo.Plugins.PowerShell
             using (var shell = System.Management.Automation.PowerShell.Create(state))
             {
                 shell.AddScript(File.ReadAllText(Path.Combine(this.PlugIn.Folder, this.Script)));
-                foreach (var parameter in parameters)
+                // An empty input is left out (so a script default holds); a yes/no input goes as a boolean.
+                foreach (var parameter in parameters.Where(p => !string.IsNullOrEmpty(p.Value)))
                 {
-                    shell.AddParameter(parameter.Key, parameter.Value);
+                    var isBoolean = this.Parameters.Any(p => p.Name == parameter.Key && p is BooleanParameter);
+                    shell.AddParameter(parameter.Key, isBoolean && bool.TryParse(parameter.Value, out var flag) ? (object)flag : parameter.Value);
                 }
                 try
                 {

@@ -151,14 +151,26 @@ namespace LorraVo.Services.CommandLine
                 {
                     // Errors while running the checks are only printed, so the report and exit
                     // code still follow from whatever state the checklist reached.
-                    ChecklistHelper.RunChecklist();
+                    // With a virtual machine in use (automachine=), the checklist runs there, as the viewer's Run All does.
+                    if (this.virtualMachineService.GetVirtualMachineInUse() != null)
+                    {
+                        var tmpPath = ZlpPathHelper.GetTempFilePath() + ".checklist";
+                        ChecklistService.Instance.SaveAs(tmpPath, true, false, null);
+                        foreach (var item in this.virtualMachineService.RunCheckList(tmpPath))
+                        {
+                            ChecklistService.Instance.CurrentChecklist.AllElements.First(e => e.ElementId == item.ElementId).RestoreValues(item.Values);
+                        }
+                        ZlpIOHelper.DeleteFile(tmpPath);
+                    }
+                    else
+                    {
+                        ChecklistHelper.RunChecklist();
+                    }
                 }
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine(ex.Message);
                 }
-
-                var profile = ReportSettingsService.Instance.CurrentReportProfile;
 
                 // Set user defined report profile:
                 if (!string.IsNullOrEmpty(CommandLineService.Instance.ReportProfile))
@@ -166,6 +178,7 @@ namespace LorraVo.Services.CommandLine
                     ReportSettingsService.Instance.ActiveProfileName = CommandLineService.Instance.ReportProfile;
                 }
 
+                var profile = ReportSettingsService.Instance.CurrentReportProfile;
 
                 if (!string.IsNullOrEmpty(CommandLineService.Instance.ReportPath))
                 {
@@ -196,12 +209,13 @@ namespace LorraVo.Services.CommandLine
                     }
                 }
 
-                // Unknown counts as passed, and any status not listed maps to failed.
+                // Unknown counts as passed; Void (nothing answered) and Undefined are incomplete.
                 switch (ChecklistStatusHelper.GetChecklistSummary(checklist).ChecklistStatus)
                 {
                     case ChecklistStatus.Passed:
                     case ChecklistStatus.Unknown:
                         return StatusPassed;
+                    case ChecklistStatus.Void:
                     case ChecklistStatus.Undefined:
                         return StatusIncomplete;
                     case ChecklistStatus.Failed:

@@ -47,7 +47,7 @@ namespace LorraVo.Tests.Plugins
         /// Writes a PowerShell plug-in folder, adds it to the checklist's plug-ins as the plug-in settings do, and
         /// reloads the plug-ins.
         /// </summary>
-        private void AddPowerShellPlugin(string name, string script)
+        private void AddPowerShellPlugin(string name, string script, string parameters = "<String><Name>Value</Name></String>")
         {
             var source = Path.Combine(this.folder, name);
             Directory.CreateDirectory(source);
@@ -55,7 +55,7 @@ namespace LorraVo.Tests.Plugins
             File.WriteAllText(Path.Combine(source, PowerShellPlugin.ManifestFile),
                 "<PowerShellPlugin Name=\"" + name + "\" Version=\"1.0\" PowerShellVersion=\"5\">" +
                 "<Function Name=\"Run\" Script=\"Run.ps1\" AllowedElementType=\"Checkpoint DataField\">" +
-                "<String><Name>Value</Name></String></Function></PowerShellPlugin>");
+                parameters + "</Function></PowerShellPlugin>");
             FileHelper.AddPowerShellPlugin(source, true);
             this.service.DiscardPlugins();
             this.service.ReadPluginsFromFolder(DirectoryHelper.BaseDirectory);
@@ -111,6 +111,17 @@ namespace LorraVo.Tests.Plugins
 
             Assert.True(this.service.RunFunction(target.Function));
             Assert.Equal("got abc", target.Data);
+        }
+
+        [Fact]
+        public void YesNoInputGoesAsABooleanAndAnEmptyOneLeavesTheScriptDefault()
+        {
+            this.AddPowerShellPlugin("Flags", "param([bool]$Value, $Note = 'none') \"$Value $Note\"",
+                "<Boolean><Name>Value</Name></Boolean><String><Name>Note</Name><IsOptional>true</IsOptional></String>");
+            var field = this.NewElement<DataFieldElement>(ElementType.DataField, "Flags", value: "True");
+
+            Assert.True(this.service.RunFunction(field.Function), field.Function.Exception?.Message);
+            Assert.Equal("True none", field.Data);
         }
 
         [Fact]

@@ -37,6 +37,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             mEditor.Application.EventAggregator.GetEvent<ResourcesUpdateEvent>()
                 .Subscribe(ResourcesUpdatedLowMedium, Calsafen.RaySuite.Common.Practises.EventAggregator.ThreadOption.UIThread);
             mEditor.Application.EventAggregator.GetEvent<UpdateSupportingFileEvent>().Subscribe(UpdateSupportingFile);
+            // A list parameter starts with the current resource files, not only after the next change of them.
+            ResourcesUpdatedLowMedium(new ResourcesUpdatePayLoad(LorraVo.Core.Helpers.FileHelper.GetResourceFiles()));
         }
 
         private void ResourcesUpdatedLowMedium(ResourcesUpdatePayLoad payLoad)

@@ -42,11 +42,12 @@ namespace LorraVo.Core.Helpers
         }
 
         /// <summary>
-        /// Adds the new DLL beside the old one, which the caller then removes (so a new file of the old name is refused).
+        /// Adds the new DLL beside the old one, which the caller then removes; a new file of the old name overwrites it.
         /// </summary>
         public static void ReplaceDllPlugin(string sourcePath, bool local, string oldFileName)
         {
-            AddDllPlugin(sourcePath, local);
+            Directory.CreateDirectory(PluginDirectory(local));
+            File.Copy(sourcePath, Path.Combine(PluginDirectory(local), Path.GetFileName(sourcePath)), string.Equals(Path.GetFileName(sourcePath), oldFileName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The plug-in of the DLL of that file name in the plug-in folder.</summary>

@@ -23,7 +23,8 @@ namespace LorraVo.Services.Dialogs
         }
 
         /// <summary>
-        /// Asks for a project or checklist file and saves the current checklist to it; a project keeps the answers.
+        /// Asks for a project or checklist file and saves the current checklist to it; a project keeps the answers,
+        /// a read-only checklist stays read-only.
         /// </summary>
         public SavingResult SaveAsDialog(IMessageBoxService messageBoxService, IBackgroundWorkService backgroundWorkService)
         {
@@ -35,7 +36,7 @@ namespace LorraVo.Services.Dialogs
             }
 
             bool includeState = string.Equals(Path.GetExtension(path), ".rqcp", StringComparison.OrdinalIgnoreCase);
-            return SaveFile(messageBoxService, backgroundWorkService, path, includeState, false);
+            return SaveFile(messageBoxService, backgroundWorkService, path, includeState, _checklistService.IsStructureReadOnly);
         }
 
         /// <summary>
@@ -49,12 +50,12 @@ namespace LorraVo.Services.Dialogs
         }
 
         /// <summary>
-        /// Asks for a project file and saves the current checklist with its answers to it.
+        /// Asks for a project file and saves the current checklist with its answers to it; a read-only checklist stays read-only.
         /// </summary>
         public SavingResult SaveAsProjectDialog(IMessageBoxService messageBoxService, IBackgroundWorkService backgroundWorkService)
         {
             string path = ShowSaveFileDialog(Constants.DefaultSaveProjectFilter, 1);
-            return path == null ? SavingResult.Cancelled : SaveFile(messageBoxService, backgroundWorkService, path, true, false);
+            return path == null ? SavingResult.Cancelled : SaveFile(messageBoxService, backgroundWorkService, path, true, _checklistService.IsStructureReadOnly);
         }
 
         #endregion

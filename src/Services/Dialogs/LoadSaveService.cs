@@ -331,9 +331,11 @@ namespace LorraVo.Services.Dialogs
             bool success = false;
             if (result == MessageBoxResult.Yes)
             {
-                // Any SavingResult other than Error counts as a successful save. hasStateItems is
-                // forwarded so the save can treat state information accordingly.
-                success = (Save(messageBoxService, backgroundWorkService, hasStateItems) != SavingResult.Error);
+                // Only a written file counts as a successful save (not Error, nor Cancelled from the
+                // signing password). hasStateItems is forwarded so the save can treat state
+                // information accordingly.
+                SavingResult saved = Save(messageBoxService, backgroundWorkService, hasStateItems);
+                success = saved == SavingResult.Checklist || saved == SavingResult.Project;
             }
 
             // Closing is allowed after Yes with a successful save, or after No. Cancel, a closed

@@ -271,7 +271,9 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // Order: write the new file, remove the selected one, update the list, reload
                     // the service, then relink checklist items.
                     FileHelper.ReplaceDllPlugin(dialog.FileName, _localPlugins, SelectedDllPlugin);
-                    FileHelper.RemoveDllPlugin(SelectedDllPlugin, _localPlugins);
+                    // A new file of the old name has overwritten the old one, so only another name removes it.
+                    if (!string.Equals(filename, SelectedDllPlugin, StringComparison.OrdinalIgnoreCase))
+                        FileHelper.RemoveDllPlugin(SelectedDllPlugin, _localPlugins);
 
                     DllPlugins.Remove(SelectedDllPlugin);
                     ReadPlugins();

@@ -481,8 +481,9 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                     try
                                     {
                                         _keyPairService.CreateProfile(name);
-                                        // Assigning the new name loads it through the
-                                        // KeyPairProfile setter.
+                                        // The list is raised first, so the combo box holds the new
+                                        // name when the KeyPairProfile setter selects and loads it.
+                                        RaisePropertyChanged(() => KeyPairProfiles);
                                         KeyPairProfile = name;
                                         UpdateSigningSettingsViewProperties();
                                     }
@@ -494,9 +495,6 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                             ex.Message);
                                     }
                                }
-                               // The list is refreshed on every outcome, including cancel and
-                               // failure.
-                               RaisePropertyChanged(() => KeyPairProfiles);
                            }));
             }
         }
@@ -930,10 +928,10 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                    {
                                        _reportSettingsService.CreateProfile(name);
                                        // The setter does not raise SelectedReportProfileName,
-                                       // hence the explicit raise below.
+                                       // hence the explicit raise below, after the list that holds it.
                                        SelectedReportProfileName = name;
-                                       RaisePropertyChanged(() => SelectedReportProfileName);
                                        RaisePropertyChanged(() => ReportProfileNames);
+                                       RaisePropertyChanged(() => SelectedReportProfileName);
                                    }
                                    catch (Exception ex)
                                    {
@@ -965,6 +963,9 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                {
                                    _reportSettingsService.RemoveProfile(SelectedReportProfileName);
                                    SelectedReportProfileName = ReportProfileNames.First();
+                                   // The service has already made the first profile active, so the
+                                   // setter above returned early without raising the description.
+                                   RaisePropertyChanged(() => ReportProfileDescription);
                                    RaisePropertyChanged(() => SelectedReportProfileName);
                                    RaisePropertyChanged(() => ReportProfileNames);
                                }

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Calsafen.RaySuite.Common.RayFlow;
+using LorraVo.Tests.RayFlow;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.ChecklistManagement;
-using LorraVo.Core.Services.RayFlow;
 using LorraVo.Core.Services.Status;
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
@@ -197,11 +196,8 @@ namespace LorraVo.Tests.Plugins
         [Fact]
         public void BuiltInRayFlowFunctionUploadsIntoThePackageTheViewerAssigned()
         {
-            var server = Path.Combine(this.folder, "server");
-            Directory.CreateDirectory(Path.Combine(server, "prj", "pkg"));
-            var info = new RayFlowInfo(server);
-            info.Login("user", "secret");
-            var connector = new Connector { Info = info, PreferredProject = info.GetProject("prj") };
+            var connector = new StandInConnector();
+            var package = connector.SignIn(this.folder);
             this.service.RayFlowConnectorService = connector;
             var report = Path.Combine(this.folder, "report.txt");
             File.WriteAllText(report, "report");
@@ -210,7 +206,7 @@ namespace LorraVo.Tests.Plugins
             var checkpoint = this.NewElement<CheckpointElement>(ElementType.Checkpoint, "BuiltIn_RayFlow", function: "UploadFile", value: "pkg");
             checkpoint.Function.Parameters.Single(p => p.Name == "File").Input = "report.txt";
             Assert.True(this.service.RunFunction(checkpoint.Function), checkpoint.Function.Exception?.ToString());
-            Assert.Equal("report", File.ReadAllText(Path.Combine(server, "prj", "pkg", "report.txt")));
+            Assert.Equal("report", File.ReadAllText(Path.Combine(package, "report.txt")));
             Assert.Equal("pkg", connector.CurrentPackage.Id);
             Assert.True(checkpoint.Selection);
 
@@ -256,35 +252,6 @@ namespace LorraVo.Tests.Plugins
             data.Data = "filled";
             Assert.True(PlugInExecutionHelper.CanRunFunction(checkpoint));
             Assert.True(PlugInExecutionHelper.CanRunAll(this.checklists.CurrentChecklist));
-        }
-
-        /// <summary>The connection to the stand-in server that the application hands the plug-in service.</summary>
-        private class Connector : IRayFlowConnectorService
-        {
-            public RayFlowInfo Info { get; set; }
-
-            public RayFlowProjectInfo PreferredProject { get; set; }
-
-            public RayFlowTaskInfo CurrentPackage { get; set; }
-
-            public bool IsAuthenticated => this.Info != null && this.Info.IsAuthenticated;
-
-            public string UserName { get; set; }
-
-            public string Password { get; set; }
-
-            public void Initialize(RayFlowInfo info, RayFlowProjectInfo preferredProject)
-            {
-            }
-
-            public void Initialize(string userName, string password, string projectId, string packageId, string url)
-            {
-            }
-
-            public void PushFileToRayflow(string file, RayFlowTaskInfo package, RayFlowDepotInfo depot)
-            {
-                package.UploadFile(file, depot);
-            }
         }
     }
 }

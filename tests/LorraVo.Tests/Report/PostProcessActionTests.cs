@@ -1,13 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using Calsafen.RaySuite.Common.RayFlow;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Core.Services.PostProcessAction;
-using LorraVo.Core.Services.RayFlow;
 using LorraVo.Core.Services.Report;
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
+using LorraVo.Tests.RayFlow;
 using Xunit;
 
 namespace LorraVo.Tests.Report
@@ -21,7 +20,7 @@ namespace LorraVo.Tests.Report
     {
         private readonly string dir = Directory.CreateTempSubdirectory().FullName;
         private readonly IChecklistService checklists = ChecklistService.Instance;
-        private readonly Connector connector = new Connector();
+        private readonly StandInConnector connector = new StandInConnector();
         private readonly PostProcessActionService service;
 
         public PostProcessActionTests()
@@ -59,10 +58,7 @@ namespace LorraVo.Tests.Report
         [Fact]
         public void ExecuteUploadsTheReportIntoThePackageForAnEnabledOutcome()
         {
-            var package = Directory.CreateDirectory(Path.Combine(this.dir, "server", "prj", "pkg")).FullName;
-            this.connector.Info = new RayFlowInfo(Path.Combine(this.dir, "server"));
-            this.connector.Info.Login("user", "secret");
-            this.connector.PreferredProject = this.connector.Info.GetProject("prj");
+            var package = this.connector.SignIn(this.dir);
             var configuration = this.service.Configuration;
             (configuration.Enabled, configuration.ExecuteOnSuccess, configuration.UploadReportToRayFlow, configuration.RayFlowPackageId) = (true, true, true, "pkg");
             var finished = 0;
@@ -83,10 +79,7 @@ namespace LorraVo.Tests.Report
         [Fact]
         public void DatafieldUpdatesSendTheNamedDataFieldsAnswerOrTheText()
         {
-            var package = Directory.CreateDirectory(Path.Combine(this.dir, "server", "prj", "pkg")).FullName;
-            this.connector.Info = new RayFlowInfo(Path.Combine(this.dir, "server"));
-            this.connector.Info.Login("user", "secret");
-            this.connector.PreferredProject = this.connector.Info.GetProject("prj");
+            var package = this.connector.SignIn(this.dir);
             this.service.Configuration.RayFlowPackageId = "pkg";
             this.Open(null);
             var field = (DataFieldElement)this.checklists.CreateElementInCurrentChecklist(this.checklists.CurrentChecklist.Groups[0], ElementType.DataField);
@@ -104,38 +97,6 @@ namespace LorraVo.Tests.Report
         {
             this.checklists.DiscardCurrentChecklist();
             Directory.Delete(this.dir, true);
-        }
-
-        /// <summary>
-        /// A connector of its own (the real one is a single instance that the RayFlow tests use): uploads through the
-        /// stand-in server's package.
-        /// </summary>
-        private class Connector : IRayFlowConnectorService
-        {
-            public RayFlowInfo Info { get; set; }
-
-            public RayFlowProjectInfo PreferredProject { get; set; }
-
-            public RayFlowTaskInfo CurrentPackage { get; set; }
-
-            public bool IsAuthenticated => this.Info != null && this.Info.IsAuthenticated;
-
-            public string UserName { get; set; }
-
-            public string Password { get; set; }
-
-            public void Initialize(RayFlowInfo info, RayFlowProjectInfo preferredProject)
-            {
-            }
-
-            public void Initialize(string userName, string password, string projectId, string packageId, string url)
-            {
-            }
-
-            public void PushFileToRayflow(string file, RayFlowTaskInfo package, RayFlowDepotInfo depot)
-            {
-                package.UploadFile(file, depot);
-            }
         }
     }
 }

@@ -143,20 +143,7 @@ namespace LorraVo.Core.Services.Remote
             }
             var elements = ChecklistHelper.OpenChecklist(path).AllElements
                 .Where(e => e.HasPlugin && (this.ElementId == null || e.ElementId == this.ElementId || e.Group.GroupId == this.ElementId)).ToList();
-            for (var i = 0; i < elements.Count; i++)
-            {
-                var element = elements[i];
-                if (element.IsVisible)
-                {
-                    element.Reset();
-                    var function = element.Function;
-                    if (!PluginService.Instance.RunFunction(function))
-                    {
-                        throw new InvalidOperationException(element.DisplayName + ": " + function.ErrorMessage + (function.Exception != null ? " Exception:" + function.Exception.Message : string.Empty));
-                    }
-                }
-                client.SendingChannel.Send(new ProgressStatusMessage { Progress = (byte)((i + 1) * 100 / elements.Count) });
-            }
+            ChecklistHelper.RunElements(elements, progress => client.SendingChannel.Send(new ProgressStatusMessage { Progress = (byte)progress }));
             return elements;
         }
     }

@@ -83,9 +83,11 @@ namespace ElementDrop
         if (element.Group == dropOverGroup.Group)
           continue;
 
-        // Appends after the target group's current last item. Last() throws on an empty group, and
-        // FlowDropHandler shows that as a failure message.
-        ChecklistService.Instance.MoveElement(element, dropOverGroup.Group.Items.Last(), MoveType.Append);
+        // Appends after the target group's current last item; in an empty group it becomes the first.
+        if (dropOverGroup.Group.Items.Any())
+          ChecklistService.Instance.MoveElement(element, dropOverGroup.Group.Items.Last(), MoveType.Append);
+        else
+          ChecklistService.Instance.MoveElement(element, dropOverGroup.Group);
       }
 
       return true;

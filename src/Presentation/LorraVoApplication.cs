@@ -199,6 +199,8 @@ namespace LorraVo.Presentation
 
             // The settings view model is made at once, so that GoToSettingsEvent reaches it before the first visit.
             _ = settings.Presenter;
+            // The editor's view too, so that the viewer's Edit (ShowEditorElementEvent) reaches its list before the first visit.
+            _ = editor.Presenter;
 
             // A checklist named on the command line opens in the viewer (MainWindow goes to Start otherwise).
             if (CommandLineService.Instance.ValidChecklist)

@@ -208,17 +208,18 @@ namespace Calsafen.RaySuite.Common.DragDrop
         private static void OnDropHandlerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var element = (UIElement)d;
-            element.DragEnter -= OnDragOver;
-            element.DragOver -= OnDragOver;
-            element.DragLeave -= OnDragLeave;
-            element.Drop -= OnDrop;
+            element.RemoveHandler(UIElement.DragEnterEvent, (DragEventHandler)OnDragOver);
+            element.RemoveHandler(UIElement.DragOverEvent, (DragEventHandler)OnDragOver);
+            element.RemoveHandler(UIElement.DragLeaveEvent, (DragEventHandler)OnDragLeave);
+            element.RemoveHandler(UIElement.DropEvent, (DragEventHandler)OnDrop);
             element.AllowDrop = e.NewValue != null;
             if (e.NewValue != null)
             {
-                element.DragEnter += OnDragOver;
-                element.DragOver += OnDragOver;
-                element.DragLeave += OnDragLeave;
-                element.Drop += OnDrop;
+                // Handled events too, since a text box inside the target marks drag events handled.
+                element.AddHandler(UIElement.DragEnterEvent, (DragEventHandler)OnDragOver, true);
+                element.AddHandler(UIElement.DragOverEvent, (DragEventHandler)OnDragOver, true);
+                element.AddHandler(UIElement.DragLeaveEvent, (DragEventHandler)OnDragLeave, true);
+                element.AddHandler(UIElement.DropEvent, (DragEventHandler)OnDrop, true);
             }
         }
 
@@ -267,13 +268,14 @@ namespace Calsafen.RaySuite.Common.DragDrop
             object item = ItemAt(target, e.OriginalSource as DependencyObject, out FrameworkElement container, out ItemsControl owner);
             if (container != null)
             {
-                // The upper quarter of a row means before it, the lower quarter after it, the rest onto it.
+                // The upper quarter of a list's row means before it, the lower quarter after it, the rest
+                // onto it; an item of any other items control takes the drop onto itself.
                 double y = e.GetPosition(container).Y;
                 double height = container.ActualHeight;
-                DropType type = y < height / 4 ? DropType.Before : y > height * 3 / 4 ? DropType.After : DropType.InsertInto;
+                DropType type = !(owner is ListBox) ? DropType.InsertInto : y < height / 4 ? DropType.Before : y > height * 3 / 4 ? DropType.After : DropType.InsertInto;
                 dropInfo = new DropInfo(type, item, owner.Items);
             }
-            else if (target is ItemsControl)
+            else if (target is ListBox)
             {
                 dropInfo = new DropInfo(DropType.None, null, ((ItemsControl)target).Items);
             }

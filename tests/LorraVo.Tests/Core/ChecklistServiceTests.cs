@@ -175,11 +175,39 @@ namespace LorraVo.Tests.Core
             Assert.Equal(new[] { second, first }, this.service.CurrentChecklist.Groups);
             Assert.Equal((ListOperation.GroupChanged, (object)second), this.Last());
 
+            // New groups are empty; an element moved into one becomes its first item.
+            var third = this.service.CreateGroupInCurrentChecklist(2);
+            this.service.MoveElement(a, third);
+            Assert.Equal(new[] { a }, third.Items);
+            Assert.Empty(first.Items);
+
             this.service.RemoveElement(b);
             Assert.Equal(new[] { d }, second.Items.Traverse);
             Assert.Equal((ListOperation.ElementReset, (object)d), this.Last());
             this.service.RemoveGroup(first);
             Assert.Equal((ListOperation.GroupRemoved, (object)first), this.Last());
+        }
+
+        [Fact]
+        public void RemovingAClausesLastLiteralDropsTheClauseAndAnEmptyCondition()
+        {
+            this.service.Load(this.NewChecklistFile());
+            var group = this.service.CurrentChecklist.Groups[0];
+            var question = this.service.CreateElementInCurrentChecklist(group, ElementType.Checkpoint);
+            var shown = this.service.CreateElementInCurrentChecklist(group, ElementType.Information);
+            this.service.AddClauseToCondition(shown);
+            this.service.AddClauseToCondition(shown);
+            var first = shown.Condition[0];
+            var second = shown.Condition[1];
+            this.service.AddLiteralToCondition(shown, first, question.ElementId);
+            this.service.AddLiteralToCondition(shown, second, question.ElementId);
+
+            this.service.RemoveLiteralFromCondition(shown, first, first[0]);
+            Assert.Equal(new[] { second }, shown.Condition);
+
+            this.service.RemoveLiteralFromCondition(shown, second, second[0]);
+            Assert.Null(shown.Condition);
+            Assert.False(shown.HasCondition);
         }
 
         [Fact]

@@ -100,6 +100,29 @@ namespace LorraVo.Tests.Plugins
         }
 
         [Fact]
+        public void AChecklistWhosePluginIsAlsoInstalledFailsToLoadAndTheEarlierOneStays()
+        {
+            this.AddPowerShellPlugin("Twice", "param($Value) $true");
+            var path = Path.Combine(this.folder, "Twice.rqct");
+            this.checklists.SaveAs(path, false, true, null);
+            this.checklists.CreateNew(Path.Combine(this.folder, "Earlier.rqct"));
+            var earlier = this.checklists.CurrentChecklist;
+            var folder = DirectoryHelper.WorkingDirectory;
+            FileHelper.AddPowerShellPlugin(Path.Combine(this.folder, "Twice"), false);
+            try
+            {
+                var exception = Assert.Throws<ChecklistLoadException>(() => this.checklists.Load(path));
+                Assert.IsType<DuplicatePluginException>(exception.InnerException);
+                Assert.Same(earlier, this.checklists.CurrentChecklist);
+                Assert.Equal(folder, DirectoryHelper.WorkingDirectory);
+            }
+            finally
+            {
+                FileHelper.RemovePowerShellPlugin("Twice", false);
+            }
+        }
+
+        [Fact]
         public void ParameterReferencingADataFieldPassesItsValue()
         {
             this.AddPowerShellPlugin("Echo", "param($Value) \"got $Value\"");

@@ -72,15 +72,13 @@ namespace LorraVo.Core.Services.ChecklistManagement
         public void Load(string path)
         {
             var directory = NewWorkingDirectory();
-            Checklist checklist;
-            XmlElement root;
             try
             {
                 var document = new XmlDocument { PreserveWhitespace = true };
                 document.Load(path);
                 var certificate = CryptoService.Instance.CheckChecklistSignature(document);
-                checklist = XmlChecklistDeserializer.Load(path);
-                root = document.DocumentElement;
+                var checklist = XmlChecklistDeserializer.Load(path);
+                var root = document.DocumentElement;
                 Directory.CreateDirectory(directory);
                 foreach (XmlElement file in root.SelectNodes(FileElement))
                 {
@@ -96,6 +94,7 @@ namespace LorraVo.Core.Services.ChecklistManagement
                 {
                     File.WriteAllBytes(Path.Combine(directory, Path.GetFileName(DirectoryHelper.CertificateFile)), certificate.RawData);
                 }
+                this.SetCurrent(checklist, directory, path, root["Answer"] != null, root.GetAttribute(ReadOnlyAttribute) == "true");
             }
             catch (Exception ex)
             {
@@ -105,7 +104,6 @@ namespace LorraVo.Core.Services.ChecklistManagement
                 exception.SetDetails(new List<string> { ex.Message });
                 throw exception;
             }
-            this.SetCurrent(checklist, directory, path, root["Answer"] != null, root.GetAttribute(ReadOnlyAttribute) == "true");
         }
 
         public void CreateNew(string path)
@@ -221,9 +219,15 @@ namespace LorraVo.Core.Services.ChecklistManagement
             }
         }
 
+        /// <summary>
+        /// Makes the checklist current. When a subscriber refuses it (a plug-in of the checklist is
+        /// also installed), the earlier checklist and its folder become current again, and the
+        /// subscribers hear of it once more.
+        /// </summary>
         private void SetCurrent(Checklist checklist, string directory, string path, bool withState, bool readOnly)
         {
-            SwitchWorkingDirectory(directory);
+            var earlier = (this.current, DirectoryHelper.WorkingDirectory, this.isProject, this.structureReadOnly, this.saved);
+            DirectoryHelper.WorkingDirectory = directory;
             checklist.ChecklistFile = path;
             checklist.HelpFiles = FileHelper.GetHelpFiles();
             checklist.ImageFiles = FileHelper.GetImageFiles();
@@ -231,7 +235,17 @@ namespace LorraVo.Core.Services.ChecklistManagement
             this.isProject = withState;
             this.structureReadOnly = readOnly;
             this.saved = this.Snapshot();
-            this.Raise(ListOperation.New);
+            try
+            {
+                this.Raise(ListOperation.New);
+            }
+            catch
+            {
+                (this.current, DirectoryHelper.WorkingDirectory, this.isProject, this.structureReadOnly, this.saved) = earlier;
+                this.Raise(this.current == null ? ListOperation.Reset : ListOperation.New);
+                throw;
+            }
+            DeleteDirectory(earlier.WorkingDirectory);
         }
 
         /// <summary>
@@ -311,9 +325,19 @@ namespace LorraVo.Core.Services.ChecklistManagement
             {
                 throw new ArgumentException(LocalizationHelper.GetLocalizedString("LorraVo", "MoveIntoItself"), nameof(target));
             }
+            this.Move(element, () => Place(element, target, moveType));
+        }
+
+        public void MoveElement(BaseElement element, Group target)
+        {
+            this.Move(element, () => target.Items.Add(element));
+        }
+
+        private void Move(BaseElement element, Action place)
+        {
             var oldGroup = element.Group;
             Siblings(element).Remove(element);
-            Place(element, target, moveType);
+            place();
             this.Raise(ListOperation.ElementReset, element.Group, element);
             if (oldGroup != element.Group)
             {
@@ -403,14 +427,28 @@ namespace LorraVo.Core.Services.ChecklistManagement
 
         public void RemoveLiteralFromCondition(Group group, ConjunctiveClause clause, ConditionLiteral literal)
         {
-            clause.Remove(literal);
+            group.Condition = WithoutLiteral(group.Condition, clause, literal);
             this.Raise(ListOperation.GroupChanged, group);
         }
 
         public void RemoveLiteralFromCondition(BaseElement element, ConjunctiveClause clause, ConditionLiteral literal)
         {
-            clause.Remove(literal);
+            element.Condition = WithoutLiteral(element.Condition, clause, literal);
             this.Raise(ListOperation.ElementChanged, element.Group, element);
+        }
+
+        /// <summary>
+        /// Removes the literal, and the clause it leaves empty, since an empty clause counts as true;
+        /// a condition without clauses becomes null.
+        /// </summary>
+        private static ConditionTerm WithoutLiteral(ConditionTerm condition, ConjunctiveClause clause, ConditionLiteral literal)
+        {
+            clause.Remove(literal);
+            if (clause.Count == 0)
+            {
+                condition.Remove(clause);
+            }
+            return condition.Count == 0 ? null : condition;
         }
 
         public void RefreshOrder()

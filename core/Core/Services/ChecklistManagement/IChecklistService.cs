@@ -67,6 +67,9 @@ namespace LorraVo.Core.Services.ChecklistManagement
         /// <summary>Moves the element, with its children, before, after or under the target.</summary>
         void MoveElement(BaseElement element, BaseElement target, MoveType moveType);
 
+        /// <summary>Appends the element, with its children, to the group's top-level items.</summary>
+        void MoveElement(BaseElement element, Group target);
+
         /// <summary>Moves the group before (<see cref="MoveType.Insert"/>) or after the target group.</summary>
         void MoveGroup(Group group, Group target, MoveType moveType);
 
@@ -91,6 +94,7 @@ namespace LorraVo.Core.Services.ChecklistManagement
 
         void AddLiteralToCondition(BaseElement element, ConjunctiveClause clause, string elementId);
 
+        /// <summary>Removes the literal; a clause left empty is removed, and a condition left without clauses becomes null.</summary>
         void RemoveLiteralFromCondition(Group group, ConjunctiveClause clause, ConditionLiteral literal);
 
         void RemoveLiteralFromCondition(BaseElement element, ConjunctiveClause clause, ConditionLiteral literal);

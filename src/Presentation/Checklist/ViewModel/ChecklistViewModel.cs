@@ -648,6 +648,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             {
                 groupViewModel.RaisePropertyChanged("IsVisible");
                 groupViewModel.RaisePropertyChanged("Items");
+                groupViewModel.RaisePropertyChanged("IsExpanderAvailable");
             }
 
             foreach (var elementViewModel in AllElementViewModels.Values)
@@ -1677,6 +1678,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
             RaisePropertyChanged( "Title" );
             RaisePropertyChanged( "InternalText" );
+            RaisePropertyChanged( "Bypassed" );
+            RaisePropertyChanged( "BypassReason" );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining)]
@@ -1953,6 +1956,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 }
 
                 UpdateStatus();
+                UpdateVisbility(null);
                 return;
             }
 

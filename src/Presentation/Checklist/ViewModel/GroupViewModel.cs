@@ -168,6 +168,12 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             RaisePropertyChanged("IsVisible");
             RaisePropertyChanged("IsExpanderAvailable");
             RaisePropertyChanged("HasCondition");
+            // A structure change renumbers the group and the elements in it.
+            RaisePropertyChanged("Index");
+            foreach (var item in Items)
+            {
+                item.RaisePropertyChanged(nameof(BaseElementViewModel.ElementIndex));
+            }
         }
 
         public void RaiseConditionChanged()
@@ -341,7 +347,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                          {
                              // The PDF is opened through the shell on its shadow copy, not on the
                              // help-directory file.
-                             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_shadowCopy.GetShadowCopy(pathHelpFile)) { WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal });
+                             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_shadowCopy.GetShadowCopy(pathHelpFile)) { WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal, UseShellExecute = true });
                          }
                          catch (Exception ex)
                          {
@@ -375,7 +381,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                      if (!found && (FileHelper.IsValidUrl(HelpFile)))
                      {
                          found = true;
-                         var info = new System.Diagnostics.ProcessStartInfo(HelpFile) { WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal };
+                         var info = new System.Diagnostics.ProcessStartInfo(HelpFile) { WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal, UseShellExecute = true };
                          try
                          {
                              System.Diagnostics.Process.Start(info);

@@ -603,6 +603,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             RaisePropertyChanged(nameof(ShowElementId));
             RaisePropertyChanged(nameof(HasCondition));
             RaisePropertyChanged(nameof(HasPlugin));
+            RaisePropertyChanged(nameof(ElementIndex));
+            RaisePropertyChanged(nameof(IndentionLevel));
         }
 
         /// <summary>
@@ -903,7 +905,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                     // The shadow copy is opened, not the file in the help directory.
                     var processStartInfo = new ProcessStartInfo(_shadowCopyService.GetShadowCopy(filePath))
                     {
-                        WindowStyle = ProcessWindowStyle.Normal
+                        WindowStyle = ProcessWindowStyle.Normal,
+                        UseShellExecute = true
                     };
                     Process.Start(processStartInfo);
                 }
@@ -934,7 +937,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             if (!success && FileHelper.IsValidUrl(HelpFile))
             {
                 success = true;
-                var processStartInfo = new ProcessStartInfo(HelpFile) {WindowStyle = ProcessWindowStyle.Normal};
+                var processStartInfo = new ProcessStartInfo(HelpFile) {WindowStyle = ProcessWindowStyle.Normal, UseShellExecute = true};
                 try
                 {
                     Process.Start(processStartInfo);
@@ -1103,6 +1106,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                         // the returned message like any other failure.
                         ElementResult result = application.VirtualMachineService.RunCheckList(temporaryChecklistFile, ElementId, null).First();
                         BaseElement.RestoreValues(result.Values);
+                        ViewerViewModel.ChecklistViewModel.UpdateStatus();
+                        ViewerViewModel.ChecklistViewModel.UpdateVisbility(BaseElement);
                     }
                     catch (Exception ex)
                     {

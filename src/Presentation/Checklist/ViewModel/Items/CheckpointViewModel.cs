@@ -180,6 +180,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                 _checkpointElement.IsException = value;
                 ViewerViewModel.ChecklistViewModel.UpdateStatus();
                 RaisePropertyChanged(() => IsException);
+                RaisePropertyChanged(() => CheckpointState);
             }
         }
     }

@@ -976,6 +976,13 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
         void pluginService_PluginsChanged(object sender, EventArgs e)
         {
+            // PluginService raises this from the checklist load's background job, and the bound
+            // collection must change on the UI thread.
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
+            {
+                System.Windows.Application.Current.Dispatcher.Invoke(() => pluginService_PluginsChanged(sender, e));
+                return;
+            }
             // The existing collection is cleared and refilled rather than replaced, so views bound
             // to it keep the same instance. Only the first event creates it; before that the
             // property is null.

@@ -20,7 +20,8 @@ namespace Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation
         /// </summary>
         public void ShowHelp()
         {
-            Process.Start(new ProcessStartInfo(this.ChmFile) { UseShellExecute = true });
+            // Through hh.exe as for a topic: the viewer itself reports a missing file.
+            Process.Start("hh.exe", "\"" + this.ChmFile + "\"");
         }
 
         /// <summary>

@@ -83,11 +83,8 @@ namespace ElementDrop
         if (element.Group == dropOverGroup.Group)
           continue;
 
-        // Appends after the target group's current last item; in an empty group it becomes the first.
-        if (dropOverGroup.Group.Items.Any())
-          ChecklistService.Instance.MoveElement(element, dropOverGroup.Group.Items.Last(), MoveType.Append);
-        else
-          ChecklistService.Instance.MoveElement(element, dropOverGroup.Group);
+        // Appends to the target group's top-level items; in an empty group it becomes the first.
+        ChecklistService.Instance.MoveElement(element, dropOverGroup.Group);
       }
 
       return true;

@@ -375,8 +375,10 @@ namespace LorraVo
             catch (Exception ex)
             {
                 // A failure while creating or showing the main window is logged as fatal, not
-                // rethrown.
+                // rethrown; the splash screen is closed and the application ends with exit code -1.
                 Log.Fatal(LocalizationHelper.GetLocalizedString("LorraVo", "AppMainWindowException"), ex);
+                SplashScreenHelper.CloseSplashScrean();
+                Shutdown(-1);
             }
         }
 

@@ -13,9 +13,12 @@ namespace LorraVo.Extensions {
             return;
           }
 
-          // Removing the handler first keeps a repeated property change from attaching it twice.
+          // Removing the handler first keeps a repeated property change from attaching it twice;
+          // it is attached again only while the property is true.
           dataGrid.Loaded -= OnDataGridLoaded;
-          dataGrid.Loaded += OnDataGridLoaded;
+          if ((bool) d.NewValue) {
+            dataGrid.Loaded += OnDataGridLoaded;
+          }
         })
       );
 

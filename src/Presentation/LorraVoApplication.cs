@@ -1022,6 +1022,8 @@ namespace LorraVo.Presentation
             {
                 Logger.Error(LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "CreateReport"), ex);
                 DialogHelper.ShowError(this.MessageBoxService, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Error"), LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "CreateReport") + Constants.SentencePart + ex.Message);
+                // No report was generated, so there is nothing to upload.
+                return;
             }
 
             try

@@ -130,12 +130,12 @@ namespace LorraVo.Presentation
                 if (SelectedExtension != null)
                     {
                     // Reading Templates has a side effect: it selects the first template when none
-                    // is chosen yet. A template already chosen is kept when the format changes.
+                    // is chosen yet or the chosen one is not a template of this format.
                     templates = SelectedExtension.Templates;
 
                     //| init with empty selection
 
-                    if (string.IsNullOrEmpty(SelectedTemplate))
+                    if (string.IsNullOrEmpty(SelectedTemplate) || !templates.Contains(SelectedTemplate))
                         {
                         SelectedTemplate = templates.FirstOrDefault();
                         }

@@ -456,10 +456,12 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
                     Process.Start(fo.FullName);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure in lookup or Process.Start ends the command with no message to the
-                // user.
+                // Any failure in lookup or Process.Start ends the command; it is logged and shown
+                // to the user.
+                Logger.Error(ex);
+                DialogHelper.ShowError(this.application.MessageBoxService, ex);
                 return;
             }
         }

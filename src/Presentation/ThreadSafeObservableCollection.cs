@@ -84,67 +84,67 @@ namespace LorraVo.Presentation
 
         protected override void ClearItems()
         {
+            // Off the UI thread the base change runs synchronously on the UI thread and the
+            // method returns, so it is applied exactly once.
+            if (Dispatcher != null && Dispatcher.CheckAccess() == false)
+            {
+                Dispatcher.Invoke(new Action(base.ClearItems));
+                return;
+            }
             lock (this)
             {
-                // Off the UI thread the base change runs synchronously on the UI thread and the
-                // method returns, so it is applied exactly once.
-                if (Dispatcher != null && Dispatcher.CheckAccess() == false)
-                {
-                    Dispatcher.Invoke(new Action(base.ClearItems));
-                    return;
-                }
                 base.ClearItems();
             }
         }
 
         protected override void InsertItem(int index, T item)
         {
+            if (Dispatcher != null && Dispatcher.CheckAccess() == false)
+            {
+                Dispatcher.Invoke(new Action(() => base.InsertItem(index, item)));
+                return;
+            }
             lock(this)
             {
-                if (Dispatcher != null && Dispatcher.CheckAccess() == false)
-                {
-                    Dispatcher.Invoke(new Action(() => base.InsertItem(index, item)));
-                    return;
-                }
                 base.InsertItem(index, item);
             }
         }
 
         protected override void MoveItem(int oldIndex, int newIndex)
         {
+            if (Dispatcher != null && Dispatcher.CheckAccess() == false)
+            {
+                Dispatcher.Invoke(new Action(() => base.MoveItem(oldIndex, newIndex)));
+                return;
+            }
             lock(this)
             {
-                if (Dispatcher != null && Dispatcher.CheckAccess() == false)
-                {
-                    Dispatcher.Invoke(new Action(() => base.MoveItem(oldIndex, newIndex)));
-                    return;
-                }
                 base.MoveItem(oldIndex, newIndex);
             }
         }
 
         protected override void RemoveItem(int index)
         {
+            if (Dispatcher != null && Dispatcher.CheckAccess() == false)
+            {
+                Dispatcher.Invoke(new Action(() => base.RemoveItem(index)));
+                return;
+            }
             lock(this)
             {
-                if (Dispatcher != null && Dispatcher.CheckAccess() == false)
-                {
-                    Dispatcher.Invoke(new Action(() => base.RemoveItem(index)));
-                    return;
-                }
                 base.RemoveItem(index);
             }
         }
 
         protected override void SetItem(int index, T item)
         {
+            if (Dispatcher != null && Dispatcher.CheckAccess() == false)
+            {
+                Dispatcher.Invoke(new Action(() => base.SetItem(index, item)));
+                return;
+            }
             lock(this)
             {
-                if (Dispatcher != null && Dispatcher.CheckAccess() == false)
-                {
-                    Dispatcher.Invoke(new Action(() => base.SetItem(index, item)));
-                    return;
-                }
                 base.SetItem(index, item);
             }
         }

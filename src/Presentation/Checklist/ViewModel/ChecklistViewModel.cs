@@ -264,8 +264,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 }
                 
                 // The text is recorded before parsing. Text that fails to deserialise is therefore
-                // not parsed again until the clipboard changes, and the previously cached item is
-                // returned.
+                // not parsed again until the clipboard changes, and no item is returned.
                 m_LastClipboardContent = test;
 
                 // Only text that starts with "<Element" is treated as checklist XML. Anything
@@ -312,6 +311,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 }
                 catch
                 {
+                    m_ClipboardSelectedItem = null;
                 }
 
                 return m_ClipboardSelectedItem;
@@ -1777,8 +1777,15 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
             // InternalRunAll runs on a thread-pool thread. The code after the await resumes on the
             // UI context, so IsBusy and the command refresh happen on the dispatcher thread. An
-            // exception thrown inside the run is rethrown here, in an async void method.
-            await Task.Run(() => InternalRunAll());
+            // exception thrown inside the run is rethrown here and shown, so the run still ends.
+            try
+            {
+                await Task.Run(() => InternalRunAll());
+            }
+            catch( Exception ex )
+            {
+                DialogHelper.ShowError( m_ViewerViewModel.Application.MessageBoxService, ex, false );
+            }
 
             // CanExecute is re-queried explicitly after the run so the Run All button becomes
             // enabled again.

@@ -683,6 +683,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
 
         private void ExecuteCopyElementIDToClipboard(object parameter)
         {
+            if (_elementId == null) return;
             Clipboard.SetText(_elementId);
         }
 

@@ -16,6 +16,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void ElementReset(bool updateStatus = true) {
+      this.baseElement.Reset();
       this.RaisePropertyChanged("Data");
       if (updateStatus) {
         this.ViewerViewModel.ChecklistViewModel.UpdateStatus();

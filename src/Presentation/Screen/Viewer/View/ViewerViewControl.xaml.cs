@@ -245,7 +245,6 @@ namespace LorraVo.Presentation.Screen.Viewer.View
                     new PropertyPath(ScrollAnimationBehavior.VerticalOffsetProperty));
 
                 storyboard.Children.Add(verticalAnimation);
-                storyboard.Freeze();
 
                 storyboard.Begin();
             }

@@ -12,6 +12,7 @@ namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
     using System;
     using System.Threading.Tasks;
     using System.Threading;
+    using System.Windows.Threading;
 
     /// <summary>
     /// Shades every second visible entry of the attached list box, counting only entries whose view
@@ -81,8 +82,9 @@ namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
                 }
             }
 
-            // Any change of the list moves the shading of the items after it.
-            UpdateAllItems();
+            // Any change of the list moves the shading of the items after it. The repaint waits
+            // until layout has made the containers of added items.
+            AssociatedObject.Dispatcher.BeginInvoke(new Action(UpdateItems), DispatcherPriority.Loaded);
         }
 
         private void ModelPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -163,6 +165,17 @@ namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
 
         protected override void OnDetaching()
         {
+            AssociatedObject.Loaded -= AssociatedObjectLoaded;
+            INotifyCollectionChanged items = AssociatedObject.ItemsSource as INotifyCollectionChanged;
+            if (items != null)
+            {
+                items.CollectionChanged -= ItemsSourceChanged;
+                foreach (BaseElementViewModel model in (IEnumerable<BaseElementViewModel>)items)
+                {
+                    model.PropertyChanged -= ModelPropertyChanged;
+                }
+            }
+
             base.OnDetaching();
         }
     }

@@ -67,14 +67,14 @@ namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
         private void ItemsSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // add another event handler for new main checklist item entries
-            if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null)
+            if (e.NewItems != null)
             {
                 foreach (BaseElementViewModel model in e.NewItems.OfType<BaseElementViewModel>())
                 {
                     model.PropertyChanged += ModelPropertyChanged;
                 }
             }
-            else if (e.Action == NotifyCollectionChangedAction.Remove && e.OldItems != null)
+            if (e.OldItems != null)
             {
                 foreach (BaseElementViewModel model in e.OldItems.OfType<BaseElementViewModel>())
                 {

@@ -52,7 +52,15 @@ namespace LorraVo.Presentation.Screen.Editor.View
 
       void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
       {
-        ((EditorViewModel)DataContext).OnSupportingFileUpdatedEvent += OnSupportingFileUpdated;
+        // Detach from the previous view model so it neither keeps this view alive nor updates it.
+        var oldViewModel = e.OldValue as EditorViewModel;
+        if (oldViewModel != null) {
+          oldViewModel.OnSupportingFileUpdatedEvent -= OnSupportingFileUpdated;
+        }
+        var viewModel = e.NewValue as EditorViewModel;
+        if (viewModel != null) {
+          viewModel.OnSupportingFileUpdatedEvent += OnSupportingFileUpdated;
+        }
       }
 
       void OnSupportingFileUpdated(EditorViewModel viewModel, SupportingFileType fileType)

@@ -142,6 +142,11 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 {
                     this.Clauses.Add(new ClauseViewModel(clause, groupViewModel));
                 }
+                Clauses.CollectionChanged += Clauses_CollectionChanged;
+                foreach (var clause in Clauses)
+                {
+                    clause.Literals.CollectionChanged += Literals_CollectionChanged;
+                }
             }
         }
 

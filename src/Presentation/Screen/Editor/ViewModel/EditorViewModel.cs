@@ -736,7 +736,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         {
             // can't paste something above an group
 
-            if (SelectedItem is GroupViewModel && !(ChecklistViewModel.ClipboardSelectedItem is GroupViewModel)) return false;
+            if (Convert.ToString(param) == "KEY_ABOVE" && SelectedItem is GroupViewModel && !(ChecklistViewModel.ClipboardSelectedItem is GroupViewModel)) return false;
 
             // Allowed combinations are group onto group, element onto group and element onto
             // element. Group onto element is refused. With nothing selected but a filled clipboard
@@ -2187,6 +2187,11 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                         {
                             filesWithSameName.ForEach(packageResourceFile => FileHelper.RemoveResourceFile(ZlpPathHelper.GetFileNameFromFilePath(packageResourceFile)));
                             filesWithSameName.ForEach(hf => FileHelper.AddResourceFile(hf));
+                        }
+                        else
+                        {
+                            // Declining keeps the selected file, as nothing replaced it.
+                            return;
                         }
                     }
                     // Remove the file

@@ -81,7 +81,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 }
 
                 if (!String.IsNullOrEmpty(resource))
-                   return new BitmapImage(new Uri("/LorraVo;component/Resources/Images/" + resource));
+                   return new BitmapImage(new Uri("/LorraVo;component/Resources/Images/" + resource, UriKind.Relative));
                 else
                   return null;
             }

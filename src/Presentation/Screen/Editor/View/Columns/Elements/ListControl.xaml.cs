@@ -23,6 +23,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
         private object _tempDraggedItem;
         private bool _dragToBeStart;
         private bool _searchBoxPopupVisibilityChangedFromMouse = false;
+        private bool _showEditElementSubscribed;
 
         public ListControl()
         {
@@ -45,12 +46,15 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             var vm = e.NewValue as EditorViewModel;
             if (vm == null)
                 return;
-            // Subscribes only when the previous DataContext was not an EditorViewModel, so
-            // switching between view models does not add a second handler.
-            if (oldViewModel == null)
+            // Subscribes once per control, so switching between view models, or back from null,
+            // does not add a second handler.
+            if (!_showEditElementSubscribed)
+            {
                 vm.Application.EventAggregator.GetEvent<ShowEditorElementEvent>()
                     .Subscribe(ShowEditElementHandler,
                         Calsafen.RaySuite.Common.Practises.EventAggregator.ThreadOption.UIThread);
+                _showEditElementSubscribed = true;
+            }
 
             vm.PropertyChanged += OnVmPropertyChanged;
             if (vm.ChecklistViewModel != null)
@@ -283,8 +287,12 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
                 }
                 else
                 {
-                    ((ListBoxItem) SearchListBox.ItemContainerGenerator.ContainerFromItem(SearchListBox.SelectedItem))
-                        .Focus();
+                    var container = (ListBoxItem) SearchListBox.ItemContainerGenerator.ContainerFromItem(SearchListBox.SelectedItem);
+                    // A virtualized item or a closed popup has no container; the list takes focus then.
+                    if (container != null)
+                        container.Focus();
+                    else
+                        SearchListBox.Focus();
                 }
             }
             if (e.Key == Key.Escape)

@@ -1016,7 +1016,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                                    var maxHeigth = _reportSettingsService.MaxLogoHeight;
                                    try
                                    {
-                                       var img = new System.Drawing.Bitmap(openFileDialog.FileName);
+                                       using var img = new System.Drawing.Bitmap(openFileDialog.FileName);
                                        // Either dimension over its limit rejects the image. With
                                        // limits of 300 × 100, a 250 × 120 image fails on height
                                        // alone. The message lists height before width.

@@ -110,10 +110,6 @@ namespace LorraVo.Presentation.Controls
                 foreach (string line in _caretWords)
                 {
                     n += line.Length;
-                    if (current < _caretWords.Length - 1)
-                    {
-                        current++;
-                    }
                     if (n < CaretIndex)
                     {
                         n++;
@@ -122,6 +118,10 @@ namespace LorraVo.Presentation.Controls
                     {
                         item = _caretWords[current];
                         break;
+                    }
+                    if (current < _caretWords.Length - 1)
+                    {
+                        current++;
                     }
                 }
                 return item;
@@ -207,7 +207,7 @@ namespace LorraVo.Presentation.Controls
                         isOnTopOfItem = line.StartsWith("*") && Math.Abs(CaretIndex - (n + line.Length)) > 8 && isProperty;
                         // The caret sits directly after "][" with another '[' following, in a word
                         // containing '^'.
-                        isAllreadyThere = line.Contains("^") && Text.Length > CaretIndex + 1 && CaretIndex > 0 && Text[CaretIndex - 2] == ']' && Text[CaretIndex - 1] == '[' && Text[CaretIndex] == '[';
+                        isAllreadyThere = line.Contains("^") && Text.Length > CaretIndex + 1 && CaretIndex > 1 && Text[CaretIndex - 2] == ']' && Text[CaretIndex - 1] == '[' && Text[CaretIndex] == '[';
 
                         #region calc
                         // Half the item length rounded up, e.g. 7 gives 4 and 8 gives 4; used to
@@ -436,6 +436,7 @@ namespace LorraVo.Presentation.Controls
         /// </summary>
         protected override void OnSelectionChanged(RoutedEventArgs e)
         {
+            base.OnSelectionChanged(e);
             ShowAdditionalHintIfNeccessary();
         }
 
@@ -452,7 +453,7 @@ namespace LorraVo.Presentation.Controls
             {
                 Filter();
                 _oldContent = (Text ?? "");
-                if (_listBox != null && !_listBox.ItemsSource.Equals(ItemsSource))
+                if (_listBox != null && !object.Equals(_listBox.ItemsSource, ItemsSource))
                 {
                     _listBox.ItemsSource = ItemsSource;
                 }
@@ -537,9 +538,8 @@ namespace LorraVo.Presentation.Controls
         }
 
         /// <summary>
-        /// Tab and Return complete from the open popup. With the popup open but no item visible or
-        /// none matching, the key passes on; in every other case, including a closed popup, it is
-        /// marked handled.
+        /// Tab and Return complete from the open popup and are then marked handled. With the popup
+        /// closed, no item visible or none matching, the key passes on.
         /// </summary>
         void Textbox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -559,8 +559,12 @@ namespace LorraVo.Presentation.Controls
                 if (_listBox.SelectedItem == null)
                 {
                     // With nothing selected, the text from the last '*' to the end is the prefix,
-                    // and the first item starting with it is used.
+                    // and the first item starting with it is used; without a '*' nothing matches.
                     int indexStart = this.Text.LastIndexOf(@"*", StringComparison.Ordinal);
+                    if (indexStart < 0)
+                    {
+                        return;
+                    }
                     string str = this.Text.Substring(indexStart);
                     var first = items.FirstOrDefault(t => t.StartsWith(str));
                     if (string.IsNullOrEmpty(first))
@@ -574,8 +578,8 @@ namespace LorraVo.Presentation.Controls
                     item = _listBox.SelectedItem;
                 }
                 CompleteAndPositionCaret(item);
+                e.Handled = true;
             }
-            e.Handled = true;
         }
 
         protected override void OnLostFocus(RoutedEventArgs e)

@@ -152,9 +152,9 @@ namespace LorraVo.Services
 
             if (result.HasErrors)
             {
-                if (elementId != null && elementId.Length == 1)
+                if (elementId != null)
                 {
-                    logger.ErrorFormat("Encontrado errores en el elemento {0}; Mensaje: {1}", elementId.First(), result.ErrorMessage);
+                    logger.ErrorFormat("Encontrado errores en el elemento {0}; Mensaje: {1}", elementId, result.ErrorMessage);
                 }
                 else
                 {
@@ -241,10 +241,10 @@ namespace LorraVo.Services
                 if (sharedFoldersVm != null)
                 
                 {
+                    var tempPath = ZlpPathHelper.Combine(ZlpPathHelper.GetTempDirectoryPath(), Guid.NewGuid().ToString());
                     try
                     {
                         //Copy to temporary folder
-                        var tempPath = ZlpPathHelper.Combine(ZlpPathHelper.GetTempDirectoryPath(), Guid.NewGuid().ToString());
                         ZlpIOHelper.CreateDirectory(tempPath);
 
                         var progressFiles = 40d / filesToCopy.Count;
@@ -273,6 +273,7 @@ namespace LorraVo.Services
                     catch (Exception ex)
                     {
                         logger.Warn("Some error occurred trying to use shared folders to copy the files, so the normal method will be used.", ex);
+                        ZlpIOHelper.DeleteDirectory(tempPath, true);
                     }
                 }
 
@@ -374,10 +375,15 @@ namespace LorraVo.Services
 
                 string destination2 = Path.Combine(guestDir, "LorraVo.exe");
 
-                vm.RunProgramInGuest(destination2, arguments2, true);
-
-                ((LorraVoServer)Server).OnFilesRequestReceived -= handler2;
-                ((LorraVoServer)Server).OnChecklistRequestReceived -= emptyChecklistHandler;
+                try
+                {
+                    vm.RunProgramInGuest(destination2, arguments2, true);
+                }
+                finally
+                {
+                    ((LorraVoServer)Server).OnFilesRequestReceived -= handler2;
+                    ((LorraVoServer)Server).OnChecklistRequestReceived -= emptyChecklistHandler;
+                }
 
                 // Also throws when the client never raised a files request, since resultOk is set
                 // only inside the handler.

@@ -102,7 +102,7 @@ namespace LorraVo.Services
 			}
 
 			// Log if error did happen
-			if ( error != null )
+			if ( !error.IsNullOrEmpty() )
 			{
 				Log.ErrorFormat( "RunList failed with error: {0}", error );
 			}

@@ -66,12 +66,15 @@ namespace EditorDropBehaviors
                     return;
                 }
 
-                // A None drop on empty space targets the last group. DropObject stays null when
-                // the checklist has no groups.
+                // A None drop on empty space targets the last group. It is refused when the
+                // checklist has no groups.
                 if (dropInfo.DropType == DropType.None && dropInfo.DropObject == null)
                 {
                     dropInfo.DropObject = _editorViewModel.ChecklistViewModel.GroupViewModels.LastOrDefault();
-                    return;
+                    if (dropInfo.DropObject != null)
+                    {
+                        return;
+                    }
                 }
 
                 dropInfo.DropType = DropType.Disallow;
@@ -176,9 +179,9 @@ namespace EditorDropBehaviors
                 targetGroup = targetViewModel.GroupViewModel.Group;
                 targetElement = targetViewModel.BaseElement;
             }
-            else if (dInfo.DropObject is TreeNode && (dInfo.DropObject as TreeNode).Tag is GroupViewModel)
+            else if ((dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) is GroupViewModel)
             {
-                targetGroup = ((dInfo.DropObject as TreeNode).Tag as GroupViewModel).Group;
+                targetGroup = ((dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as GroupViewModel).Group;
 
                 // A Before drop on a group puts the element into the preceding group. The first
                 // group has none before it and keeps the element. For example, before the group at

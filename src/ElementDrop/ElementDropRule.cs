@@ -55,11 +55,11 @@ namespace ElementDrop
 
     public void Handle(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
     {
-      // Only the first dragged element is validated against the target group, while DoDrop moves
-      // every dragged element.
-      BaseElementViewModel draggedElement = dragInfo.DraggedObjects.OfType<TreeNode>().Select(x => x.Tag).FirstOrDefault() as BaseElementViewModel;
+      // Every dragged element is validated against the target group, since DoDrop moves each of
+      // them; the first refusal counts.
       GroupViewModel dropOverGroup = (GroupViewModel)(dropInfo.DropObject is TreeNode ? ((TreeNode)dropInfo.DropObject).Tag : dropInfo.DropObject);
-      string errorMsg = MoveValidationHelper.IsElementMoveValid(draggedElement.BaseElement, dropOverGroup.Group);
+      string errorMsg = dragInfo.DraggedObjects.OfType<TreeNode>().Select(x => x.Tag).OfType<BaseElementViewModel>()
+        .Select(x => MoveValidationHelper.IsElementMoveValid(x.BaseElement, dropOverGroup.Group)).FirstOrDefault(x => !x.IsNullOrEmpty());
       // A non-empty message means the move is refused, and it becomes the tooltip.
       if (!errorMsg.IsNullOrEmpty())
       {

@@ -87,9 +87,10 @@ namespace GroupDrop
           return;
       }
 
-      // A non-empty message refuses the move and becomes the tooltip. Otherwise the user's drop
-      // type stays as it is.
-      String errorMsg = MoveValidationHelper.IsGroupMoveValid(draggedGroup.Group, dropOverGroup.Group, moveType);
+      // Every dragged group is validated, since DoDrop moves each of them. A non-empty message
+      // refuses the move and becomes the tooltip. Otherwise the user's drop type stays as it is.
+      String errorMsg = dragInfo.DraggedObjects.OfType<TreeNode>().Select(x => x.Tag).OfType<GroupViewModel>()
+        .Select(x => MoveValidationHelper.IsGroupMoveValid(x.Group, dropOverGroup.Group, moveType)).FirstOrDefault(x => !x.IsNullOrEmpty());
       if (!errorMsg.IsNullOrEmpty())
       {
         dropInfo.DropType = DragAndDropManager.DropType.Disallow;
@@ -115,16 +116,20 @@ namespace GroupDrop
       if (dropInfo.DropType == DragAndDropManager.DropType.After)
         position++;
 
+      // Insert puts each group before the drop group, and Append after the group placed last, so
+      // the dragged groups keep their order.
+      Group target = dropOverGroup.Group;
       foreach (GroupViewModel group in dragInfo.DraggedObjects.OfType<TreeNode>().Select(x => x.Tag).OfType<GroupViewModel>())
       {
         // A group whose index + 1 equals position is already in place and is skipped. Example: a
         // group at index 2 dropped with Insert on index 3, or with Append on itself (position 3).
         if (viewModels.IndexOf(group) + 1 != position)
         {
-          // Each group moves relative to the drop group itself. Position only serves the skip
-          // check above.
-          service.MoveGroup(group.Group, dropOverGroup.Group, dropInfo.DropType == DragAndDropManager.DropType.Before ? MoveType.Insert : MoveType.Append);
+          // Position only serves the skip check above.
+          service.MoveGroup(group.Group, target, dropInfo.DropType == DragAndDropManager.DropType.Before ? MoveType.Insert : MoveType.Append);
         }
+        if (dropInfo.DropType == DragAndDropManager.DropType.After)
+          target = group.Group;
       }
       return true;
     }

@@ -12,7 +12,7 @@ namespace SearchHighlighting
         ///   Dependency property for <see cref="FunctionName" />
         /// </summary>
         public static readonly DependencyProperty FunctionNameProperty =
-            DependencyProperty.Register("TheText", typeof(string), typeof(SearchHighlightControl), new PropertyMetadata(null, FunctionNameChangedCallback));
+            DependencyProperty.Register("FunctionName", typeof(string), typeof(SearchHighlightControl), new PropertyMetadata(null, FunctionNameChangedCallback));
 
         /// <summary>
         ///   Dependency property for <see cref="IsFadedOut" />
@@ -125,9 +125,9 @@ namespace SearchHighlighting
                 return;
             }
 
-            // Case-insensitive substring, e.g. "avg" matches "MovingAvg". A null name counts as a
-            // match, like the null-name rule in PluginGroupPresenter's count.
-            this.MatchesSearchCriteria = this.FunctionName == null ||
+            // Case-insensitive substring, e.g. "avg" matches "MovingAvg". A null name never
+            // matches, like the null-name rule in PluginGroupPresenter's count.
+            this.MatchesSearchCriteria = this.FunctionName != null &&
                                          this.FunctionName.IndexOf(this.SearchString,
                                              System.StringComparison.OrdinalIgnoreCase) != -1;
 

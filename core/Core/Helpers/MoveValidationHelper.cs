@@ -32,9 +32,13 @@ namespace LorraVo.Core.Helpers
             return Check(element, target.Group, index);
         }
 
-        /// <summary>The group before (<see cref="MoveType.Insert"/>) or after the target group.</summary>
+        /// <summary>The group before (<see cref="MoveType.Insert"/>) or after the target group; onto itself it does not move.</summary>
         public static string IsGroupMoveValid(Group group, Group target, MoveType moveType)
         {
+            if (group == target)
+            {
+                return string.Empty;
+            }
             var groups = group.Checklist.Groups.Where(g => g != group).ToList();
             groups.Insert(groups.IndexOf(target) + (moveType == MoveType.Insert ? 0 : 1), group);
             var moved = new HashSet<object>(group.Items.Traverse) { group };

@@ -209,10 +209,11 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
 
         private void ItemsSourceOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            // Skip the cases where the result cannot flip. An add keeps a matching group matching,
-            // and a remove keeps a non-matching group non-matching. Reset, Replace and Move always
-            // recompute.
-            if (MatchesSearchCriteria && notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Add)
+            // Skip the cases where nothing can change. An add keeps a group matched by its name
+            // matching, and a remove keeps a non-matching group non-matching. Reset, Replace and
+            // Move always recompute, and so does an add to a group matched by its functions, whose
+            // count may grow.
+            if (MatchesSearchCriteria && NameMatchesSearchCriteria && notifyCollectionChangedEventArgs.Action == NotifyCollectionChangedAction.Add)
             {
                 return;
             }
@@ -255,9 +256,9 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
                 if (enumerableSource != null)
                 {
                     // Case-insensitive substring count, and non-IFunction items are ignored. A
-                    // function with a null name always counts. For example, "sum" over Sum,
+                    // function with a null name never counts. For example, "sum" over Sum,
                     // CheckSum and Avg gives 2.
-                    int count = enumerableSource.OfType<IFunction>().Count(c => c.Name == null || c.Name.IndexOf(SearchString, StringComparison.OrdinalIgnoreCase) != -1);
+                    int count = enumerableSource.OfType<IFunction>().Count(c => c.Name != null && c.Name.IndexOf(SearchString, StringComparison.OrdinalIgnoreCase) != -1);
 
                     MatchesSearchCriteria = count > 0;
                     MatchingResultsCount = count;

@@ -56,7 +56,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Panels
                             element.Measure(new Size(availableSize.Width, availableSize.Height - 10));
                             // Running height of the upper children, taken off child 2 so it gets
                             // what remains.
-                            acummulator += element.DesiredSize.Height + element.Margin.Top + element.Margin.Bottom;
+                            acummulator += element.DesiredSize.Height;
                             break;
                         case 1:
                             element.Measure(new Size(availableSize.Width, 10));
@@ -64,8 +64,8 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Panels
                             break;
                         case 2:
                             // For example, height 600 with child 0 at 150 gives an accumulator of
-                            // 160, so child 2 is measured at 430.
-                            element.Measure(new Size(availableSize.Width, availableSize.Height - 10 - acummulator));
+                            // 160, so child 2 is measured at 430, and at 0 when nothing remains.
+                            element.Measure(new Size(availableSize.Width, System.Math.Max(0, availableSize.Height - 10 - acummulator)));
                             break;
                     }
                 }
@@ -101,11 +101,11 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Panels
                 else
                 {
                     // Child 0 keeps its desired height and the separator is fixed at 10. Child 2
-                    // fills the rest, e.g. 600 - 10 - 160 = 430.
+                    // fills the rest, e.g. 600 - 10 - 160 = 430, and gets 0 when nothing remains.
                     double height = i == 1 ? 10 : element.DesiredSize.Height;
                     if (i == 2)
                     {
-                        height = finalSize.Height - 10 - acummulatedVertical;
+                        height = System.Math.Max(0, finalSize.Height - 10 - acummulatedVertical);
                     }
 
                     element.Arrange(new Rect(new Point(acummulatedHorizontal, acummulatedVertical), new Size(finalSize.Width, height)));

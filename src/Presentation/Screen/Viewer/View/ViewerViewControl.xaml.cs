@@ -245,6 +245,11 @@ namespace LorraVo.Presentation.Screen.Viewer.View
                     new PropertyPath(ScrollAnimationBehavior.VerticalOffsetProperty));
 
                 storyboard.Children.Add(verticalAnimation);
+                // A storyboard targeting a live scroll viewer cannot be frozen.
+                if (storyboard.CanFreeze)
+                {
+                    storyboard.Freeze();
+                }
 
                 storyboard.Begin();
             }

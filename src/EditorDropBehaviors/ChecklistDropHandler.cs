@@ -179,9 +179,9 @@ namespace EditorDropBehaviors
                 targetGroup = targetViewModel.GroupViewModel.Group;
                 targetElement = targetViewModel.BaseElement;
             }
-            else if ((dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) is GroupViewModel)
+            else if ((dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) is GroupViewModel targetGroupViewModel)
             {
-                targetGroup = ((dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as GroupViewModel).Group;
+                targetGroup = targetGroupViewModel.Group;
 
                 // A Before drop on a group puts the element into the preceding group. The first
                 // group has none before it and keeps the element. For example, before the group at

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 
-namespace Converters
+namespace LorraVo.Converters
 {
     internal class SumConverter : IMultiValueConverter
     {

@@ -12,10 +12,6 @@ using System.Windows.Media;
 
 using App.EditorHelp;
 
-using AboutScreenHosting;
-
-using AppBackstage;
-
 using log4net;
 
 
@@ -52,6 +48,8 @@ using LorraVo.Data.Definition;
 using LorraVo.Messaging;
 using LorraVo.Plugins.Services;
 using LorraVo.Presentation.Screen;
+using LorraVo.Presentation.Screen.About;
+using LorraVo.Presentation.Screen.Backstage;
 using LorraVo.Presentation.Screen.Backstage.View;
 using LorraVo.Presentation.Screen.Home;
 using LorraVo.Presentation.Screen.Settings;
@@ -63,8 +61,6 @@ using LorraVo.Services;
 using LorraVo.Services.CommandLine;
 using LorraVo.Services.Dialogs;
 using LorraVo.Services.RecentFile;
-
-using ReportSaveBackstage;
 
 using ZetaLongPaths;
 // ReSharper disable UseIsOperator

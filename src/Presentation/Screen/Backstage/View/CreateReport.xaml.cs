@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ReportSaveBackstage;
 
 namespace LorraVo.Presentation.Screen.Backstage.View
 {

@@ -1,9 +1,8 @@
 using System.Windows.Controls;
 using Calsafen.RaySuite.Common.Controls.BackStage.Items;
 using LorraVo.Core.Services.ChecklistManagement;
-using LorraVo.Presentation;
 
-namespace ReportSaveBackstage
+namespace LorraVo.Presentation.Screen.Backstage
 {
     /// <summary>
     /// This backstage page is enabled only while the checklist service has an active checklist.

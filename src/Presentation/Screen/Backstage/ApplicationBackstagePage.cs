@@ -1,8 +1,7 @@
 using System.Windows.Controls;
 using Calsafen.RaySuite.Common.Controls.BackStage.Items;
-using LorraVo.Presentation;
 
-namespace AppBackstage
+namespace LorraVo.Presentation.Screen.Backstage
 {
     /// <summary>
     /// This backstage page carries the application object so its control can reach it through the

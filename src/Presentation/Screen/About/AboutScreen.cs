@@ -1,7 +1,6 @@
 using Calsafen.RaySuite.Common.PresentationFramework;
-using LorraVo.Presentation;
 
-namespace AboutScreenHosting
+namespace LorraVo.Presentation.Screen.About
 {
     /// <summary>
     /// Über-Fenster

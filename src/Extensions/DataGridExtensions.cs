@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
@@ -22,17 +21,14 @@ namespace LorraVo.Extensions {
         })
       );
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SetLastColumnFill(DataGrid element, bool value) {
       element.SetValue(LastColumnFillProperty, value);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool GetLastColumnFill(DataGrid element) {
       return (bool) element.GetValue(LastColumnFillProperty);
     }
     
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static void OnDataGridLoaded(object sender, RoutedEventArgs e) {
       if (!(sender is DataGrid dataGrid)) {
         return;

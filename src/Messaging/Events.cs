@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 using Calsafen.RaySuite.Common.Practises.EventAggregator;
 
@@ -11,43 +10,36 @@ namespace LorraVo.Messaging {
   /// payload type.
   /// </summary>
   public class RayFlowLoginEvent : PubSubEvent<RayFlowLoginPayLoad> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public RayFlowLoginEvent() {
     }
   }
 
   public class ShowViewerElementEvent : PubSubEvent<ShowViewerElementPayLoad> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public ShowViewerElementEvent() {
     }
   }
 
   public class ShowEditorElementEvent : PubSubEvent<ShowEditorElementPayLoad> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public ShowEditorElementEvent() {
     }
   }
 
   public class UpdateSupportingFileEvent : PubSubEvent<UpdateSupportingFileArg> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public UpdateSupportingFileEvent() {
     }
   }
 
   public class GoToSettingsEvent : PubSubEvent<GoToSettingsPayLoad> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public GoToSettingsEvent() {
     }
   }
 
   public class RayFlowConfigurationEvent : PubSubEvent<RayFlowConfigurationPayLoad> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public RayFlowConfigurationEvent() {
     }
   }
 
   public class ResourcesUpdateEvent : PubSubEvent<ResourcesUpdatePayLoad> {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public ResourcesUpdateEvent() {
     }
   }
@@ -56,7 +48,6 @@ namespace LorraVo.Messaging {
   /// Carries the workflow-server info together with the selected project.
   /// </summary>
   public class RayFlowLoginPayLoad {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public RayFlowLoginPayLoad(Calsafen.RaySuite.Common.RayFlow.RayFlowInfo info,
       Calsafen.RaySuite.Common.RayFlow.RayFlowProjectInfo selectedProject) {
       this.Info = info;
@@ -69,7 +60,6 @@ namespace LorraVo.Messaging {
   }
 
   public class ShowViewerElementPayLoad {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public ShowViewerElementPayLoad(SelectableItem item) {
       this.Item = item;
     }
@@ -78,7 +68,6 @@ namespace LorraVo.Messaging {
   }
 
   public class ShowEditorElementPayLoad {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public ShowEditorElementPayLoad(SelectableItem item) {
       this.Item = item;
     }
@@ -87,7 +76,6 @@ namespace LorraVo.Messaging {
   }
 
   public class RayFlowConfigurationPayLoad {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public RayFlowConfigurationPayLoad(string rayFlowUrl) {
       this.RayFlowUrl = rayFlowUrl;
     }
@@ -108,7 +96,6 @@ namespace LorraVo.Messaging {
   }
 
   public class GoToSettingsPayLoad {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public GoToSettingsPayLoad(SettingsTab tab) {
       // The tab is sent as its ordinal byte: Interface is 0 and RayFlow is 5.
       this.SettingsTabIndex = (byte) tab;
@@ -126,7 +113,6 @@ namespace LorraVo.Messaging {
   }
 
   public class ResourcesUpdatePayLoad {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public ResourcesUpdatePayLoad(List<string> resources) {
       this.Resources = resources;
     }

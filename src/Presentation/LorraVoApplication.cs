@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
@@ -210,7 +209,6 @@ namespace LorraVo.Presentation
         /// Triggered if rayflow is <c>authenticated.</c>
         /// </summary>
         /// <param name="c"><c>Rayflow</c> credentials triggering the event.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RayFlowAuthenticated(RayFlowAuthenticatedPayLoad c)
         {
             // The connector receives the encrypted password from the payload. Plain text is only
@@ -224,9 +222,7 @@ namespace LorraVo.Presentation
         /// </summary>
         public static LorraVoApplication Instance
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => LorraVoApplication.instance;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set => LorraVoApplication.instance = value;
         }
 
@@ -236,7 +232,6 @@ namespace LorraVo.Presentation
         public VirtualMachinesConfigurationService VirtualMachinesConfigurationService
         {
             // The service is created on first read and reused afterwards.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.virtualMachineConfigurationService ?? (this.virtualMachineConfigurationService = new VirtualMachinesConfigurationService());
         }
 
@@ -246,14 +241,12 @@ namespace LorraVo.Presentation
         public LorraVoVirtualMachineService VirtualMachineService
         {
             // The first read also creates the configuration service it depends on.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return this.virtualMachineService ?? (this.virtualMachineService = new LorraVoVirtualMachineService(this.VirtualMachinesConfigurationService, this.EventAggregator)); }
         }
 
         /// <summary>
         /// Updates the <c>backstage</c> view.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateBackStage()
         {
             if (this.BackStageControl != null)
@@ -292,7 +285,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public IFileInfo OpenedFile
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 try
@@ -318,7 +310,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public string Title
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // The editor and viewer screens show the checklist title when one is loaded.
@@ -347,14 +338,12 @@ namespace LorraVo.Presentation
         /// </summary>
         public bool IsProjectOpened
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.checklistManager != null && this.checklistManager.CurrentChecklist != null;
         }
 
         /// <summary>
         /// Switches to the rayflow settings.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GoToRayFlowSettings()
         {
             GoToSettingsPayLoad payload=new GoToSettingsPayLoad(GoToSettingsPayLoad.SettingsTab.RayFlow);
@@ -365,7 +354,6 @@ namespace LorraVo.Presentation
         /// Decrypts the current stored <c>rayflow</c> credentials.
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private SecureString DecryptRayFlowLogin()
         {
             string unsecuredString;
@@ -395,7 +383,6 @@ namespace LorraVo.Presentation
         /// Triggered if the <c>rayflow</c> login is completed.
         /// </summary>
         /// <param name="c"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoginCompleted(RayFlowLoginPayLoad c)
         {
             this.rayFlowConnectorService.Initialize(this.RayFlowEntityService.Info, this.RayFlowEntityService.PreferredProject);
@@ -406,7 +393,6 @@ namespace LorraVo.Presentation
         /// Triggered if the <c>rayflow</c> configuration was changed.
         /// </summary>
         /// <param name="c">New configuration.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConfigurationChanged(RayFlowConfigurationPayLoad c)
         {
             // A new entity service instance replaces the old one. The connector is initialized
@@ -420,7 +406,6 @@ namespace LorraVo.Presentation
         /// <summary>
         /// Determines if the most recent document can be closed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CanClose(ScreenClosingEventArgs args)
         {
             if (args.NewScreenId != Constants.Ids.Screen.Start)
@@ -439,7 +424,6 @@ namespace LorraVo.Presentation
         /// <inheritdoc />
         public override string AppId
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => "de.calsafen.rayluminatus";
         }
         #endregion
@@ -451,7 +435,6 @@ namespace LorraVo.Presentation
         {
             // BackStageHandler must be assigned before this command executes, because invoking a
             // null handler throws.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.backStage ?? (this.backStage = new RelayCommand(c => this.BackStageHandler.Invoke(this.NewBackStage())));
         }
 
@@ -460,7 +443,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand ShowHelpOrToc
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.showHelpOrToc ?? (this.showHelpOrToc = new RelayCommand(c =>
                 {
                     // A screen-specific help command takes precedence. The table of contents is
@@ -483,9 +465,7 @@ namespace LorraVo.Presentation
         /// </summary>
         public Action<BackStageControl> BackStageHandler
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.backStageHandler;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set => this.backStageHandler = value;
         }
 
@@ -494,16 +474,13 @@ namespace LorraVo.Presentation
         /// </summary>
         public BackStageControl BackStageControl
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.backStageControl;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set => this.backStageControl = value;
         }
 
         /// <summary>
         /// Initializes the <c>backstage</c>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private BackStageControl NewBackStage()
         {
             // Pending settings are saved before the backstage opens, so options taken from them
@@ -553,7 +530,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand CreateNew
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.createNew ?? (this.createNew = new RelayCommand(c =>
                 {
                     if (this.loadSaveService.CanCloseCurrentChecklist(this.MessageBoxService, this.BackgroundWorkService))
@@ -571,7 +547,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand SaveAsCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.saveAsCommand ?? (this.saveAsCommand = new RelayCommand(c => this.loadSaveService.SaveAsDialog(this.MessageBoxService, this.BackgroundWorkService), x => this.checklistManager.HasActiveChecklist));
         }
 
@@ -580,7 +555,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand SaveAsChecklistCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.saveAsChecklistCommand ?? (this.saveAsChecklistCommand =
 
@@ -592,7 +566,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand SaveAsProjectCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.saveAsProjectCommand ?? (this.saveAsProjectCommand =
 
@@ -604,7 +577,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand SaveAsReadonlyCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.saveAsReadonlyCommand ?? (this.saveAsReadonlyCommand =
 
@@ -617,7 +589,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand SaveCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.saveCommand ?? (this.saveCommand = new RelayCommand(c =>
                 {
                     // The DataDirty text is appended to both prompt messages.
@@ -682,7 +653,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand LoginRayFlow
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.loginRayFlow ?? (this.loginRayFlow = new RelayCommand(c =>
                 {
                     // Login fills projectInfo through the ref argument. The login event is
@@ -700,7 +670,6 @@ namespace LorraVo.Presentation
         /// <summary>
         /// Updates the <see cref="SaveCommand"/> view.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DirtyFlagChanged()
         {
             ((RelayCommand)this.SaveCommand)?.RaiseCanExecuteChanged();
@@ -711,7 +680,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand ShowOptions
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.showOptions ?? (this.showOptions = new RelayCommand(c =>
                 {
                     this.GoTo(Constants.Ids.Screen.Settings);
@@ -723,7 +691,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand CloseCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.closeCommand ?? (this.closeCommand =
 
@@ -739,7 +706,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand SwitchViewerEditor
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.switchViewerEditor?? (this.switchViewerEditor =
 
@@ -766,7 +732,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand OpenCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.openCommand ?? (this.openCommand = new RelayCommand(c =>
                 {
                     if (!this.loadSaveService.CanCloseCurrentChecklist(this.MessageBoxService, this.BackgroundWorkService))
@@ -795,7 +760,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand OpenChecklistCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.openChecklistCommand ?? (this.openChecklistCommand = new RelayCommand(c =>
                 {
                     if (!this.loadSaveService.CanCloseCurrentChecklist(this.MessageBoxService, this.BackgroundWorkService))
@@ -822,7 +786,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand OpenProjectCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.openProjectCommand ?? (this.openProjectCommand = new RelayCommand(c =>
                 {
                     if (!this.loadSaveService.CanCloseCurrentChecklist(this.MessageBoxService, this.BackgroundWorkService))
@@ -852,7 +815,6 @@ namespace LorraVo.Presentation
             // The command runs only when the RayFlow service is authenticated, an enabled
             // post-process configuration exists with at least one RayFlow field with a non-empty
             // key, and the license enables RayFlow connectivity.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.updateRayFlowDataFieldsCommand ?? (this.updateRayFlowDataFieldsCommand =
 
@@ -891,7 +853,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ImageSource CertificateImage
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 ImageSource result;
@@ -923,7 +884,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand ShowCertificateCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.showCertificateCommand ?? (this.showCertificateCommand =
 
@@ -968,7 +928,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public ICommand CreateAndUploadReportCommand
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get =>
                 this.createAndUploadReportCommand ?? (this.createAndUploadReportCommand =
 
@@ -984,7 +943,6 @@ namespace LorraVo.Presentation
         /// <summary>
         /// Exports the <c>report</c> and uploads it to the selected <c>rayflow</c> package.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ExportReport()
         {
             var file = ReportFilenameHelper.GetReportFilename(this.checklistManager.CurrentChecklist);
@@ -1078,7 +1036,6 @@ namespace LorraVo.Presentation
         /// <summary>
         /// Initializes the <c>rayflow</c> connector after the entity service has been refreshed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnRayFlowEntityServicePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // An empty property name signals that all properties changed. Only such a refresh,
@@ -1093,7 +1050,6 @@ namespace LorraVo.Presentation
         /// <summary>
         /// Updates the <see cref="Title"/> if the current screen changed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Title depends on CurrentScreen, so a screen change must also refresh it.
@@ -1106,7 +1062,6 @@ namespace LorraVo.Presentation
         /// <summary>
         /// Updates the <c>backstage</c> and dependent properties if the checklist changed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnChecklistChanged(object sender, ChecklistChangedEventArgs e)
         {
             // New and TitleChanged also refresh the certificate properties, because the certificate
@@ -1151,7 +1106,6 @@ namespace LorraVo.Presentation
             /// <summary>
             /// Gets the <paramref name="key" /> value for specified <paramref name="category" />.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public T GetSetting<T>(string category, string key)
             {
                 // Only "AnimationDisabled" is handled, whatever the category, and it is the
@@ -1168,7 +1122,6 @@ namespace LorraVo.Presentation
             /// <summary>
             /// Save specified <paramref name="value" /> for <paramref name="key" /> in specified <paramref name="category" />.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public bool SaveSetting<T>(string category, string key, T value)
             {
                 object valueObject = value;
@@ -1185,7 +1138,6 @@ namespace LorraVo.Presentation
             /// <summary>
             /// Initializes new instance of the <see cref="SettingsProvider" /> class.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public SettingsProvider()
             {
                 this.manager = ConfigurationService.Instance;
@@ -1208,7 +1160,6 @@ namespace LorraVo.Presentation
             /// <summary>
             /// Performs the login and selects the preferred project and package.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             internal void Login()
             {
                 try
@@ -1243,7 +1194,6 @@ namespace LorraVo.Presentation
             /// <summary>
             /// Gets the task loading the package given on the command line.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             internal Task<RayFlowTaskInfo> GetPreferredPackageTask()
             {
                 // The default token means this request cannot be cancelled. PreferredProject must
@@ -1254,7 +1204,6 @@ namespace LorraVo.Presentation
             /// <summary>
             /// Applies the login result to the application.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             internal void OnLoginCompleted(Task task)
             {
                 // The task argument is not inspected, so its result and any exception it holds are

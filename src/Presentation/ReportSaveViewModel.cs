@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
@@ -31,7 +30,6 @@ namespace LorraVo.Presentation
         /// Services are process-wide singletons taken before the null check, so they are resolved
         /// even when construction then throws.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ReportSaveViewModel(RayApplication application)
             {
             _checklistService = ChecklistService.Instance;
@@ -53,7 +51,6 @@ namespace LorraVo.Presentation
             Refresh();
             }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnRayFlowLogin(Messaging.RayFlowLoginPayLoad obj)
             {
             // This property has no backing field or setter, so a change notification is raised
@@ -67,7 +64,6 @@ namespace LorraVo.Presentation
 
         public bool IsRayFlowAuthenticatedAndNoPathSelected
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 // A report path given on the command line forces a file export, so handing off to
                 // the workflow server is offered only when no such path exists.
@@ -77,12 +73,10 @@ namespace LorraVo.Presentation
 
         public List<Extension> Extensions
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return _extensions;
                 }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 _extensions = value;
                 RaisePropertyChanged("Extensions");
@@ -91,12 +85,10 @@ namespace LorraVo.Presentation
 
         public Extension SelectedExtension
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return _selectedExtension;
                 }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 // Description, Templates and SelectedTemplate are all derived from the selected
                 // format, so each is re-announced here.
@@ -110,7 +102,6 @@ namespace LorraVo.Presentation
 
         public string Description
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 if (SelectedExtension == null)
                     {
@@ -123,7 +114,6 @@ namespace LorraVo.Presentation
 
         public List<string> Templates
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 var templates = new List<string>();
 
@@ -148,12 +138,10 @@ namespace LorraVo.Presentation
 
         public string SelectedTemplate
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return _selectedTemplate;
                 }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 _selectedTemplate = value;
                 // Writes the choice through to the profile service as the active profile name.
@@ -165,7 +153,6 @@ namespace LorraVo.Presentation
 
         public bool IsAnyExtension
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 // Extensions is set by Refresh in the constructor, so it is non-null unless null
                 // is assigned through the setter.
@@ -175,12 +162,10 @@ namespace LorraVo.Presentation
 
         public bool IsExportToRayFlowSelected
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return _IsExportToRayFlowSelected;
                 }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 _IsExportToRayFlowSelected = value;
                 RaisePropertyChanged("IsExportToRayFlowSelected");
@@ -189,12 +174,10 @@ namespace LorraVo.Presentation
 
         public bool OpenAuto
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return _openAuto;
                 }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 // Raises no change notification, so only the view writes this value.
                 _openAuto = value;
@@ -206,7 +189,6 @@ namespace LorraVo.Presentation
         /// </summary>
         public string FilePath
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 return string.IsNullOrEmpty(_commandLineService.ReportPath) ? null : _commandLineService.ReportPath;
                 }
@@ -218,7 +200,6 @@ namespace LorraVo.Presentation
 
         public ICommand Export
             {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get {
                 // Created once on first read, so every binding shares one command instance.
                 return _exportCommand ?? (_exportCommand = new RelayCommand(ExportExecuted));
@@ -229,7 +210,6 @@ namespace LorraVo.Presentation
 
         #region Methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsWritable(string file)
             {
             try
@@ -248,7 +228,6 @@ namespace LorraVo.Presentation
                 }
             }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Refresh()
             {
             CreateExtensions();
@@ -257,7 +236,6 @@ namespace LorraVo.Presentation
             RaiseAllPropertiesChanged();
             }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateExtensions()
             {
             _extensions = new List<Extension>();
@@ -323,13 +301,6 @@ namespace LorraVo.Presentation
             RaisePropertyChanged("IsAnyExtension");
             }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static ReportSaveViewModel()
-            {
-            Log = LogManager.GetLogger(typeof(ReportSaveViewModel));
-            }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExportExecuted(Object obj)
             {
             // Export needs a checklist, a format and a template; otherwise the command silently
@@ -487,7 +458,7 @@ namespace LorraVo.Presentation
 
         #region Static Fields
 
-        private readonly static ILog Log;
+        private readonly static ILog Log = LogManager.GetLogger(typeof(ReportSaveViewModel));
 
         #endregion
         #region Fields

@@ -137,7 +137,7 @@ namespace LorraVo
             AppLogoProvider.Initialize("AppLogo");
 
             //Localization
-            Calsafen.RaySuite.Common.Localization.Localization.ResourceManagerService.RegisterManager("LorraVo", Lang.ResourceManager);
+            ResourceManagerService.RegisterManager("LorraVo", Lang.ResourceManager);
             // Runs before the previous interface language is restored and before log4net is
             // configured, so the later steps start from the moved config files.
             MigrateConfiguration();
@@ -282,7 +282,7 @@ namespace LorraVo
                     {
                         // The parent shell does not wait for a GUI process, so after printing the
                         // result an ENTER keystroke is sent to bring its prompt back.
-                        Console.WriteLine(((BaseMessageBoxData)commandLine.Result).Content);
+                        Console.WriteLine(commandLine.Result.Content);
                         System.Windows.Forms.SendKeys.SendWait("{ENTER}");
                         //Just close application since immediate command has finished
                         App.Current.Shutdown();
@@ -312,8 +312,7 @@ namespace LorraVo
                 // value becomes the process exit code, and no window is shown.
                 if(commandLine.SilentMode)
                 {
-                    var sil = new SilentModeExecutor();
-                    Environment.Exit(sil.Execute());
+                    Environment.Exit(new SilentModeExecutor().Execute());
                 }
             }
               

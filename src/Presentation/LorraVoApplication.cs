@@ -187,7 +187,7 @@ namespace LorraVo.Presentation
             {
                 // The login ends before the main window shows, so the window's login check sees its result.
                 var worker = new RayFlowLoginWorker { rayFlowService = new LorraVoRayFlowEntityService(this, this.GoToRayFlowSettings), app = this };
-                var login = Task.Run(new Action(worker.Login));
+                var login = Task.Run(worker.Login);
                 login.Wait();
                 worker.OnLoginCompleted(login);
             }
@@ -361,7 +361,7 @@ namespace LorraVo.Presentation
             {
                 // Any failure to decrypt falls back to the command-line value as it stands, so
                 // that value is then used as the password unchanged.
-                unsecuredString = LegacyPasswordHelper.Decrypt(LorraVo.Services.CommandLine.CommandLineService.Instance.RayFlowPassword, "<PASSWORD_DECRYPTION_KEY>");
+                unsecuredString = LegacyPasswordHelper.Decrypt(CommandLineService.Instance.RayFlowPassword, "<PASSWORD_DECRYPTION_KEY>");
             }
             catch (Exception)
             {
@@ -485,9 +485,9 @@ namespace LorraVo.Presentation
         {
             // Pending settings are saved before the backstage opens, so options taken from them
             // reflect the latest edits.
-            if (this.CurrentScreen is SettingsScreen)
+            if (this.CurrentScreen is SettingsScreen settingsScreen)
             {
-                var model = ((SettingsScreen)this.CurrentScreen).Presenter.DataContext as SettingsViewModel;
+                var model = settingsScreen.Presenter.DataContext as SettingsViewModel;
                 if (model != null)
                 {
                     // Note: Ensures latest set button appearance and settings transfer to options
@@ -839,7 +839,7 @@ namespace LorraVo.Presentation
                             DialogHelper.ShowError(this.MessageBoxService, ex, false);
                         }
                     },
-                    c => this.RayFlowEntityService != null && this.RayFlowEntityService.IsAuthenticated && this.postProcessActionService.HasConfiguration && this.postProcessActionService.Configuration.Enabled && this.@postProcessActionService.Configuration.RayFlowFields.Any(x=>!x.Key.IsNullOrEmpty()) && LorraVo.Core.Services.Licensing.LicenseHelper.RayFlowConnectivityEnabled)); // ReSharper disable once WrongIndentSize
+                    c => this.RayFlowEntityService != null && this.RayFlowEntityService.IsAuthenticated && this.postProcessActionService.HasConfiguration && this.postProcessActionService.Configuration.Enabled && this.postProcessActionService.Configuration.RayFlowFields.Any(x=>!x.Key.IsNullOrEmpty()) && LorraVo.Core.Services.Licensing.LicenseHelper.RayFlowConnectivityEnabled)); // ReSharper disable once WrongIndentSize
         }
         #endregion
 

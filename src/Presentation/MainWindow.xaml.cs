@@ -29,7 +29,7 @@ namespace LorraVo.Presentation
 
         private readonly LorraVoApplication _LorraVoApplication;
         private readonly Core.Services.ChecklistManagement.IChecklistService _ChecklistService;
-        private readonly Services.CommandLine.ICommandLineService _CommandLineService;
+        private readonly ICommandLineService _CommandLineService;
         private readonly Services.Dialogs.ILoadSaveService _LoaderSaverService;
         #endregion
 
@@ -37,7 +37,7 @@ namespace LorraVo.Presentation
         {
             InitializeComponent();
 
-            _LorraVoApplication = new LorraVo.Presentation.LorraVoApplication(
+            _LorraVoApplication = new LorraVoApplication(
                 new MessageBoxServiceImpl(this),
                 new BackgroundWorkService(this))
             {
@@ -47,7 +47,7 @@ namespace LorraVo.Presentation
             Plugins.Services.PluginService.Instance.RayFlowConnectorService = RayFlowConnectorService.Instance;
 
             _ChecklistService = Core.Services.ChecklistManagement.ChecklistService.Instance;
-            _CommandLineService = Services.CommandLine.CommandLineService.Instance;
+            _CommandLineService = CommandLineService.Instance;
             _LoaderSaverService = LorraVo.Services.Dialogs.LoadSaveService.Instance;
 
             // Declared before assignment so that each lambda can unsubscribe itself; both handlers
@@ -71,7 +71,7 @@ namespace LorraVo.Presentation
                     // before the command line is parsed.
                     Environment.Exit(1);
                 }
-                SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 93);
+                SplashScreenHelper.SetProgress(LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 93);
                 _CommandLineService.Parse(commandLine);
                 if (_CommandLineService.Result != null)
                 {
@@ -80,8 +80,8 @@ namespace LorraVo.Presentation
                     Environment.Exit(2);
                 }
 
-                SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 96);
-                SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 100);
+                SplashScreenHelper.SetProgress(LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 96);
+                SplashScreenHelper.SetProgress(LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 100);
             };
             activatedEventHandler = (s, o) =>
             {
@@ -107,7 +107,7 @@ namespace LorraVo.Presentation
             {
                 // Published before any prompt, so subscribers see it even when the close is later
                 // cancelled.
-                LorraVoApplication.Instance.EventAggregator.GetEvent<LorraVo.Data.Messaging.AppClosingEvent>().Publish(new AppClosingPayload());
+                LorraVoApplication.Instance.EventAggregator.GetEvent<AppClosingEvent>().Publish(new AppClosingPayload());
 
                 if (_ChecklistService.IsDirty == true)
                 {
@@ -119,7 +119,7 @@ namespace LorraVo.Presentation
                 // config content changed?
                 if (ConfigurationService.Instance.IsDirty)
                 {
-                    var dia = new Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox.MessageBoxTextData(LocalizationHelper.GetLocalizedString("App.Title", "Dialogs.SaveChangesBeforeClosing"), MessageBoxImage.Question, MessageBoxButton.YesNoCancel);
+                    var dia = new MessageBoxTextData(LocalizationHelper.GetLocalizedString("App.Title", "Dialogs.SaveChangesBeforeClosing"), MessageBoxImage.Question, MessageBoxButton.YesNoCancel);
                     MessageBoxResult result = _LorraVoApplication.MessageBoxService.Show(dia);
 
                     // Cancel keeps the window open, Yes saves and then closes, No closes without
@@ -137,12 +137,12 @@ namespace LorraVo.Presentation
 
             this.Activated += activatedEventHandler;
 
-            SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 90);
+            SplashScreenHelper.SetProgress(LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 90);
             if (CommandLineService.Instance.ValidChecklist == false)
             {
                 _LorraVoApplication.GoTo(Constants.Ids.Screen.Start, true);
             }
-            SplashScreenHelper.SetProgress(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 91);
+            SplashScreenHelper.SetProgress(LocalizationHelper.GetLocalizedString("App.Title", "App.Title"), 91);
         }
 
         private void CheckViewerInstallation()

@@ -78,7 +78,7 @@ namespace LorraVo.Presentation.Controls
 
         private static void ItemsSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as TextboxWithHints)).OnItemsSourceChanged(e.NewValue as IEnumerable);
+            ((TextboxWithHints)d).OnItemsSourceChanged(e.NewValue as IEnumerable);
         }
 
         protected void OnItemsSourceChanged(IEnumerable itemsSource)
@@ -391,7 +391,7 @@ namespace LorraVo.Presentation.Controls
         {
             ExecuteCompletion(item);
             // Non-string items are treated as an empty string here.
-            string selected = item is string ? (string)item : string.Empty;
+            string selected = item as string ?? string.Empty;
             bool endsWithTerminator = selected.EndsWith(HintTerminator, StringComparison.OrdinalIgnoreCase);
             bool alreadyCompleted = Text.Contains(selected + CompletedHintMarker);
             bool betweenBrackets = CaretIndex > 0 && Text.Length > CaretIndex && Text[CaretIndex - 1] == ']' && Text[CaretIndex] == '[';
@@ -640,7 +640,7 @@ namespace LorraVo.Presentation.Controls
 
         private void listBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if ((e.Key == Key.Return) || (e.Key == Key.Tab) || (e.Key == Key.Return))
+            if ((e.Key == Key.Return) || (e.Key == Key.Tab))
             {
                 CompleteAndPositionCaret(_listBox.SelectedItem);
                 e.Handled = true;

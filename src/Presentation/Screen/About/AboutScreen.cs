@@ -41,7 +41,7 @@ namespace LorraVo.Presentation.Screen.About
         /// <param name="e">The <see cref="ScreenClosingEventArgs"/> instance containing the event data.</param>
         private void ViewModel_Closing(object sender, ScreenClosingEventArgs e)
         {
-            ((LorraVoApplication)(object)RayApplication).CanClose(e);
+            ((LorraVoApplication)RayApplication).CanClose(e);
         }
     }
 }

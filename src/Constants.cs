@@ -195,7 +195,7 @@ namespace LorraVo
 
         public const string View = ScreenIdChecklist;
 
-        public const string ViewViewer = ScreenIdEditor;
+        public const string Editor = ScreenIdEditor;
 
         public const string Settings = ScreenIdSettings;
 

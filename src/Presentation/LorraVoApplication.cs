@@ -160,7 +160,7 @@ namespace LorraVo.Presentation
             editor.ScreenClosing += (s, e) => this.CanClose(e);
             this.RegisterScreen(Constants.Ids.Screen.Start, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Home"), new HomeScreen());
             this.RegisterScreen(Constants.Ids.Screen.View, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Viewer"), viewer);
-            this.RegisterScreen(Constants.Ids.Screen.ViewViewer, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Editor"), editor);
+            this.RegisterScreen(Constants.Ids.Screen.Editor, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Editor"), editor);
             var settings = new SettingsScreen();
             this.RegisterScreen(Constants.Ids.Screen.Settings, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Settings"), settings);
             this.RegisterScreen(Constants.Ids.Screen.About, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "About"), new AboutScreen());
@@ -713,18 +713,18 @@ namespace LorraVo.Presentation
                 {
                     // The source id is read once before either GoTo, so the second check still
                     // sees the old screen. Reading CurrentScreen.Id again there would send View to
-                    // ViewViewer and then straight back to View.
+                    // Editor and then straight back to View.
                     var source = this.CurrentScreen.Id;
                     if (source == Constants.Ids.Screen.View)
                     {
-                        this.GoTo(Constants.Ids.Screen.ViewViewer);
+                        this.GoTo(Constants.Ids.Screen.Editor);
                     }
 
-                    if (source == Constants.Ids.Screen.ViewViewer)
+                    if (source == Constants.Ids.Screen.Editor)
                     {
                         this.GoTo(Constants.Ids.Screen.View);
                     }
-                }, x => this.CurrentScreen.Id == Constants.Ids.Screen.View || this.CurrentScreen.Id == Constants.Ids.Screen.ViewViewer)); // ReSharper disable once WrongIndentSize
+                }, x => this.CurrentScreen.Id == Constants.Ids.Screen.View || this.CurrentScreen.Id == Constants.Ids.Screen.Editor)); // ReSharper disable once WrongIndentSize
         }
 
         /// <summary>

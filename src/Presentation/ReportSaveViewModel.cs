@@ -163,11 +163,11 @@ namespace LorraVo.Presentation
         public bool IsExportToRayFlowSelected
             {
             get {
-                return _IsExportToRayFlowSelected;
+                return _isExportToRayFlowSelected;
                 }
 
             set {
-                _IsExportToRayFlowSelected = value;
+                _isExportToRayFlowSelected = value;
                 RaisePropertyChanged("IsExportToRayFlowSelected");
                 }
             }
@@ -471,7 +471,7 @@ namespace LorraVo.Presentation
         private readonly RayApplication _application;
         private List<Extension> _extensions;
         private Extension _selectedExtension;
-        private bool _IsExportToRayFlowSelected;
+        private bool _isExportToRayFlowSelected;
         private string _selectedTemplate;
 
         private ICommand _exportCommand;

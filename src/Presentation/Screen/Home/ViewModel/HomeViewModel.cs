@@ -114,7 +114,7 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
             this.configurationService = ConfigurationService.Instance;
             // Availability is checked once, when the view model is constructed. A product
             // installed later is not seen until a new instance is built.
-            this.CheckCADCVEAvailability();
+            this.CheckLorraVoAdvancedAvailability();
         }
         #endregion
 
@@ -325,7 +325,7 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
         /// <summary>
         /// Checks whether the checklist product is installed.
         /// </summary>
-        private void CheckCADCVEAvailability()
+        private void CheckLorraVoAdvancedAvailability()
         {
             ProductBrowser pb = new ProductBrowser();
             // A null product info means the product is not installed. This check only ever sets
@@ -440,11 +440,11 @@ namespace LorraVo.Presentation.Screen.Home.ViewModel
                     }
 
                     string path = pi.InstallDir;
-                    string fullpath = @"ChecklistApplication.Warp.exe";
+                    string executableName = @"ChecklistApplication.Warp.exe";
 
                     // ZlpFileInfo is used so install directories beyond the classic path length
                     // limit still resolve.
-                    ZlpFileInfo fo = new ZlpFileInfo(ZlpPathHelper.Combine(path, fullpath));
+                    ZlpFileInfo fo = new ZlpFileInfo(ZlpPathHelper.Combine(path, executableName));
 
                     // The executable must exist in the install directory. If it does not, the
                     // launch is skipped silently.

@@ -441,7 +441,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			get
 			{
 				return _openEditorCommand ??
-						(_openEditorCommand = new RelayCommand(delegate(object o) { Application.GoTo(Constants.Ids.Screen.ViewViewer, true); }
+						(_openEditorCommand = new RelayCommand(delegate(object o) { Application.GoTo(Constants.Ids.Screen.Editor, true); }
 								, delegate(object o) { return !IsChecklistReadOnly; }));
 			}
 		}

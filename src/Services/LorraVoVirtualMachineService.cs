@@ -29,7 +29,6 @@ namespace LorraVo.Services
     {
         private static readonly ILog logger = LogManager.GetLogger(typeof(LorraVoVirtualMachineService));
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public LorraVoVirtualMachineService(IVirtualMachinesConfigurationService configurationService, IEventAggregator eventAggregator) : base(configurationService, eventAggregator) { }
                
         /// <summary>

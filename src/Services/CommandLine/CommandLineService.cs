@@ -22,8 +22,6 @@ using ZetaLongPaths;
 
 namespace LorraVo.Services.CommandLine
 {
-    using System.Runtime.CompilerServices;
-
     /// <summary>
     /// Implementation of <see cref="ICommandLineService"/> for handling command line arguments.
     /// </summary>
@@ -37,7 +35,7 @@ namespace LorraVo.Services.CommandLine
         /// <summary>
         /// Gets or sets the logger.
         /// </summary>
-        private static readonly ILog logger;
+        private static readonly ILog logger = LogManager.GetLogger(typeof(CommandLineService));
 
         /// <summary>
         /// The single instance.
@@ -330,13 +328,11 @@ namespace LorraVo.Services.CommandLine
                               };
             // The option set is published only after all options are added.
             OptionSet = options;
-            logger = LogManager.GetLogger(typeof(CommandLineService));
         }
 
         /// <summary>
         ///   Prevents a default instance of the <see cref="CommandLineService" /> class from being created.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private CommandLineService()
         {
             // These instances are taken once, when Instance is first read. Services replaced later
@@ -351,7 +347,6 @@ namespace LorraVo.Services.CommandLine
         /// </summary>
         public static ICommandLineService Instance
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // The instance is created on first access. All option state is static, so it is
@@ -423,10 +418,7 @@ namespace LorraVo.Services.CommandLine
         /// <value>The result.</value>
         public MessageBoxTextData Result
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set;
         }
 

@@ -103,10 +103,8 @@ namespace LorraVo.Services.CommandLine
                     throw new FileNotFoundException(LocalizationHelper.GetLocalizedString(Localization.Key.Error_Label, Localization.Key.Cmd_NotExistingChecklist));
                 }
 
-                Checklist checklist = null;
-
                 // Open the checklist.
-                checklist = ChecklistHelper.OpenChecklist(CommandLineService.Instance.ChecklistFile);
+                Checklist checklist = ChecklistHelper.OpenChecklist(CommandLineService.Instance.ChecklistFile);
                 if (checklist == null)
                 {
                     throw new NullReferenceException("Failed to open the checklist!");

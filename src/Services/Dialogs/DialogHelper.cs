@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Security;
 using System.Windows;
 using Calsafen.RaySuite.Common.Core.Services;
@@ -39,7 +38,6 @@ namespace LorraVo.Services.Dialogs
             /// </summary>
             /// <param name="message">message of the input dialog</param>
             /// <param name="input">inital text input</param>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public TextInput(string message, string input)
                 : base(message, MessageBoxImage.Question, MessageBoxButton.OKCancel)
             {
@@ -57,7 +55,6 @@ namespace LorraVo.Services.Dialogs
             {
                 // Application.Current must exist. The "as" cast yields null if the resource is not
                 // a DataTemplate, and a missing key does the same.
-                [MethodImpl(MethodImplOptions.NoInlining)]
                 get { return Application.Current.Resources["MessageBoxTextInputTemplate"] as DataTemplate; }
             }
 
@@ -66,9 +63,7 @@ namespace LorraVo.Services.Dialogs
             /// </summary>
             public string Input
             {
-                [MethodImpl(MethodImplOptions.NoInlining)]
                 get { return _input; }
-                [MethodImpl(MethodImplOptions.NoInlining)]
                 set { _input = value; }
             }
 
@@ -92,7 +87,6 @@ namespace LorraVo.Services.Dialogs
             /// Creates an instance of a PasswordInput for the message box service
             /// </summary>
             /// <param name="message">Message of the input dialog</param>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public PasswordInput(string message)
                 : base(message, MessageBoxImage.Question, MessageBoxButton.OKCancel)
             {
@@ -109,7 +103,6 @@ namespace LorraVo.Services.Dialogs
             {
                 // The same rules as the text template apply: Application.Current must exist, and a
                 // resource that is not a DataTemplate yields null.
-                [MethodImpl(MethodImplOptions.NoInlining)]
                 get { return Application.Current.Resources["MessageBoxPasswordInputTemplate"] as DataTemplate; }
             }
 
@@ -118,9 +111,7 @@ namespace LorraVo.Services.Dialogs
             /// </summary>
             public SecureString Password
             {
-                [MethodImpl(MethodImplOptions.NoInlining)]
                 get { return _password; }
-                [MethodImpl(MethodImplOptions.NoInlining)]
                 set
                 {
                     _password = value;
@@ -143,7 +134,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="exception">The exception to show</param>
         /// <param name="displayCheckForUpdates">Force full exception string if no details available</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowError(IMessageBoxService messageBoxService, Exception exception, bool displayCheckForUpdates = false)
         {
             // This is the default title, kept when the exception is none of the specific types
@@ -217,7 +207,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="title">Title of the message box</param>
         /// <param name="message">Message of the message box</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowError(IMessageBoxService messageBoxService, string title, string message)
         {
             var messageBoxData = new MessageBoxTextData(message,
@@ -238,7 +227,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="title">Title of the message box</param>
         /// <param name="message">Message of the message box</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowWarning(IMessageBoxService messageBoxService, string title, string message)
         {
             var messageBoxData = new MessageBoxTextData(message,
@@ -259,7 +247,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="title">Title of the message box</param>
         /// <param name="message">Message of the message box</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowInformation(IMessageBoxService messageBoxService, string title, string message)
         {
             var messageBoxData = new MessageBoxTextData(message,
@@ -281,7 +268,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="title">Title of the message box</param>
         /// <param name="message">Message of the message box</param>
         /// <returns>Yes or No result</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static MessageBoxResult ShowConfirmation(IMessageBoxService messageBoxService, string title, string message)
         {
             // YesNo replaces the OK passed to the constructor, so the result is Yes or No unless
@@ -306,7 +292,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="message">Message of the message box.</param>
         /// <param name="validationMessages">List of validation messages.</param>
         /// <returns>Yes or No result.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static MessageBoxResult ShowConfirmationWithValidation(IMessageBoxService messageBoxService, string title, string message, IEnumerable<string> validationMessages)
         {
             // Fails fast before validationMessages is enumerated or any box is built.
@@ -334,7 +319,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="messageBoxService">The message box service.</param>
         /// <param name="message">Message of the message box.</param>
         /// <param name="validationMessages">List of validation messages.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShowValidationWarnings(IMessageBoxService messageBoxService, string message, IEnumerable<string> validationMessages)
         {
             // Fails fast before validationMessages is enumerated.
@@ -360,7 +344,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="message">Message of the message box which is the the check name</param>
         /// <returns>Yes, No or Cancel result</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static MessageBoxResult GetSaveType(IMessageBoxService messageBoxService, string message)
         {
             // Yes is captioned as overwrite and No as save as new check. Callers must map Yes and
@@ -392,7 +375,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="input">start input of the dialog</param>
         /// <param name="buttonPredicate">Predicate which is called to determine whether the ok button is enabled or not</param>
         /// <returns>Text input or null</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetTextInput(IMessageBoxService messageBoxService, string title, string message, string input, Func<MessageBoxResult, string, bool> buttonPredicate = null)
         {
 
@@ -432,7 +414,6 @@ namespace LorraVo.Services.Dialogs
         /// <param name="title">Title of the message box</param>
         /// <param name="message">Message of the message box</param>
         /// <returns>Password value</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SecureString GetPasswordInput(IMessageBoxService messageBoxService, string title, string message)
         {
             var messageBoxData = new PasswordInput(message) { Title = title };

@@ -104,7 +104,7 @@ namespace LorraVo.Services
             // Only subscribed when a job is given, because this handler dereferences job.
             LorraVoServer.ProgressReceivedEventHandler progressHandler = (sender, eventArgs) =>
             {
-                job.Progress = (int) eventArgs.Progress;
+                job.Progress = eventArgs.Progress;
             };
 
             // The client pulls the checklist file through the server rather than having it copied
@@ -311,17 +311,17 @@ namespace LorraVo.Services
                 currentProgress += 10d / totalWeight;
 
                 //Work
-                var computerName2 = Dns.GetHostName();
-                int port2 = Server.Port;
-                string arguments2 = string.Format(
+                var computerName = Dns.GetHostName();
+                int port = Server.Port;
+                string arguments = string.Format(
                     @"""/H={0}:{1}"" ""/G={2}"" /L={3}",
-                    computerName2, port2, serverGuid, ConfigurationService.Instance.SelectedLanguage);
+                    computerName, port, serverGuid, ConfigurationService.Instance.SelectedLanguage);
 
                 var resultOk = false;
                 // Protocol: send FilesReady, then for each file wait for NextFileRequest and send
                 // a FileData header followed by the stream. The final NextFileRequest is answered
                 // with FilesEnd, and the client must reply with PackagingSuiteOk.
-                LorraVoServer.FilesRequestEventHandler handler2 = delegate(object sender, FilesRequestEventArgs e)
+                LorraVoServer.FilesRequestEventHandler filesHandler = delegate(object sender, FilesRequestEventArgs e)
                 {
                     try
                     {
@@ -369,18 +369,18 @@ namespace LorraVo.Services
                 // After its files the guest asks for a checklist: an empty one, so it only deploys.
                 LorraVoServer.ChecklistRequestEventHandler emptyChecklistHandler = (sender, e) => Stream.Null;
 
-                ((LorraVoServer)Server).OnFilesRequestReceived += handler2;
+                ((LorraVoServer)Server).OnFilesRequestReceived += filesHandler;
                 ((LorraVoServer)Server).OnChecklistRequestReceived += emptyChecklistHandler;
 
-                string destination2 = Path.Combine(guestDir, "LorraVo.exe");
+                string programDestination = Path.Combine(guestDir, "LorraVo.exe");
 
                 try
                 {
-                    vm.RunProgramInGuest(destination2, arguments2, true);
+                    vm.RunProgramInGuest(programDestination, arguments, true);
                 }
                 finally
                 {
-                    ((LorraVoServer)Server).OnFilesRequestReceived -= handler2;
+                    ((LorraVoServer)Server).OnFilesRequestReceived -= filesHandler;
                     ((LorraVoServer)Server).OnChecklistRequestReceived -= emptyChecklistHandler;
                 }
 

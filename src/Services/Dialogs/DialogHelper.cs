@@ -133,8 +133,8 @@ namespace LorraVo.Services.Dialogs
         /// </summary>
         /// <param name="messageBoxService">The message box service</param>
         /// <param name="exception">The exception to show</param>
-        /// <param name="displayCheckForUpdates">Force full exception string if no details available</param>
-        public static void ShowError(IMessageBoxService messageBoxService, Exception exception, bool displayCheckForUpdates = false)
+        /// <param name="showExceptionDetails">Force full exception string if no details available</param>
+        public static void ShowError(IMessageBoxService messageBoxService, Exception exception, bool showExceptionDetails = false)
         {
             // This is the default title, kept when the exception is none of the specific types
             // below.
@@ -169,7 +169,7 @@ namespace LorraVo.Services.Dialogs
             if (exceptionWithDetails != null)
             {
                 // An ExceptionWithDetails never gets the forced detail string, even when
-                // displayCheckForUpdates is true. If its Details are null or empty, the box shows no details
+                // showExceptionDetails is true. If its Details are null or empty, the box shows no details
                 // at all.
                 details = !exceptionWithDetails.Details.IsNullOrEmpty()
                     ? exceptionWithDetails.Details
@@ -177,7 +177,7 @@ namespace LorraVo.Services.Dialogs
             }
             else
             {
-                if (displayCheckForUpdates)
+                if (showExceptionDetails)
                 {
                     // The full string is built only for exceptions without their own Details and
                     // only when the caller asks for it.

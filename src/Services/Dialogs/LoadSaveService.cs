@@ -497,14 +497,14 @@ namespace LorraVo.Services.Dialogs
                 if (powerShellVersion > 0)
                 {
                     //Incorrect Version
-                    var errorChecklits = _pluginService.GetPluginsInvalidForPowerShellVersion(powerShellVersion);
+                    var invalidPlugins = _pluginService.GetPluginsInvalidForPowerShellVersion(powerShellVersion);
                     // For example, with minimum 3 and found 2, this header is followed by one line
                     // per plugin, each giving its name and its required version.
                     messages = new List<string>
                     {
                         string.Format(LocalizationHelper.GetLocalizedString(LocalizationConstants.Keys.LorraVo, "LoadSaveService.PSVersion"), minVersion, powerShellVersion)
                     };
-                    messages.AddRange(errorChecklits.Select(item => string.Format(LocalizationHelper.GetLocalizedString(LocalizationConstants.Keys.LorraVo, "LoadSaveService.PSVersionPlugin"),
+                    messages.AddRange(invalidPlugins.Select(item => string.Format(LocalizationHelper.GetLocalizedString(LocalizationConstants.Keys.LorraVo, "LoadSaveService.PSVersionPlugin"),
                        item.Name, item.PowerShellVersion)));
                 }
                 else

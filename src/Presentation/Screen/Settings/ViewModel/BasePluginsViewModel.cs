@@ -162,12 +162,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // folder before the error is shown.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             catch (Exception ex)
             {
                 Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
-                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
             }
         }
 
@@ -288,12 +288,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // folder.
                     FileHelper.RemoveDllPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
             }
         }
@@ -345,7 +345,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -356,12 +356,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         : ex;
 
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, showExceptionDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
             }
         }
@@ -457,7 +457,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                     // target location.
                     FileHelper.RemovePowerShellPlugin(filename, _localPlugins);
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -468,12 +468,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                         : ex;
 
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, showExceptionDetails: false);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
                 }
             }
         }
@@ -507,7 +507,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
             catch (Exception ex)
             {
                 Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotRemoved), ex);
-                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, displayCheckForUpdates: false);
+                DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex, showExceptionDetails: false);
             }
         }
 

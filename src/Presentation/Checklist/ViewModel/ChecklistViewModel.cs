@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -139,7 +138,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// <summary>
         /// The checklist starts as Void until the service reports a checklist.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ChecklistViewModel(ViewerViewModel viewerViewModel)
         {
             m_ChecklistService = ChecklistService.Instance;
@@ -171,7 +169,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public event ChecklistLoadedDelegate Loaded
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             add
             {
                 // This is a lock-free subscribe. If another thread replaced the delegate between
@@ -186,7 +183,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 }
                 while ((object)comparedHandler != (object)initialHandler);
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             remove
             {
                 // The unsubscribe uses the same lock-free retry loop as add.
@@ -207,7 +203,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public Dictionary<string, BaseElementViewModel> AllElementViewModels
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if( GroupViewModels == null )
@@ -220,7 +215,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 // if two items share an ElementId. With no groups loaded the result is null.
                 return GroupViewModels.SelectMany( x => x.Items ).ToDictionary( x => x.ElementId, x => x );
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             private set
             {
             }
@@ -228,7 +222,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand BrowseRayFlowPackage
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_AssignPackageCommand ??
@@ -238,7 +231,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public object ClipboardSelectedItem
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 // The parsed item is cached against the clipboard text it came from. A getter that
@@ -316,7 +308,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 return m_ClipboardSelectedItem;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // Setting writes the item's XML to the clipboard even when value equals the
@@ -344,12 +335,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ObservableCollection<GroupViewModel> GroupViewModels
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_GroupViewModels;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_GroupViewModels = value;
@@ -359,7 +348,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public List<string> HelpFiles
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if (m_Model == null)
@@ -373,7 +361,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public List<string> ImageFiles
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if (m_Model == null)
@@ -387,7 +374,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string InternalText
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if( m_Model == null )
@@ -397,7 +383,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 return m_Model.InternalText;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // The setter requires a loaded checklist.
@@ -408,7 +393,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool IsReadonly
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 // With no active checklist the structure is never reported as read-only.
@@ -419,12 +403,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public Data.Definition.Checklist Model
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_Model;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_Model == value )
@@ -439,7 +421,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public List<string> RayFlowFieldsData
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 // A fixed list; a new instance is returned on each access.
@@ -455,14 +436,12 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowPackageId
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 // The package id is kept in the post-process configuration, not in the checklist
                 // model.
                 return m_PostProcessActionService.Configuration.RayFlowPackageId;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             private set
             {
                 m_PostProcessActionService.Configuration.RayFlowPackageId = value;
@@ -472,7 +451,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string ReportFileFormat
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if( m_Model == null )
@@ -482,7 +460,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 return m_Model.ReportFileFormat;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // The setter requires a loaded checklist.
@@ -493,7 +470,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand ResetChecklistCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_ResetChecklistCommand ??
@@ -503,12 +479,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ChecklistRootElement RootModel
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_RootModel;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if (m_RootModel != value)
@@ -521,7 +495,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand RunPostProcessActionsCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_RunFlowCommand ??
@@ -531,12 +504,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ChecklistStatus Status
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_Status;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_Status == value )
@@ -551,12 +522,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool IsBusy
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_Busy;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_Busy = value;
@@ -566,7 +535,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string Title
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if( m_Model == null )
@@ -576,7 +544,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 return m_Model.Title;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // Setting the title goes through the checklist service, not the model directly.
@@ -587,7 +554,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         #region Public Methods
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         public void Refresh()
         {
             // Invoke returns only after the dispatcher has processed all queued work of higher
@@ -597,14 +563,12 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             Application.Current.Dispatcher.Invoke( DispatcherPriority.Render, new Action( () => {} ) );
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         public void UpdateHelpFileList()
         {
             Model.HelpFiles = FileHelper.GetHelpFiles();
             RaisePropertyChanged( "HelpFiles" );
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         public void UpdateHelpFileListAfterReplaceHelpFile( string oldHelpFileName, string newHelpFileName )
         {
             // A help file rename is applied to the model's groups and elements, and the file list
@@ -629,7 +593,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             RaisePropertyChanged("HelpFiles");
         }
         
-        [MethodImpl( MethodImplOptions.NoInlining)]
         public void UpdateImageFileList()
         {
             Model.ImageFiles = FileHelper.GetImageFiles();
@@ -639,7 +602,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// <summary>
         /// Update the hide and show of the element with the condition defined 
         /// </summary>
-        [MethodImpl( MethodImplOptions.NoInlining)]
         public void UpdateVisbility(BaseElement baseElement)
         {
             // Every group and element re-evaluates its visibility, because a condition may hide or
@@ -660,7 +622,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         #region Methods
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         internal void SynchronizeGroupsToModel()
         {
             // Adds and removes group view models to match the model's group list.
@@ -668,7 +629,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                                                          group => new GroupViewModel( group, m_ViewerViewModel, true ) );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCurrentChecklistChanged( object sender, ChecklistChangedEventArgs args )
         {
             // Model is assigned before any branch runs, so every case below and everything it
@@ -964,7 +924,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void BeginExportVirtualMachine()
         {
             IMessageBoxService messageBoxService = m_ViewerViewModel.Application.MessageBoxService;
@@ -982,7 +941,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnUpdateSupportingFileSubscribe(UpdateSupportingFileArg payLoad)
         {
             // Only help file renames are handled; other supporting file types are ignored.
@@ -998,7 +956,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void GenerateContextMenu()
         {
             if (GroupViewModels != null)
@@ -1014,7 +971,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
     
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void UpdatePathFunctionParameter(string path)
         {
             foreach( var elementViewModel in AllElementViewModels )
@@ -1047,12 +1003,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         #region Element: Bypass
         public bool BypassAllowed
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_Model != null && m_Model.BypassAllowed;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // The setter requires a loaded checklist; m_Model is read before the comparison.
@@ -1070,7 +1024,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string BypassAdvice
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if( m_Model == null )
@@ -1080,7 +1033,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 return m_Model.BypassAdvice;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_Model.BypassAdvice == value )
@@ -1095,12 +1047,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool Bypassed
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_Model != null && m_Model.Bypassed;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // The setter requires a loaded checklist.
@@ -1113,7 +1063,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string BypassReason
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 if( m_Model == null )
@@ -1123,7 +1072,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 return m_Model.BypassReason;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_Model.BypassReason = value;
@@ -1135,7 +1083,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand BypassStatusCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_BypassStatusCommand ??
@@ -1143,7 +1090,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandBypassChecklist( object obj )
         {
             var MessageBoxService = m_ViewerViewModel.Application.MessageBoxService;
@@ -1172,7 +1118,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandBypassChecklist( object obj )
         {
             // BypassAllowed is false when no checklist is loaded, so bypass is offered only for a
@@ -1182,11 +1127,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand BypassOkCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_BypassOkCommand ?? ( m_BypassOkCommand = new RelayCommand( CommandBypassOK ) ); }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandBypassOK( object obj )
         {
             // The bypass values are already in the model, so OK only has to recompute the status.
@@ -1195,7 +1138,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand BypassCancelCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_BypassCancelCommand ??
@@ -1203,7 +1145,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandBypassCancel( object obj )
         {
             // PopUp close: restore the bypass information from before the dialog was opened
@@ -1214,7 +1155,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         }
         #endregion Element: Bypass
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         public void UpdateStatus()
         {
             // Plug-in runs report from worker threads; the commands' CanExecuteChanged must reach
@@ -1257,12 +1197,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string StatusToolTip
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_StatusToolTip;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_StatusToolTip == value )
@@ -1277,7 +1215,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand SelectFirstVoidCheckpointCommmand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_CommandFirstVoidCheckpoint ??
@@ -1287,7 +1224,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand SelectFirstVoidUserCommentCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_CommandFirstVoidUserComment ??
@@ -1297,7 +1233,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand SelectFirstVoidMultiOptionCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_CommandFirstVoidMultiOption ??
@@ -1307,7 +1242,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand SelectFirstFailureCommentOrExceptReasonCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_CommandFirstFailureCommentORExceptReason ??
@@ -1318,7 +1252,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand SelectFirstFailedElement
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_CommandFirstFailedElement ??
@@ -1329,7 +1262,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// <summary>
         /// Selects and navigates to the given element; null means there is nothing to go to.
         /// </summary>
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void FocusElement(BaseElement element)
         {
             if (element == null)
@@ -1356,12 +1288,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         }
         public string UnprocessedEntries
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_UnprocessedEntries;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_UnprocessedEntries == value )
@@ -1376,12 +1306,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string UnfilledUserComments
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_UnfilledUserComments;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_UnfilledUserComments == value )
@@ -1396,12 +1324,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string UnfilledMultiOption
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_UnfilledMultiOption;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_UnfilledMultiOption == value )
@@ -1416,12 +1342,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string MissingExceptReasonOrFailureComment
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_MissingExceptReasonOrFailureComment;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 if( m_MissingExceptReasonOrFailureComment == value )
@@ -1438,7 +1362,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// Each command must be a RelayCommand, or the cast yields null and the call throws.
         /// SelectFirstFailedElement has no CanExecute check, so it is not refreshed here.
         /// </summary>
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void UpdateContextMenuCommandCanExecute()
         {
             ( SelectFirstFailureCommentOrExceptReasonCommand as RelayCommand ).RaiseCanExecuteChanged();
@@ -1452,13 +1375,11 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool RayFlowLicensed
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return LicenseHelper.RayFlowConnectivityEnabled; }
         }
 
         public bool ExecuteEnabled
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 // The command is enabled only when a post-process configuration exists, it is
@@ -1467,7 +1388,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                        m_PostProcessActionService.Configuration.Enabled &&
                        RayFlowLicensed;
             }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 // Without a licence the setter changes nothing, so the configuration keeps its
@@ -1490,9 +1410,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool ExecuteOnSuccess
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.ExecuteOnSuccess; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.ExecuteOnSuccess = value;
@@ -1501,9 +1419,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool ExecuteOnFail
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.ExecuteOnFail; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.ExecuteOnFail = value;
@@ -1512,9 +1428,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool ExecuteOnUnfinished
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.ExecuteOnUnfinished; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.ExecuteOnUnfinished = value;
@@ -1523,9 +1437,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public bool UploadReportToRayfLow
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.UploadReportToRayFlow; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.UploadReportToRayFlow = value;
@@ -1538,9 +1450,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// </summary>
         public string RayFlowField1
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[0].Key; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[0].Key = value;
@@ -1549,9 +1459,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField1Data
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[0].Value; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[0].Value = value;
@@ -1560,9 +1468,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField2
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[1].Key; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[1].Key = value;
@@ -1571,9 +1477,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField2Data
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[1].Value; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[1].Value = value;
@@ -1582,9 +1486,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField3
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[2].Key; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[2].Key = value;
@@ -1593,9 +1495,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField3Data
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[2].Value; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[2].Value = value;
@@ -1604,9 +1504,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField4
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[3].Key; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[3].Key = value;
@@ -1615,9 +1513,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public string RayFlowField4Data
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get { return m_PostProcessActionService.Configuration.RayFlowFields[3].Value; }
-            [MethodImpl( MethodImplOptions.NoInlining)]
             set
             {
                 m_PostProcessActionService.Configuration.RayFlowFields[3].Value = value;
@@ -1626,7 +1522,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         public ICommand RunAllCommand
         {
-            [MethodImpl( MethodImplOptions.NoInlining)]
             get
             {
                 return m_RunAllCommand ??
@@ -1636,7 +1531,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         #endregion RaiseFlow: Command + Properties (Run, Filter)
 
         #region Methods
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void BeginAssignPackageCommand( object parameter )
         {
             RayFlowTaskInfo modelTask = null;
@@ -1655,13 +1549,11 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanAssignPackageCommand( object parameter )
         {
             return m_RayFlowConnectorService != null && m_RayFlowConnectorService.IsAuthenticated;
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void ResetChecklist( object parameter )
         {
             // The model is reset through the service first, so the view models reset afterwards
@@ -1682,7 +1574,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             RaisePropertyChanged( "BypassReason" );
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanResetChecklist( object parameter )
         {
             // Reset is enabled only when at least one element differs from its default state; an
@@ -1690,13 +1581,11 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             return m_Model != null && m_Model.AllElements.Any( e => !e.IsDefaultState );
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandExportChecklist( object parameter )
         {
             BeginExportVirtualMachine();
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandExportChecklist( object parameter )
         {
             // Whether export is possible is decided by the post-process service from the current
@@ -1704,7 +1593,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             return m_PostProcessActionService.CanExecute( Status );
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void ExportChecklistJob( IJob job )
         {
             // The job's message and progress are set before execution, so the job reports a start
@@ -1714,61 +1602,51 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             m_PostProcessActionService.Execute();
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandSelectFirstVoidCheckpoint(object param)
         {
             FocusElement(m_FirstVoidCheckpoint);
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandSelectFirstVoidCheckpoint(object param)
         {
             return m_FirstVoidCheckpoint != null;
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandSelectFirstVoidUserComment(object param)
         {
             FocusElement(m_FirstVoidDatafield);
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandSelectFirstVoidUserComment(object param)
         {
             return m_FirstVoidDatafield != null;
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandSelectFirstVoidMultiOption(object param)
         {
             FocusElement(m_FirstVoidMultiOption);
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandSelectFirstVoidMultiOption(object param)
         {
             return m_FirstVoidMultiOption != null;
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandSelectFirstFailureCommentORExceptReason(object param)
         {
             FocusElement(m_FirstMissingExceptReasonOrFailureComment);
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandSelectFirstFailureCommentORExceptReason(object param)
         {
             return m_FirstMissingExceptReasonOrFailureComment != null;
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void CommandSelectFirstFailedElement(object param)
         {
             FocusElement(m_FirstFailedElement);
         }
         #endregion Methods
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private async void CommandRunAll(object parameter)
         {
             // IsBusy makes CanCommandRunAll return false, so the command stays disabled while a
@@ -1793,7 +1671,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             ( RunAllCommand as RelayCommand ).RaiseCanExecuteChanged();
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private void InternalRunAll()
         {
             string error = null;
@@ -2004,7 +1881,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        [MethodImpl( MethodImplOptions.NoInlining)]
         private bool CanCommandRunAll(object parameter)
         {
             // Both a run in progress and a checklist that PlugInExecutionHelper considers not

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Presentation.Screen.Viewer.ViewModel;
@@ -8,13 +6,11 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
   public class DataFieldViewModel : BaseElementViewModel {
     private readonly DataFieldElement baseElement;
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public DataFieldViewModel(BaseElement baseElement, ViewerViewModel viewerViewModel) : base(baseElement,
       viewerViewModel) {
       this.baseElement = (DataFieldElement) baseElement;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public override void ElementReset(bool updateStatus = true) {
       this.baseElement.Reset();
       this.RaisePropertyChanged("Data");
@@ -24,12 +20,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
     }
 
     public string DefaultValue {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get {
         return this.baseElement.DefaultValue;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set {
         this.baseElement.DefaultValue = value;
         // Going through the Data setter makes a new default also replace the current entry and
@@ -40,12 +34,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
     }
 
     public bool NoRestraint {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get {
         return this.baseElement.NoRestraint;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set {
         this.baseElement.NoRestraint = value;
         // The checklist status is recomputed on every change of this flag.
@@ -55,12 +47,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
     }
 
     public string Data {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get {
         return this.baseElement.Data;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set {
         this.baseElement.Data = value;
         // Every write, even one with an unchanged value, recomputes the whole checklist status.

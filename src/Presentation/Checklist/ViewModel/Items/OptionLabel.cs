@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 
@@ -19,7 +18,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
     private readonly MultiOptionViewModel multiOption;
     private string label;
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public OptionLabel(MultiOptionViewModel multiOption, string label) {
       if (multiOption == null) {
         throw new ArgumentNullException("MultiOptionViewModel");
@@ -30,18 +28,15 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
       this.label = label;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public MultiOptionElement GetParent() {
       return this.baseElement;
     }
 
     public string DisplayName {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get {
         return this.label;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set {
         // A name another option already has is refused.
         if (this.label == value || !this.IsValid(value)) {
@@ -87,12 +82,10 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
     }
 
     public bool IsDefault {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get {
         return this.baseElement.DefaultValue == this.DisplayName;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set {
         // False is ignored; an option stops being the default only when another option becomes the
         // default.
@@ -105,7 +98,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void SetDefault(string c) {
       this.baseElement.DefaultValue = c;
       // The visible selection follows the default only while no function has started.
@@ -115,7 +107,6 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items {
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool IsValid(string label) {
       return !this.baseElement.Options.Contains(label);
     }

@@ -2,7 +2,6 @@
 
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 using log4net;
@@ -67,15 +66,12 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public LorraVoApplication Application
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get;
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			private set;
 		}
 
 		#endregion
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnReady()
 		{
 			base.OnReady();
@@ -94,7 +90,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			RaiseAllPropertiesChanged();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void VirtualMachineChanged(CurrentVirtualMachineChangedEventPayLoad c)
 		{
 			// A null current machine means no machine is running.
@@ -109,9 +104,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </value>
 		public bool IsMachineRunning
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return _isMachineRunning; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// Notifies only on a real change, so repeated machine events with the same state
@@ -131,9 +124,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public Action<VirtualMachinesOverlayViewModel> VirtualMachinesHandler
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return _onVirtualMachineHandler; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { _onVirtualMachineHandler = value; }
 		}
 
@@ -142,7 +133,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public ICommand RunOnVM
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				// The command is created on first access, and that same instance is returned from
@@ -167,11 +157,9 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </value>
 		public bool IsMachineAvailable
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return LicenseHelper.VirtualMachinesEnabled; }
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RayScreenOnScreenOpening(object sender, ScreenOpeningEventArgs e)
 		{
 			// Status is refreshed every time the screen opens. The property is then raised so that
@@ -188,7 +176,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </value>
 		public bool IsChecklistReadOnly
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				// Without a checklist this returns false, which leaves the editor command enabled.
@@ -201,7 +188,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void HandleAutoReport()
 		{
 			try
@@ -270,14 +256,12 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DiskReport(IJob job)
 		{
 			job.Message = LocalizationHelper.GetLocalizedString(LocalizationConstants.ViewerLocalizationKey, "msgCmdLineReportJobRunning");
 			_commandLineService.AutoReportToDiskMethod(_viewerViewModel, RayScreen.RayApplication.MessageBoxService);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AutoReport(IJob job)
 		{
 			job.Message = LocalizationHelper.GetLocalizedString(LocalizationConstants.ViewerLocalizationKey, "msgCmdLineReportJobRunning");
@@ -292,9 +276,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </value>
 		public BaseElementViewModel SelectedElement
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return _selectedElement; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// Raises the change notification on every assignment, even when the value is the
@@ -309,10 +291,8 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public string ElementClipboard
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return _strgCCString; }
 			// No change notification is raised, so bindings do not see updates to this value.
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { _strgCCString = value; }
 		}
 
@@ -324,9 +304,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </value>
 		public ChecklistViewModel ChecklistViewModel
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return _viewerViewModel; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				if (_viewerViewModel == value)
@@ -344,7 +322,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public ICommand ValidateConditionsCommand
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return _validateConditionsCommand ??
@@ -381,7 +358,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public ICommand ValidatePlugInParameters
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return _validatePlugInParameters ??
@@ -419,7 +395,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		{
 			// This is the application's own command instance. Its enabled state and behaviour come
 			// from the application.
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return Application.SaveCommand; }
 		}
 
@@ -428,7 +403,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public ICommand SaveAsCommand
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return Application.SaveAsCommand; }
 		}
 
@@ -437,7 +411,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public ICommand OpenEditorCommand
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return _openEditorCommand ??
@@ -451,7 +424,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public ICommand CollapseAllGroupsCommand
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return _collapseAllGroupsCommand ??
@@ -481,14 +453,12 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		public bool ShouldCollapseAll
 		{
 			// A null or empty group list gives false. The command then has nothing to collapse.
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return ChecklistViewModel != null && ChecklistViewModel.GroupViewModels != null && ChecklistViewModel.GroupViewModels.Any() && ChecklistViewModel.GroupViewModels.All(group => !@group.IsExpanded); }
 		}
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ViewerViewModel"/> class.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ViewerViewModel()
 		{
 			// services
@@ -500,7 +470,6 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 			_rayFlowConnector = RayFlowConnectorService.Instance;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ChecklistViewModelLoaded()
 		{
 			if (_checklistService.HasActiveChecklist)

@@ -55,7 +55,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
     public class ChecklistViewModel : RayViewModel
     {
         #region Constants
-        private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof (ChecklistViewModel));
+        private static readonly ILog Log = LogManager.GetLogger(typeof (ChecklistViewModel));
 
         /// <summary>
         /// Shown before Run All when some plug-in has already been started; only Yes continues.
@@ -90,7 +90,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         /// Threshold compared with PlugInExecutionHelper.GetExpectedRuntime. A Run All whose
         /// expected runtime exceeds it runs in a modal job with progress.
         /// </summary>
-        private const int TimeoutSingleItemJob = 500;
+        internal const int TimeoutSingleItemJob = 500;
         #endregion Constants
 
         #region Members
@@ -242,7 +242,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 // tries again.
                 try
                 {
-                    test = System.Windows.Clipboard.GetText();
+                    test = Clipboard.GetText();
                 }
                 catch (COMException e)
                 {
@@ -273,9 +273,9 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                     // Group is tested first; each recognised element type gets its matching view
                     // model. Any other parsed type yields null.
-                    if (parsedObject is Group)
+                    if (parsedObject is Group group)
                     {
-                        m_ClipboardSelectedItem = new GroupViewModel((Group) parsedObject, m_ViewerViewModel, true);
+                        m_ClipboardSelectedItem = new GroupViewModel(group, m_ViewerViewModel, true);
                     }
                     else if (parsedObject is CheckpointElement)
                     {
@@ -313,14 +313,14 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                 // Setting writes the item's XML to the clipboard even when value equals the
                 // current item. The next get sees new text and builds a fresh view model from it
                 // rather than returning value.
-                if (value is GroupViewModel)
+                if (value is GroupViewModel groupViewModel)
                 {
-                    System.Windows.Clipboard.SetText(XmlChecklistSerializer.GetXmlStringFromGroup(((GroupViewModel)value).Group));
+                    Clipboard.SetText(XmlChecklistSerializer.GetXmlStringFromGroup(groupViewModel.Group));
                 }
 
-                if (value is BaseElementViewModel)
+                if (value is BaseElementViewModel elementViewModel)
                 {
-                    System.Windows.Clipboard.SetText(XmlChecklistSerializer.GetXmlStringFromElement(((BaseElementViewModel)value).BaseElement));
+                    Clipboard.SetText(XmlChecklistSerializer.GetXmlStringFromElement(elementViewModel.BaseElement));
                 }
 
                 if( m_ClipboardSelectedItem == value )

@@ -261,7 +261,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
         {
             get
             {
-                return new GridLength(15);
+                return new GridLength(Constants.IndentWidth);
             }
         }
 
@@ -594,7 +594,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                                            // job. Smaller lists run synchronously on the calling
                                            // thread, and their error is known before the check
                                            // below.
-                                           if (PlugInExecutionHelper.GetExpectedRuntime(list) > 500)
+                                           if (PlugInExecutionHelper.GetExpectedRuntime(list) > ChecklistViewModel.TimeoutSingleItemJob)
                                            {
                                                backgroundWorkService.NewJob(delegate (IJob token)
                                                {

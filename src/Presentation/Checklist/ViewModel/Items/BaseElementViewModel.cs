@@ -502,15 +502,15 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
 
             // Name and version are filled in only for PowerShell and internal functions. For any
             // other IFunction both are passed as null.
-            if (function is PowerShellFunction)
+            if (function is PowerShellFunction powerShellFunction)
             {
-                pluginName = ((PowerShellFunction) function).PlugIn.Name;
-                pluginVersion = ((PowerShellFunction) function).PlugIn.Version;
+                pluginName = powerShellFunction.PlugIn.Name;
+                pluginVersion = powerShellFunction.PlugIn.Version;
             }
-            if (function is InternalFunction)
+            if (function is InternalFunction internalFunction)
             {
-                pluginName = ((InternalFunction) function).PlugIn.Name;
-                pluginVersion = ((InternalFunction) function).PlugIn.Version;
+                pluginName = internalFunction.PlugIn.Name;
+                pluginVersion = internalFunction.PlugIn.Version;
             }
 
             BaseElement.Function = _pluginService.GeneratePluginCommunicationInfo(BaseElement, pluginName, pluginVersion, function.Name);
@@ -834,7 +834,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
             {
                 // Only a boxed bool true turns on the PowerShell output window. Null or any other
                 // parameter type counts as false.
-                var parameterValue = (parameter != null) && (parameter is bool) && ((bool) parameter);
+                var parameterValue = (parameter != null) && (parameter is bool showOutput) && showOutput;
 
                 // A function that has already started runs again only after the reset-all question
                 // is answered Yes. No and Cancel both end the command without running anything.
@@ -1018,9 +1018,8 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
                             IFunction function = plugin.Functions.FirstOrDefault(func => func.Name.Equals(currentFunction.FunctionName, StringComparison.OrdinalIgnoreCase));
                             if (function != null)
                             {
-                                 if (function is PowerShellFunction)
+                                 if (function is PowerShellFunction psFunction)
                                 {
-                                    var psFunction = (PowerShellFunction) function;
                                     List<InformationalRecord> streamOutput = psFunction.StreamRecords;
                                     ShowPowerShellDebugOutput(streamOutput);
                                 }
@@ -1139,7 +1138,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
         {
             // Two view models are equal when they wrap equal model elements, whatever else differs
             // between them.
-            return obj is BaseElementViewModel && ((BaseElementViewModel) obj).BaseElement.Equals(BaseElement);
+            return obj is BaseElementViewModel other && other.BaseElement.Equals(BaseElement);
         }
 
         /// <summary>

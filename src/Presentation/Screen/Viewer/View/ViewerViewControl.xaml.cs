@@ -114,15 +114,15 @@ namespace LorraVo.Presentation.Screen.Viewer.View
 
         private void SelectViewerElementAndNotify(SelectableItem item)
         {
-            var dataContext = ((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)RayScreen).Presenter).DataContext as ViewerViewModel;
+            var dataContext = ((IRayScreenMvvm<RayScreenControl, RayViewModel>)RayScreen).Presenter.DataContext as ViewerViewModel;
             if (dataContext == null)
             {
                 return;
             }
 
-            if (item is BaseElementViewModel)
+            if (item is BaseElementViewModel elementViewModel)
             {
-                dataContext.SelectedElement = (BaseElementViewModel)item;
+                dataContext.SelectedElement = elementViewModel;
                 dataContext.SelectedElement.GroupViewModel.IsExpanded = true;
             }
 
@@ -289,7 +289,7 @@ namespace LorraVo.Presentation.Screen.Viewer.View
             // Runs once: a later Loaded (each time the screen is shown again) must not subscribe
             // again or reload the command-line checklist.
             Loaded -= EditorViewControl_Loaded;
-            var dataContext = ((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)RayScreen).Presenter).DataContext as ViewerViewModel;
+            var dataContext = ((IRayScreenMvvm<RayScreenControl, RayViewModel>)RayScreen).Presenter.DataContext as ViewerViewModel;
             DataContext = dataContext;
 
             RayScreen.RayApplication.EventAggregator.GetEvent<ShowViewerElementEvent>().Subscribe(HandleShowViewerElementEvent, ThreadOption.UIThread);

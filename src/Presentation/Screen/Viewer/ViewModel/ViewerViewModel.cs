@@ -453,7 +453,7 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		public bool ShouldCollapseAll
 		{
 			// A null or empty group list gives false. The command then has nothing to collapse.
-			get { return ChecklistViewModel != null && ChecklistViewModel.GroupViewModels != null && ChecklistViewModel.GroupViewModels.Any() && ChecklistViewModel.GroupViewModels.All(group => !@group.IsExpanded); }
+			get { return ChecklistViewModel != null && ChecklistViewModel.GroupViewModels != null && ChecklistViewModel.GroupViewModels.Any() && ChecklistViewModel.GroupViewModels.All(group => !group.IsExpanded); }
 		}
 
 		/// <summary>

@@ -235,14 +235,14 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             {
                 // The parsed item is cached against the clipboard text it came from. A getter that
                 // bindings may poll often therefore deserialises only when the text has changed.
-                string test = null;
+                string clipboardText = null;
 
                 // Clipboard access throws COMException while another process holds the clipboard.
                 // The getter then returns null and leaves the cache untouched, so the next read
                 // tries again.
                 try
                 {
-                    test = Clipboard.GetText();
+                    clipboardText = Clipboard.GetText();
                 }
                 catch (COMException e)
                 {
@@ -250,18 +250,18 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                     return null;
                 }
 
-                if (m_LastClipboardContent == test)
+                if (m_LastClipboardContent == clipboardText)
                 {
                     return m_ClipboardSelectedItem;
                 }
                 
                 // The text is recorded before parsing. Text that fails to deserialise is therefore
                 // not parsed again until the clipboard changes, and no item is returned.
-                m_LastClipboardContent = test;
+                m_LastClipboardContent = clipboardText;
 
                 // Only text that starts with "<Element" is treated as checklist XML. Anything
                 // else, including empty or null text, clears the cached item.
-                if (test.IsNullOrEmpty() || !test.StartsWith("<Element"))
+                if (clipboardText.IsNullOrEmpty() || !clipboardText.StartsWith("<Element"))
                 {
                     m_ClipboardSelectedItem = null;
                     return null;
@@ -269,7 +269,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
                 try
                 {
-                    object parsedObject = XmlChecklistDeserializer.DeserializeXmlItem(test);
+                    object parsedObject = XmlChecklistDeserializer.DeserializeXmlItem(clipboardText);
 
                     // Group is tested first; each recognised element type gets its matching view
                     // model. Any other parsed type yields null.
@@ -867,13 +867,13 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                         // The affected group is re-synchronised before its items are refreshed; an
                         // emptied group comes without an element. First throws if no group view
                         // model matches the group.
-                        GroupViewModel viewModel2 = GroupViewModels.First( x => x.Group == args.Group );
+                        GroupViewModel affectedGroup = GroupViewModels.First( x => x.Group == args.Group );
 
-                        viewModel2.SynchronizeViewModelToModel();
+                        affectedGroup.SynchronizeViewModelToModel();
 
                         GenerateContextMenu();
 
-                        foreach( BaseElementViewModel item in viewModel2.Items )
+                        foreach( BaseElementViewModel item in affectedGroup.Items )
                         {
                             item.RaisePropertyChangesFromModel();
                         }
@@ -907,11 +907,11 @@ namespace LorraVo.Presentation.Checklist.ViewModel
                         // published.
                         if (args.Operation == ChecklistChangedEventArgs.ListOperation.ResultReset)
                         {
-                            var eventachchregator = m_ViewerViewModel.RayScreen.RayApplication.EventAggregator.GetEvent<ShowEditorElementEvent>();
-                            var editorBaseElementViewModel = viewModel2.Items.FirstOrDefault( x => x.ElementIndex == args.Element.Index);
+                            var showEditorElementEvent = m_ViewerViewModel.RayScreen.RayApplication.EventAggregator.GetEvent<ShowEditorElementEvent>();
+                            var editorBaseElementViewModel = affectedGroup.Items.FirstOrDefault( x => x.ElementIndex == args.Element.Index);
                             if (editorBaseElementViewModel != null)
                             {
-                                eventachchregator.Publish(new ShowEditorElementPayLoad(editorBaseElementViewModel));
+                                showEditorElementEvent.Publish(new ShowEditorElementPayLoad(editorBaseElementViewModel));
                             }                            
                         }
 
@@ -924,7 +924,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
             }
         }
 
-        private void BeginExportVirtualMachine()
+        private void BeginExportChecklist()
         {
             IMessageBoxService messageBoxService = m_ViewerViewModel.Application.MessageBoxService;
 
@@ -1583,7 +1583,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel
 
         private void CommandExportChecklist( object parameter )
         {
-            BeginExportVirtualMachine();
+            BeginExportChecklist();
         }
 
         private bool CanCommandExportChecklist( object parameter )

@@ -61,7 +61,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
         private ICommand _copyElementIDToClipboard;
         private ICommand _decreaseIndent;
         private string _elementId;
-        private ICommand _executeRuleEditView;
+        private ICommand _editElementCommand;
         private ICommand _increaseIndent;
         private ICommand _jumpToElement;
         private ICommand _pasteElementCommand;
@@ -189,7 +189,7 @@ namespace LorraVo.Presentation.Checklist.ViewModel.Items
 
         public ICommand EditElementCommand
         {
-            get { return _executeRuleEditView ?? (_executeRuleEditView = new RelayCommand(ExecuteEditElement, CanExecuteEditElement)); }
+            get { return _editElementCommand ?? (_editElementCommand = new RelayCommand(ExecuteEditElement, CanExecuteEditElement)); }
         }
 
         private void ExecuteEditElement(object parameter)

@@ -68,13 +68,13 @@ namespace LorraVo.Presentation.Screen.Viewer.View
                 DialogHelper.ShowError(RayScreen.RayApplication.MessageBoxService, e, false);
             }
 
-            DataContextChanged += EditorView_DataContextChanged;
-            Loaded += EditorViewControl_Loaded;
+            DataContextChanged += ViewerView_DataContextChanged;
+            Loaded += ViewerViewControl_Loaded;
         }
 
         #region Event Handlers
 
-        private void EditorView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void ViewerView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var dataContext = (ViewerViewModel) DataContext;
             // Gives the view model a callback that opens the overlay dialog owned by this view.
@@ -99,14 +99,14 @@ namespace LorraVo.Presentation.Screen.Viewer.View
 
             // The handler removes itself on first use. It is declared null first so the delegate
             // body can refer to it.
-            ScreenOpenedHandler soh = null;
-            soh = delegate(object sender, ScreenOpenedEventArgs args)
+            ScreenOpenedHandler screenOpenedHandler = null;
+            screenOpenedHandler = delegate(object sender, ScreenOpenedEventArgs args)
             {
-                dataContext.RayScreen.ScreenOpened -= soh;
+                dataContext.RayScreen.ScreenOpened -= screenOpenedHandler;
                 SelectViewerElementAndNotify(showViewerElementPayLoad.Item);
             };
 
-            dataContext.RayScreen.ScreenOpened += soh;
+            dataContext.RayScreen.ScreenOpened += screenOpenedHandler;
             // The handler must be attached before GoTo, or a synchronous ScreenOpened would be
             // missed.
             dataContext.RayScreen.GoTo(dataContext.RayScreen.Id, false);
@@ -284,11 +284,11 @@ namespace LorraVo.Presentation.Screen.Viewer.View
         }
         #endregion
 
-        private void EditorViewControl_Loaded(object sender, RoutedEventArgs e)
+        private void ViewerViewControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Runs once: a later Loaded (each time the screen is shown again) must not subscribe
             // again or reload the command-line checklist.
-            Loaded -= EditorViewControl_Loaded;
+            Loaded -= ViewerViewControl_Loaded;
             var dataContext = ((IRayScreenMvvm<RayScreenControl, RayViewModel>)RayScreen).Presenter.DataContext as ViewerViewModel;
             DataContext = dataContext;
 

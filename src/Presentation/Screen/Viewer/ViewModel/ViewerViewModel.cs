@@ -48,8 +48,8 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 
 		private readonly IRayFlowConnectorService _rayFlowConnector;
 		private BaseElementViewModel _selectedElement;
-		private string _strgCCString;
-		private ChecklistViewModel _viewerViewModel;
+		private string _elementClipboard;
+		private ChecklistViewModel _checklistViewModel;
 
 		private ICommand _validateConditionsCommand;
 		private ICommand _validatePlugInParameters;
@@ -76,10 +76,10 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		{
 			base.OnReady();
 
-			_viewerViewModel = new ChecklistViewModel(this);
+			_checklistViewModel = new ChecklistViewModel(this);
 			// The Loaded handler is attached right after the checklist view model is created,
 			// before any screen event can arrive.
-			_viewerViewModel.Loaded += ChecklistViewModelLoaded;
+			_checklistViewModel.Loaded += ChecklistViewModelLoaded;
 			// The cast throws if the screen's application is not a LorraVoApplication. RunOnVM,
 			// SaveCommand and OpenEditorCommand all go through Application.
 			Application = (LorraVoApplication)RayScreen.RayApplication;
@@ -259,13 +259,13 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		private void DiskReport(IJob job)
 		{
 			job.Message = LocalizationHelper.GetLocalizedString(LocalizationConstants.ViewerLocalizationKey, "msgCmdLineReportJobRunning");
-			_commandLineService.AutoReportToDiskMethod(_viewerViewModel, RayScreen.RayApplication.MessageBoxService);
+			_commandLineService.AutoReportToDiskMethod(_checklistViewModel, RayScreen.RayApplication.MessageBoxService);
 		}
 
 		private void AutoReport(IJob job)
 		{
 			job.Message = LocalizationHelper.GetLocalizedString(LocalizationConstants.ViewerLocalizationKey, "msgCmdLineReportJobRunning");
-			_commandLineService.AutoReportMethod(_viewerViewModel, RayScreen.RayApplication.MessageBoxService);
+			_commandLineService.AutoReportMethod(_checklistViewModel, RayScreen.RayApplication.MessageBoxService);
 		}
 
 		/// <summary>
@@ -291,9 +291,9 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </summary>
 		public string ElementClipboard
 		{
-			get { return _strgCCString; }
+			get { return _elementClipboard; }
 			// No change notification is raised, so bindings do not see updates to this value.
-			set { _strgCCString = value; }
+			set { _elementClipboard = value; }
 		}
 
 		/// <summary>
@@ -304,15 +304,15 @@ namespace LorraVo.Presentation.Screen.Viewer.ViewModel
 		/// </value>
 		public ChecklistViewModel ChecklistViewModel
 		{
-			get { return _viewerViewModel; }
+			get { return _checklistViewModel; }
 			set
 			{
-				if (_viewerViewModel == value)
+				if (_checklistViewModel == value)
 				{
 					return;
 				}
 
-				_viewerViewModel = value;
+				_checklistViewModel = value;
 				RaisePropertyChanged("ChecklistViewModel");
 			}
 		}

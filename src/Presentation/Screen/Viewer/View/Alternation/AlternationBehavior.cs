@@ -102,11 +102,11 @@ namespace LorraVo.Presentation.Screen.Viewer.View.Alternation
             {
                 isUpdating = false;
 
-                Task.Factory.StartNew(SearchUpdate);
+                Task.Factory.StartNew(DelayedUpdate);
             }
         }
 
-        private void SearchUpdate()
+        private void DelayedUpdate()
         {
             // Lets a burst of changes settle before repainting.
             Thread.Sleep(100);

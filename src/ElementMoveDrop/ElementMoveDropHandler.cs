@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using LorraVo.Core.Helpers;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
@@ -25,14 +24,12 @@ namespace ElementMoveDrop
         private readonly EditorViewModel _editorViewModel;
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ElementMoveDropHandler(EditorViewModel editorViewModel)
         {
             _editorViewModel = editorViewModel;
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CanDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
             if (dropInfo.DropType != DragAndDropManager.DropType.InsertInto && dropInfo.DropType != DragAndDropManager.DropType.After)
@@ -64,7 +61,6 @@ namespace ElementMoveDrop
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Handle(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
             if (dropInfo.DropType == DragAndDropManager.DropType.Disallow)
@@ -121,7 +117,6 @@ namespace ElementMoveDrop
             dragInfo.ToolTip = null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DoDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
             var obj =

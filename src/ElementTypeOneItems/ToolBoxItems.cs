@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
 using Calsafen.RaySuite.Common.Localization.Localization;
@@ -13,13 +12,11 @@ namespace ElementTypeOneItems
     {
         public override string DisplayName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return LocalizationHelper.GetLocalizedString("Scope", "element_type_1"); }
         }
 
         public override ElementType BaseElementType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ElementType.Checkpoint; }
         }
     }
@@ -35,13 +32,11 @@ namespace ElementTypeTwoItems
     {
         public override string DisplayName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return LocalizationHelper.GetLocalizedString("Scope", "element_type_2"); }
         }
 
         public override ElementType BaseElementType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ElementType.Information; }
         }
     }
@@ -57,13 +52,11 @@ namespace ElementTypeFourItems
     {
         public override string DisplayName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return LocalizationHelper.GetLocalizedString("Scope", "element_type_4"); }
         }
 
         public override ElementType BaseElementType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ElementType.DataField; }
         }
     }
@@ -79,13 +72,11 @@ namespace ElementTypeEightItems
     {
         public override string DisplayName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return LocalizationHelper.GetLocalizedString("Scope", "element_type_8"); }
         }
 
         public override ElementType BaseElementType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ElementType.MultiOption; }
         }
     }

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Locale;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
@@ -15,13 +14,11 @@ namespace ElementTypeThousandTwentyFourItems
     {
         public override string DisplayName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return LocalizationHelper.GetLocalizedString("Scope", "checklist_group"); }
         }
 
         public override ElementType BaseElementType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ElementType.Group; }
         }
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
 using ElementTypeOneItems;
 using ElementTypeTwoItems;
@@ -19,7 +18,6 @@ namespace ToolBoxCatalog
         /// </summary>
         public static IList<ToolBoxItem> GroupItems
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return new List<ToolBoxItem>
@@ -34,7 +32,6 @@ namespace ToolBoxCatalog
         /// </summary>
         public static IList<ToolBoxItem> BasicItems
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // New list and new item instances on every read, so references differ between

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace LorraVo.Presentation.Screen.Editor.ViewModel
 {
@@ -9,7 +8,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
     /// </summary>
     public static class StringExtensions
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool Contains(this string source, string toCheck, StringComparison comparison)
         {
             // An empty toCheck matches at index 0, so it always yields true.

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data;
 using LorraVo.Data.Definition;
@@ -28,13 +27,11 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
     {
         private readonly EditorViewModel _mEditorViewModel;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ConditionDropHandler(EditorViewModel editorViewModel)
         {
             _mEditorViewModel = editorViewModel;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Handle(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
             var dragged = dragInfo.DraggedObjects.FirstOrDefault() as TreeNode;
@@ -96,7 +93,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DoDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
             var clause = dropInfo.DropObject as ClauseViewModel ?? (dropInfo.DropObject as LiteralViewModel)?.ParentClause;

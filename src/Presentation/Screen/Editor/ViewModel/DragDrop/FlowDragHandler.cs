@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
@@ -17,7 +16,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
     /// </summary>
     internal class FlowDragHandler : DragAndDropManager.IDragHandler
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Handle(DragAndDropManager.DragInfo dragInfo)
         {
             var baseElementViewModel =
@@ -34,7 +32,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DoDrag(DragAndDropManager.DragInfo dragInfo, DragAndDropManager.DropInfo dropInfo)
         {
             // Dragging never performs work here; it always reports false.

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using LorraVo.Data.Definition.Element;
 
 using Calsafen.RaySuite.Common.Practises.Mvvm;
@@ -38,7 +37,6 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox
         /// Gets the text representation of the toolbox item.
         /// </summary>
         /// <returns>Returns the display text of the item.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string ToString()
         {
             // Lets controls that show the item as plain text display the localized label.

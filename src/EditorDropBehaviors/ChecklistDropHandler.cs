@@ -127,10 +127,10 @@ namespace EditorDropBehaviors
             return true;
         }
 
-        private void HandleDropWithPlugInSource(IFunction source, Calsafen.RaySuite.Common.DragDrop.DragAndDropManager.DropInfo dInfo)
+        private void HandleDropWithPlugInSource(IFunction source, DropInfo dInfo)
         {
-            var targetGroup = (Group)null;
-            var targetElement = (BaseElement)null;
+            Group targetGroup = null;
+            BaseElement targetElement = null;
 
             var targetViewModel = (dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as BaseElementViewModel;
 
@@ -215,11 +215,11 @@ namespace EditorDropBehaviors
                 var oldPluginFunction = targetViewModel.BaseElement.Function.FunctionName;
                 var oldPluginVersion = targetViewModel.BaseElement.Function.PluginVersion;
 
-                var result = _editorViewModel.RayScreen.RayApplication.MessageBoxService.Show(new Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox.MessageBoxTextData(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_CAPTION_USE_THIS_PLUGIN"), System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxButton.YesNoCancel)
+                var result = _editorViewModel.RayScreen.RayApplication.MessageBoxService.Show(new Calsafen.RaySuite.Common.PresentationFramework.Services.Implementation.MessageBox.MessageBoxTextData(LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_CAPTION_USE_THIS_PLUGIN"), System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxButton.YesNoCancel)
                 {
-                    More = string.Format(Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_TEXT_PLUGIN_IS_ALREADY_USED"), oldPluginName, oldPluginVersion, oldPluginFunction),
-                    YesCaption = Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_YES_DEFAULT"),
-                    NoCaption = Calsafen.RaySuite.Common.Localization.Localization.LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_NO_CANCEL")
+                    More = string.Format(LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_TEXT_PLUGIN_IS_ALREADY_USED"), oldPluginName, oldPluginVersion, oldPluginFunction),
+                    YesCaption = LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_YES_DEFAULT"),
+                    NoCaption = LocalizationHelper.GetLocalizedString(EditorViewModel.RessourceName, "MESSAGEBOX_NO_CANCEL")
                 });
 
                 // Declining returns here. An element created above stays in the checklist, without
@@ -241,7 +241,7 @@ namespace EditorDropBehaviors
             return;
         }
 
-        private void HandleDropWithToolBoxSource(ToolBoxItem source, Calsafen.RaySuite.Common.DragDrop.DragAndDropManager.DropInfo dInfo)
+        private void HandleDropWithToolBoxSource(ToolBoxItem source, DropInfo dInfo)
         {
             // A None drop on empty space appends a group at index Count. A Before drop on a group
             // inserts at that group's index, pushing it down. Any other case throws, and Handle

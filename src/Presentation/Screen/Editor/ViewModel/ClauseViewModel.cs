@@ -79,7 +79,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             ChecklistViewModel.UpdateStatus();
             // A group-owned clause has no element of its own, so the group's first item drives the
             // visibility update. The group must hold at least one item, or First throws.
-            var element = BaseElementViewModel ?? (BaseElementViewModel) this.GroupViewModel.Items.First();
+            var element = BaseElementViewModel ?? this.GroupViewModel.Items.First();
             ChecklistViewModel.UpdateVisbility(element.BaseElement);
         }
 

@@ -49,7 +49,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
     #endregion using
 
-    public partial class EditorViewModel : Calsafen.RaySuite.Common.PresentationFramework.RayViewModel
+    public partial class EditorViewModel : RayViewModel
     {
         #region Delegates and Events
 
@@ -72,7 +72,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         private readonly IPluginService pluginService;
         private readonly IShadowCopyService _shadowCopyService;
 
-        private LorraVo.Presentation.Screen.Viewer.ViewModel.ViewerViewModel _viewer;
+        private ViewerViewModel _viewer;
 
         #endregion Fields
 
@@ -103,7 +103,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             ListKeyboardHandler.Register(Key.Left, ModifierKeys.Control, this.UnindentSelectedItem);
         }
 
-        public LorraVo.Presentation.Screen.Settings.ViewModel.BasePluginsViewModel PluginsViewModel
+        public BasePluginsViewModel PluginsViewModel
         {
             get
             {
@@ -297,14 +297,10 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         {
             var selectedItem = this.SelectedItem;
 
-            if (selectedItem is GroupViewModel)
+            if (selectedItem is GroupViewModel gvm)
             {
-                var gvm = selectedItem as GroupViewModel;
-
-                if (ChecklistViewModel.ClipboardSelectedItem is GroupViewModel)
+                if (ChecklistViewModel.ClipboardSelectedItem is GroupViewModel sourceGroup)
                 {
-                    var sourceGroup = ChecklistViewModel.ClipboardSelectedItem as GroupViewModel; //Source
-
                     // Only the parameter "KEY_ABOVE" means above. Any other value, including null,
                     // pastes below.
                     if (ConditionsAreBroken(gvm, sourceGroup, Convert.ToString(parameter) == "KEY_ABOVE")) { return; }
@@ -325,10 +321,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
             // A group on the clipboard does not get here with an element selected, because
             // ExecutePasteChecklistElement refuses that combination.
-            if (selectedItem is BaseElementViewModel)
+            if (selectedItem is BaseElementViewModel bvm)
             {
-                var bvm = selectedItem as BaseElementViewModel;
-
                 var sourceElement = ChecklistViewModel.ClipboardSelectedItem as BaseElementViewModel; //Source
 
                 if (ConditionsAreBroken(bvm, sourceElement, Convert.ToString(parameter) == "KEY_ABOVE")) { return; }
@@ -944,8 +938,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                     // work on the same object. It is fetched only while unset, which means on the
                     // first opening and again after the checklist was cleared.
                     ChecklistViewModel =
-                        ((ViewerViewModel)((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(LorraVo.Constants.Ids.Screen.View)).Presenter).DataContext).ChecklistViewModel;
-                    _viewer = ((ViewerViewModel)((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(LorraVo.Constants.Ids.Screen.View)).Presenter).DataContext);
+                        ((ViewerViewModel)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(LorraVo.Constants.Ids.Screen.View)).Presenter.DataContext).ChecklistViewModel;
+                    _viewer = ((ViewerViewModel)((IRayScreenMvvm<RayScreenControl, RayViewModel>)LorraVoApplication.Instance.GetScreen(LorraVo.Constants.Ids.Screen.View)).Presenter.DataContext);
                     RaisePropertyChanged(() => ChecklistViewModel);
                     RaisePropertyChanged(() => ItemProperties);
                     RaisePropertyChanged(() => Function);
@@ -1045,7 +1039,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
         #region VIEW-MODELS
 
-        public LorraVo.Presentation.Checklist.ViewModel.ChecklistViewModel ChecklistViewModel { get; set; }
+        public ChecklistViewModel ChecklistViewModel { get; set; }
 
         public ConditionViewModel ConditionViewModel
         {
@@ -1287,9 +1281,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             {
                 // Tree nodes are unwrapped to their Tag, so the same item selected from the tree
                 // or the list compares equal.
-                if (value is TreeNode)
+                if (value is TreeNode treeNode)
                 {
-                    value = (value as TreeNode).Tag;
+                    value = treeNode.Tag;
                 }
                 if (_selectedItem == value)
                 {
@@ -1298,23 +1292,19 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
                 _selectedItem = value;
 
-                if (value is BaseElementViewModel)
+                if (value is BaseElementViewModel baseElement)
                 {
-                    var baseElement = (BaseElementViewModel)value;
                     // Unsubscribing first keeps exactly one handler when an item is selected again
                     // later.
                     baseElement.ConditionChanged -= baseElement_ConditionChanged;
-                    baseElement = (BaseElementViewModel)value;
                     baseElement.ConditionChanged += baseElement_ConditionChanged;
                 }
                 else
                 {
-                    if (value is GroupViewModel)
+                    if (value is GroupViewModel groupViewModel)
                     {
-                        var groupViewModel = (GroupViewModel)value;
                         // Same single-subscription rule for groups.
                         groupViewModel.ConditionChanged -= baseElement_ConditionChanged;
-                        groupViewModel = (GroupViewModel)value;
                         groupViewModel.ConditionChanged += baseElement_ConditionChanged;
                     }
                 }
@@ -1388,7 +1378,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 }
             }
 
-            var requestedConfirmation = System.Windows.MessageBoxResult.None;
+            var requestedConfirmation = MessageBoxResult.None;
 
             // Confirmation is asked only when elements refer to the files. Unreferenced files are
             // deleted without asking.
@@ -1413,7 +1403,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             }
             else
             {
-                requestedConfirmation = System.Windows.MessageBoxResult.Yes;
+                requestedConfirmation = MessageBoxResult.Yes;
             }
 
             if (requestedConfirmation == MessageBoxResult.Yes)
@@ -1515,7 +1505,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                             confirm = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_ConfirmationMultipleCopyExternalFile);
                         }
 
-                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == System.Windows.MessageBoxResult.Yes)
+                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == MessageBoxResult.Yes)
                         {
                             // All removals happen before any add.
                             filesWithSameName.ForEach(packageHelpFile => FileHelper.RemoveHelpFile(ZlpPathHelper.GetFileNameFromFilePath(packageHelpFile)));
@@ -1535,8 +1525,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                     // The update event, the list update and SupportingFileUpdated are sent
                     // whenever a file was picked. This includes an error and a declined overwrite.
                     var newHelpFilename = ZlpPathHelper.GetFileNameFromFilePath(filereader.FileName);
-                    Application.EventAggregator.GetEvent<Messaging.UpdateSupportingFileEvent>().Publish(
-                        new Messaging.UpdateSupportingFileArg
+                    Application.EventAggregator.GetEvent<UpdateSupportingFileEvent>().Publish(
+                        new UpdateSupportingFileArg
                         {
                             FileType = SupportingFileType.Help,
                             UpdtatedFileName = newHelpFilename,
@@ -1623,7 +1613,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                             confirm = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_ConfirmationMultipleCopyExternalFile);
                         }
 
-                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == System.Windows.MessageBoxResult.Yes)
+                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == MessageBoxResult.Yes)
                         {
                             filesWithSameName.ForEach(packageHelpFile => FileHelper.RemoveHelpFile(ZlpPathHelper.GetFileNameFromFilePath(packageHelpFile)));
                             filesWithSameName.ForEach(hf => FileHelper.AddHelpFile(hf));
@@ -1738,7 +1728,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 }
             }
 
-            var requestedConfirmation = System.Windows.MessageBoxResult.None;
+            var requestedConfirmation = MessageBoxResult.None;
 
             if (effectedElements.Any())
             {
@@ -1763,7 +1753,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             }
             else
             {
-                requestedConfirmation = System.Windows.MessageBoxResult.Yes;
+                requestedConfirmation = MessageBoxResult.Yes;
             }
 
             if (requestedConfirmation == MessageBoxResult.Yes)
@@ -1846,7 +1836,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                         var hint = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_CopyExternalFileHint);
                         var confirm = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_ConfirmationCopyExternalFile);
 
-                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == System.Windows.MessageBoxResult.Yes)
+                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == MessageBoxResult.Yes)
                         {
                             FileHelper.RemoveImageFile(ZlpPathHelper.GetFileNameFromFilePath(filereader.FileName));
                             FileHelper.AddImageFile(filereader.FileName);
@@ -1965,7 +1955,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                             confirm = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_ConfirmationMultipleCopyExternalFile);
                         }
 
-                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == System.Windows.MessageBoxResult.Yes)
+                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == MessageBoxResult.Yes)
                         {
                             filesWithSameName.ForEach(packageHelpFile => FileHelper.RemoveImageFile(ZlpPathHelper.GetFileNameFromFilePath(packageHelpFile)));
                             filesWithSameName.ForEach(hf => FileHelper.AddImageFile(hf));
@@ -2038,7 +2028,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 }
             }
 
-            var requestedConfirmation = System.Windows.MessageBoxResult.None;
+            var requestedConfirmation = MessageBoxResult.None;
 
             if (referencedElements.Any() || referencedPlugins.Any())
             {
@@ -2073,7 +2063,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             }
             else
             {
-                requestedConfirmation = System.Windows.MessageBoxResult.Yes;
+                requestedConfirmation = MessageBoxResult.Yes;
             }
 
             if (requestedConfirmation == MessageBoxResult.Yes)
@@ -2183,7 +2173,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                             confirm = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_ConfirmationMultipleCopyExternalFile);
                         }
 
-                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == System.Windows.MessageBoxResult.Yes)
+                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == MessageBoxResult.Yes)
                         {
                             filesWithSameName.ForEach(packageResourceFile => FileHelper.RemoveResourceFile(ZlpPathHelper.GetFileNameFromFilePath(packageResourceFile)));
                             filesWithSameName.ForEach(hf => FileHelper.AddResourceFile(hf));
@@ -2211,8 +2201,8 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                     UpdateResourceFileList();
                     RaisePropertyChanged(() => ResourceFiles);
                     // The update event carries old and new names and is sent even after an error.
-                    Application.EventAggregator.GetEvent<Messaging.UpdateSupportingFileEvent>().Publish(
-                    new Messaging.UpdateSupportingFileArg
+                    Application.EventAggregator.GetEvent<UpdateSupportingFileEvent>().Publish(
+                    new UpdateSupportingFileArg
                     {
                         FileType = SupportingFileType.Resource,
                         UpdtatedFileName = ZlpPathHelper.GetFileNameFromFilePath(filereader.FileName),
@@ -2292,7 +2282,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                             confirm = LocalizationHelper.GetLocalizedString(Constants.Table_Common, Constants.Common_ConfirmationMultipleCopyExternalFile);
                         }
 
-                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == System.Windows.MessageBoxResult.Yes)
+                        if (DialogHelper.ShowConfirmation(RayScreen.RayApplication.MessageBoxService, hint, confirm) == MessageBoxResult.Yes)
                         {
                             filesWithSameName.ForEach(packageResourceFile => FileHelper.RemoveResourceFile(ZlpPathHelper.GetFileNameFromFilePath(packageResourceFile)));
                             filesWithSameName.ForEach(hf => FileHelper.AddResourceFile(hf));

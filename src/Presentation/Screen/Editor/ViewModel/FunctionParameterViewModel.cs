@@ -45,9 +45,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         {
             // Only multi-string parameters take the updated resource list. Other parameter types
             // ignore the event.
-            if (FunctionParameter is MultiStringParameter)
+            if (FunctionParameter is MultiStringParameter multiStringParameter)
             {
-                (FunctionParameter as MultiStringParameter).StringList = payLoad.Resources;
+                multiStringParameter.StringList = payLoad.Resources;
                 RaisePropertyChanged("MultiStringParameterStringList");
             }
         }
@@ -77,9 +77,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         {
             get
             {
-                if (FunctionParameter is MultiStringParameter)
+                if (FunctionParameter is MultiStringParameter multiStringParameter)
                 {
-                    return (FunctionParameter as MultiStringParameter).StringList;
+                    return multiStringParameter.StringList;
                 }
                 return null;
             }
@@ -190,9 +190,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             {
                 if (columnName == "Input")
                 {
-                    if (this.FunctionParameter is StringParameter)
+                    if (this.FunctionParameter is StringParameter stringParameter)
                     {
-                        return (this.FunctionParameter as StringParameter)[columnName];
+                        return stringParameter[columnName];
                     }
                     else
                     {

@@ -66,16 +66,16 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 // Groups, and element types outside these four, get no icon, so null is returned.
                 if (Element != null)
                 {
-                    if (Element.Type == Data.Definition.Element.ElementType.Checkpoint)
+                    if (Element.Type == ElementType.Checkpoint)
                         resource = "CheckpointElement.png";
 
-                    if (Element.Type == Data.Definition.Element.ElementType.Information)
+                    if (Element.Type == ElementType.Information)
                         resource = "FileUploadElement.png";
 
-                    if (Element.Type == Data.Definition.Element.ElementType.MultiOption)
+                    if (Element.Type == ElementType.MultiOption)
                         resource = "MultiOptionElement.png";
 
-                    if (Element.Type == Data.Definition.Element.ElementType.DataField)
+                    if (Element.Type == ElementType.DataField)
                         resource = "TextInputElement.png";
 
                 }

@@ -48,7 +48,7 @@ namespace EditorDropBehaviors
                 // model itself. It is unwrapped before the type test here and in every later
                 // check.
                 var groupDropTarget = (dropInfo.DropObject is TreeNode ? ((TreeNode)dropInfo.DropObject).Tag : dropInfo.DropObject) as GroupViewModel;
-                if (itemSource is ThousandTwentyFourTypeToolBoxItem)
+                if (itemSource is GroupToolBoxItem)
                 {
                     // A new group may only go before an existing group, or be a None drop onto
                     // empty space. Everything else is refused.
@@ -246,7 +246,7 @@ namespace EditorDropBehaviors
             // A None drop on empty space appends a group at index Count. A Before drop on a group
             // inserts at that group's index, pushing it down. Any other case throws, and Handle
             // refuses those cases.
-            if (source is ThousandTwentyFourTypeToolBoxItem)
+            if (source is GroupToolBoxItem)
             {
                 var dropGroup = (dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as GroupViewModel;
                 if (dropGroup == null && dInfo.DropType == DropType.None)
@@ -268,14 +268,14 @@ namespace EditorDropBehaviors
 
             var createType = source.BaseElementType;
             // Dropped on a group, the element is created in that group.
-            var dropGroup1 = (dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as GroupViewModel;
-            if (dropGroup1 != null)
+            var groupDropTarget = (dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as GroupViewModel;
+            if (groupDropTarget != null)
             {
-                ChecklistService.Instance.CreateElementInCurrentChecklist(dropGroup1.Group, createType);
+                ChecklistService.Instance.CreateElementInCurrentChecklist(groupDropTarget.Group, createType);
                 return;
             }
-            var dropItem1 = (dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as BaseElementViewModel;
-            if (dropItem1 == null) throw new NotSupportedException();
+            var itemDropTarget = (dInfo.DropObject is TreeNode ? ((TreeNode)dInfo.DropObject).Tag : dInfo.DropObject) as BaseElementViewModel;
+            if (itemDropTarget == null) throw new NotSupportedException();
 
             MoveType moveType;
 
@@ -293,7 +293,7 @@ namespace EditorDropBehaviors
                 throw new NotSupportedException();
             }
 
-            ChecklistService.Instance.CreateElementInCurrentChecklist(dropItem1.BaseElement, moveType, createType);
+            ChecklistService.Instance.CreateElementInCurrentChecklist(itemDropTarget.BaseElement, moveType, createType);
         }
 
     }

@@ -119,10 +119,10 @@ namespace ElementMoveDrop
 
         public bool DoDrop(DragAndDropManager.DropInfo dropInfo, DragAndDropManager.DragInfo dragInfo)
         {
-            var obj =
+            var dropNodeVm =
                 (dropInfo.DropObject is TreeNode ? ((TreeNode) dropInfo.DropObject).Tag : dropInfo.DropObject) as
                     BaseElementViewModel;
-            if (obj == null)
+            if (dropNodeVm == null)
             {
                 // Same target rules as Handle, but a failed check here throws instead of refusing.
                 throw new ApplicationException(LocalizationHelper.GetLocalizedString("DragDropHandler", "info7"));
@@ -136,7 +136,7 @@ namespace ElementMoveDrop
                 throw new ApplicationException(LocalizationHelper.GetLocalizedString("DragDropHandler", "info7"));
             }
 
-            var dropNodeVm = obj.BaseElement;
+            var dropNode = dropNodeVm.BaseElement;
 
 
             MoveType moveType;
@@ -155,7 +155,7 @@ namespace ElementMoveDrop
 
             // The move is made on the data model through ChecklistService; true is returned
             // without checking a result.
-            ChecklistService.Instance.MoveElement(dragged.BaseElement, dropNodeVm, moveType);
+            ChecklistService.Instance.MoveElement(dragged.BaseElement, dropNode, moveType);
             return true;
         }
     }

@@ -8,7 +8,7 @@ namespace ElementTypeOneItems
     /// Toolbox entry for Checkpoint, labelled by the element_type_1 text; one of
     /// ToolBoxGroups.BasicItems.
     /// </summary>
-    class OneTypeToolBoxItem : ToolBoxItem
+    class CheckpointToolBoxItem : ToolBoxItem
     {
         public override string DisplayName
         {
@@ -28,7 +28,7 @@ namespace ElementTypeTwoItems
     /// Toolbox entry for Information, labelled by the element_type_2 text; listed first in
     /// ToolBoxGroups.BasicItems.
     /// </summary>
-    class TwoTypeToolBoxItem : ToolBoxItem
+    class InformationToolBoxItem : ToolBoxItem
     {
         public override string DisplayName
         {
@@ -48,7 +48,7 @@ namespace ElementTypeFourItems
     /// Toolbox entry for DataField, labelled by the element_type_4 text; one of
     /// ToolBoxGroups.BasicItems.
     /// </summary>
-    class FourTypeToolBoxItem : ToolBoxItem
+    class DataFieldToolBoxItem : ToolBoxItem
     {
         public override string DisplayName
         {
@@ -68,7 +68,7 @@ namespace ElementTypeEightItems
     /// Toolbox entry for MultiOption, labelled by the element_type_8 text; listed last in
     /// ToolBoxGroups.BasicItems.
     /// </summary>
-    class EightTypeToolBoxItem : ToolBoxItem
+    class MultiOptionToolBoxItem : ToolBoxItem
     {
         public override string DisplayName
         {

@@ -10,7 +10,7 @@ namespace ElementTypeThousandTwentyFourItems
     /// Toolbox entry for the group type Group; ToolBoxGroups lists it under GroupItems,
     /// apart from the four basic element entries.
     /// </summary>
-    class ThousandTwentyFourTypeToolBoxItem : ToolBoxItem
+    class GroupToolBoxItem : ToolBoxItem
     {
         public override string DisplayName
         {

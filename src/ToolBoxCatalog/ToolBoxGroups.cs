@@ -22,7 +22,7 @@ namespace ToolBoxCatalog
             {
                 return new List<ToolBoxItem>
                 {
-                    new ThousandTwentyFourTypeToolBoxItem(),
+                    new GroupToolBoxItem(),
                 };
             }
         }
@@ -38,10 +38,10 @@ namespace ToolBoxCatalog
                 // reads; entries keep this order.
                 return new List<ToolBoxItem>
                 {
-                    new TwoTypeToolBoxItem(),
-                    new FourTypeToolBoxItem(),
-                    new OneTypeToolBoxItem(),
-                    new EightTypeToolBoxItem(),
+                    new InformationToolBoxItem(),
+                    new DataFieldToolBoxItem(),
+                    new CheckpointToolBoxItem(),
+                    new MultiOptionToolBoxItem(),
                 };
             }
         }

@@ -4,7 +4,7 @@ using LorraVo.Presentation.Screen.Editor.View;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
 using System.Windows;
 namespace App.EditorHelp {
-  internal class EditorHelpScreen:RayScreen<EditorControl, EditorViewModel>
+  internal class EditorScreen:RayScreen<EditorControl, EditorViewModel>
   {
     /// <summary>
     /// Help is always offered on this screen, whatever the editor state.

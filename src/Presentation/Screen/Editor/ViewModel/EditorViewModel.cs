@@ -582,11 +582,11 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             if (targetParentBaseElement == null)
             {
                 //1st level element
-                var groupViewModel = targetBaseElement.Group;
-                var indexOfTarget = groupViewModel.Items.IndexOf(targetBaseElement);
+                var group = targetBaseElement.Group;
+                var indexOfTarget = group.Items.IndexOf(targetBaseElement);
                 // Above takes the target's index, which pushes the target down. Below takes the
                 // next index.
-                CopyChecklistElement_Alternative(sourceBaseElement, groupViewModel, above ? indexOfTarget : indexOfTarget + 1);
+                CopyChecklistElement_Alternative(sourceBaseElement, group, above ? indexOfTarget : indexOfTarget + 1);
             }
             else
             {
@@ -602,9 +602,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         /// Copies the element under a parent element and wraps the copy in the view model matching
         /// its type. An unknown type throws instead of returning null.
         /// </summary>
-        private BaseElementViewModel CopyChecklistElement(string selectedItemId, BaseElement groupViewModel, int index)
+        private BaseElementViewModel CopyChecklistElement(string selectedItemId, BaseElement parent, int index)
         {
-            var newItem = ChecklistFactory.Instance.CopyChecklistElement(selectedItemId, groupViewModel, index);
+            var newItem = ChecklistFactory.Instance.CopyChecklistElement(selectedItemId, parent, index);
 
             BaseElementViewModel newElementVM = null;
 
@@ -631,9 +631,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
         /// <summary>
         /// Same as the overload above, but the copy goes directly into a group.
         /// </summary>
-        private BaseElementViewModel CopyChecklistElement(string selectedItemId, LorraVo.Data.Definition.Group groupViewModel, int index)
+        private BaseElementViewModel CopyChecklistElement(string selectedItemId, LorraVo.Data.Definition.Group group, int index)
         {
-            var newItem = ChecklistFactory.Instance.CopyChecklistElement(selectedItemId, groupViewModel, index);
+            var newItem = ChecklistFactory.Instance.CopyChecklistElement(selectedItemId, group, index);
 
             BaseElementViewModel newElementVM = null;
 
@@ -1716,13 +1716,13 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             string pattern = Regex.Escape(_selectedImageFile);
             // Matches a whole img tag whose src is exactly the file name. Example: for "a.png",
             // <img width="20" src="a.png" /> matches, while src="b/a.png" does not.
-            string pattern1 = string.Format(@"<img[\s\w""='.;:-]*src=""{0}""[\s\w""='.;:/-]*>", pattern);
+            string imageTagPattern = string.Format(@"<img[\s\w""='.;:-]*src=""{0}""[\s\w""='.;:/-]*>", pattern);
 
             List<BaseElement> effectedElements = new List<BaseElement>();
 
             foreach (var item in _checklistService.CurrentChecklist.AllElements)
             {
-                if (Regex.Matches(item.InternalText, pattern1).Count > 0)
+                if (Regex.Matches(item.InternalText, imageTagPattern).Count > 0)
                 {
                     effectedElements.Add(item);
                 }
@@ -1760,7 +1760,7 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             {
                 try
                 {
-                    Regex r = new Regex(pattern1);
+                    Regex r = new Regex(imageTagPattern);
                     foreach (var item in effectedElements)
                     {
                         // Matched tags are cut out of the text entirely.
@@ -2393,12 +2393,12 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
 
         private List<SearchResult> GetFoundItemsFromString(string searchString)
         {
-            List<SearchResult> listlist = new List<SearchResult>();
+            List<SearchResult> foundItems = new List<SearchResult>();
 
             // An empty or whitespace-only phrase yields an empty list, not null.
             if (string.IsNullOrWhiteSpace(searchString))
             {
-                return listlist;
+                return foundItems;
             }
 
             foreach (var group in ChecklistViewModel.GroupViewModels)
@@ -2407,19 +2407,19 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                 // Comparison ignores case.
                 if (group.Group.InternalText != null && group.Group.InternalText.Contains(searchString, StringComparison.OrdinalIgnoreCase))
                 {
-                    listlist.Add(new SearchResult { Group = group });
+                    foundItems.Add(new SearchResult { Group = group });
                 }
                 else
                 {
                     if (group.Group.Title != null && group.Group.Title.Contains(searchString, StringComparison.OrdinalIgnoreCase))
                     {
-                        listlist.Add(new SearchResult { Group = group });
+                        foundItems.Add(new SearchResult { Group = group });
                     }
                     else
                     {
                         if (group.Group.GroupId != null && group.Group.GroupId.Contains(searchString, StringComparison.OrdinalIgnoreCase))
                         {
-                            listlist.Add(new SearchResult { Group = group });
+                            foundItems.Add(new SearchResult { Group = group });
                         }
                     }
                 }
@@ -2433,27 +2433,27 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
                         // The else chain again adds each element at most once.
                         if (item.Value.BaseElement.InternalText != null && item.Value.BaseElement.InternalText.Contains(searchString, StringComparison.OrdinalIgnoreCase))
                         {
-                            listlist.Add(new SearchResult { Element = item.Value });
+                            foundItems.Add(new SearchResult { Element = item.Value });
                         }
                         else
                         {
                             if (item.Value.BaseElement.ElementId != null && item.Value.BaseElement.ElementId.Contains(searchString, StringComparison.OrdinalIgnoreCase))
                             {
-                                listlist.Add(new SearchResult { Element = item.Value });
+                                foundItems.Add(new SearchResult { Element = item.Value });
                             }
                             else
                             {
                                 // The function name is searched only when a plugin is present.
                                 if (item.Value.BaseElement.HasPlugin && item.Value.BaseElement.Function.FunctionName.Contains(searchString, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    listlist.Add(new SearchResult { Element = item.Value });
+                                    foundItems.Add(new SearchResult { Element = item.Value });
                                 }
                             }
                         }
                     }
                 }
             }
-            return listlist;
+            return foundItems;
         }
 
         #endregion SEARCH TAB

@@ -35,13 +35,13 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel
             // The resource update is delivered on the UI thread because its handler raises a
             // change notification for the string list.
             mEditor.Application.EventAggregator.GetEvent<ResourcesUpdateEvent>()
-                .Subscribe(ResourcesUpdatedLowMedium, Calsafen.RaySuite.Common.Practises.EventAggregator.ThreadOption.UIThread);
+                .Subscribe(ResourcesUpdated, Calsafen.RaySuite.Common.Practises.EventAggregator.ThreadOption.UIThread);
             mEditor.Application.EventAggregator.GetEvent<UpdateSupportingFileEvent>().Subscribe(UpdateSupportingFile);
             // A list parameter starts with the current resource files, not only after the next change of them.
-            ResourcesUpdatedLowMedium(new ResourcesUpdatePayLoad(LorraVo.Core.Helpers.FileHelper.GetResourceFiles()));
+            ResourcesUpdated(new ResourcesUpdatePayLoad(LorraVo.Core.Helpers.FileHelper.GetResourceFiles()));
         }
 
-        private void ResourcesUpdatedLowMedium(ResourcesUpdatePayLoad payLoad)
+        private void ResourcesUpdated(ResourcesUpdatePayLoad payLoad)
         {
             // Only multi-string parameters take the updated resource list. Other parameter types
             // ignore the event.

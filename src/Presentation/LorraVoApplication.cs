@@ -9,8 +9,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using App.EditorHelp;
-
 using log4net;
 
 
@@ -50,6 +48,7 @@ using LorraVo.Presentation.Screen;
 using LorraVo.Presentation.Screen.About;
 using LorraVo.Presentation.Screen.Backstage;
 using LorraVo.Presentation.Screen.Backstage.View;
+using LorraVo.Presentation.Screen.Editor;
 using LorraVo.Presentation.Screen.Home;
 using LorraVo.Presentation.Screen.Settings;
 using LorraVo.Presentation.Screen.Settings.ViewModel;

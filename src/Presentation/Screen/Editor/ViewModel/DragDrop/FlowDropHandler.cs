@@ -2,12 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 
-using DragDropHandling;
-using EditorDropBehaviors;
-using ElementDrop;
-using ElementMoveDrop;
-using GroupDrop;
-
 using Calsafen.RaySuite.Common.DragDrop;
 using Calsafen.RaySuite.Common.Localization.Localization;
 

@@ -11,9 +11,8 @@ using LorraVo.Presentation.Screen.Editor.ViewModel;
 using LorraVo.Locale;
 using Calsafen.RaySuite.Common.DragDrop;
 using Calsafen.RaySuite.Common.Localization.Localization;
-using DragDropHandling;
 
-namespace ElementMoveDrop
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 {
     /// <summary>
     /// Moves a dragged element in the checklist tree: InsertInto puts it into the target element,

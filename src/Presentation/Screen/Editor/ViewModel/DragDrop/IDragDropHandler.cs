@@ -1,6 +1,6 @@
 using Calsafen.RaySuite.Common.DragDrop;
 
-namespace DragDropHandling
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 {
 	#region IDragDropHandler Interface in DragDropHandling
 

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace SearchHighlighting
+namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
 {
     /// <summary>
     ///   A text block which allows to highlight sections of text

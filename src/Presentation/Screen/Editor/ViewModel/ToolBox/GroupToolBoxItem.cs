@@ -4,7 +4,7 @@ using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
 using Calsafen.RaySuite.Common.Localization.Localization;
 using Calsafen.RaySuite.Common.Practises.Mvvm;
 
-namespace ElementTypeThousandTwentyFourItems
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox
 {
     /// <summary>
     /// Toolbox entry for the group type Group; ToolBoxGroups lists it under GroupItems,

@@ -2,7 +2,7 @@ using LorraVo.Data.Definition.Element;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
 using Calsafen.RaySuite.Common.Localization.Localization;
 
-namespace ElementTypeOneItems
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox
 {
     /// <summary>
     /// Toolbox entry for Checkpoint, labelled by the element_type_1 text; one of
@@ -20,10 +20,7 @@ namespace ElementTypeOneItems
             get { return ElementType.Checkpoint; }
         }
     }
-}
 
-namespace ElementTypeTwoItems
-{
     /// <summary>
     /// Toolbox entry for Information, labelled by the element_type_2 text; listed first in
     /// ToolBoxGroups.BasicItems.
@@ -40,10 +37,7 @@ namespace ElementTypeTwoItems
             get { return ElementType.Information; }
         }
     }
-}
 
-namespace ElementTypeFourItems
-{
     /// <summary>
     /// Toolbox entry for DataField, labelled by the element_type_4 text; one of
     /// ToolBoxGroups.BasicItems.
@@ -60,10 +54,7 @@ namespace ElementTypeFourItems
             get { return ElementType.DataField; }
         }
     }
-}
 
-namespace ElementTypeEightItems
-{
     /// <summary>
     /// Toolbox entry for MultiOption, labelled by the element_type_8 text; listed last in
     /// ToolBoxGroups.BasicItems.

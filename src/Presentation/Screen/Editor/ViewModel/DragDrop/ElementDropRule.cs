@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 
-using DragDropHandling;
-
 using Calsafen.RaySuite.Common.DragDrop;
 using Calsafen.RaySuite.Common.Localization.Localization;
 
@@ -14,7 +12,7 @@ using LorraVo.Presentation.Checklist.ViewModel;
 using LorraVo.Presentation.Checklist.ViewModel.Items;
 using LorraVo.Presentation.Controls.tree;
 
-namespace ElementDrop
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 {
   /// <summary>
   /// Moves elements into another group. Applies only to InsertInto on a GroupViewModel, and only

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-namespace IndentConverters
+namespace LorraVo.Presentation.Screen.Editor.View.Converters
 {
     /// <summary>
     /// Groups render flush left and every other value, null included, is indented 32 pixels, so

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox;
-using ElementTypeOneItems;
-using ElementTypeTwoItems;
-using ElementTypeFourItems;
-using ElementTypeEightItems;
-using ElementTypeThousandTwentyFourItems;
 
-namespace ToolBoxCatalog
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.ToolBox
 {
     /// <summary>
     /// Represents a container of toolbox items.

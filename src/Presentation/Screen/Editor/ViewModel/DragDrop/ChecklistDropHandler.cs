@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using DragDropHandling;
-using ElementTypeThousandTwentyFourItems;
 using LorraVo.Core.Services.ChecklistManagement;
 using LorraVo.Data.Definition;
 using LorraVo.Data.Definition.Element;
@@ -14,7 +12,7 @@ using static Calsafen.RaySuite.Common.DragDrop.DragAndDropManager;
 using Calsafen.RaySuite.Common.Localization.Localization;
 using LorraVo.Plugins.Model;
 
-namespace EditorDropBehaviors
+namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
 {
     /// <summary>
     /// Handles toolbox items and plugin functions dropped onto the checklist tree. Handle and

@@ -3,7 +3,7 @@ using LorraVo.Presentation;
 using LorraVo.Presentation.Screen.Editor.View;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
 using System.Windows;
-namespace App.EditorHelp {
+namespace LorraVo.Presentation.Screen.Editor {
   internal class EditorScreen:RayScreen<EditorControl, EditorViewModel>
   {
     /// <summary>

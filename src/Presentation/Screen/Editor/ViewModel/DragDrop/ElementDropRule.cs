@@ -20,9 +20,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
   /// </summary>
   internal class ElementDropRule : IDragDropHandler
   {
-    private readonly LorraVo.Presentation.Screen.Editor.ViewModel.EditorViewModel _editor;
+    private readonly EditorViewModel _editor;
 
-    public ElementDropRule(LorraVo.Presentation.Screen.Editor.ViewModel.EditorViewModel editor)
+    public ElementDropRule(EditorViewModel editor)
     {
       _editor = editor;
     }

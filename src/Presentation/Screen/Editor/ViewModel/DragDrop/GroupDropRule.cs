@@ -20,9 +20,9 @@ namespace LorraVo.Presentation.Screen.Editor.ViewModel.DragDrop
   /// </summary>
   internal class GroupDropRule : IDragDropHandler
   {
-    private readonly LorraVo.Presentation.Screen.Editor.ViewModel.EditorViewModel _editor;
+    private readonly EditorViewModel _editor;
 
-    public GroupDropRule(LorraVo.Presentation.Screen.Editor.ViewModel.EditorViewModel editor)
+    public GroupDropRule(EditorViewModel editor)
     {
       _editor = editor;
     }

@@ -154,7 +154,7 @@ namespace LorraVo.Presentation
 
             // The settings and about screens ask CanClose themselves; the viewer and editor are joined here.
             var viewer = new ViewerScreen();
-            var editor = new EditorScreen();
+            var editor = new EditorHelpScreen();
             viewer.ScreenClosing += (s, e) => this.CanClose(e);
             editor.ScreenClosing += (s, e) => this.CanClose(e);
             this.RegisterScreen(Constants.Ids.Screen.Start, LocalizationHelper.GetLocalizedString(Constants.LocalizationCategory, "Home"), new HomeScreen());
@@ -313,7 +313,7 @@ namespace LorraVo.Presentation
             {
                 // The editor and viewer screens show the checklist title when one is loaded.
                 // Otherwise they fall back to the screen name.
-                if (this.CurrentScreen is EditorScreen || this.CurrentScreen is ViewerScreen)
+                if (this.CurrentScreen is EditorHelpScreen || this.CurrentScreen is ViewerScreen)
                 {
                     if (this.checklistManager!=null && this.checklistManager.CurrentChecklist != null)
                     {

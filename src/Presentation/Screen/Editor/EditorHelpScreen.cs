@@ -4,7 +4,7 @@ using LorraVo.Presentation.Screen.Editor.View;
 using LorraVo.Presentation.Screen.Editor.ViewModel;
 using System.Windows;
 namespace LorraVo.Presentation.Screen.Editor {
-  internal class EditorScreen:RayScreen<EditorControl, EditorViewModel>
+  internal class EditorHelpScreen:RayScreen<EditorControl, EditorViewModel>
   {
     /// <summary>
     /// Help is always offered on this screen, whatever the editor state.

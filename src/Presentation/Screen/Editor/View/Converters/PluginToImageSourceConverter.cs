@@ -7,10 +7,8 @@ namespace LorraVo.Presentation.Screen.Editor.View.Converters
 {
 	using System.Globalization;
 	using System.Resources;
-	using System.Runtime.CompilerServices;
 	public class PluginToImageSourceConverter:IValueConverter
   {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
         string s=parameter as string;
         // A parameter equal to the string-table key selects the alternative base path; a missing
@@ -32,7 +30,6 @@ namespace LorraVo.Presentation.Screen.Editor.View.Converters
         return new BitmapImage(new Uri(path+Resources2.StringTable.Nx1nXtn1ZX(24044)));
       }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
         return null;
       }

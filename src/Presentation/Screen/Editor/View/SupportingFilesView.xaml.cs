@@ -18,15 +18,10 @@ namespace LorraVo.Presentation.Screen.Editor.View
     /// </summary>
     public partial class SupportingFilesView:UserControl
     {
-      public static readonly DependencyProperty UsedImagesProperty;
-      static SupportingFilesView()
-      {
-        // Both lists start as null, which the converters below treat as no file in use, so every
-        // file shows as unused until the lists are filled.
-        UsedImagesProperty = DependencyProperty.Register(Resources2.StringTable.Nx1nXtn1ZX(23268), typeof(List<string>), typeof(SupportingFilesView), new PropertyMetadata(null));
-        UsedHelpFilesProperty = DependencyProperty.Register(Resources2.StringTable.Nx1nXtn1ZX(23292), typeof(List<string>), typeof(SupportingFilesView), new PropertyMetadata(null));
-      }
-      public static readonly DependencyProperty UsedHelpFilesProperty;
+      // Both lists start as null, which the converters below treat as no file in use, so every
+      // file shows as unused until the lists are filled.
+      public static readonly DependencyProperty UsedImagesProperty = DependencyProperty.Register(Resources2.StringTable.Nx1nXtn1ZX(23268), typeof(List<string>), typeof(SupportingFilesView), new PropertyMetadata(null));
+      public static readonly DependencyProperty UsedHelpFilesProperty = DependencyProperty.Register(Resources2.StringTable.Nx1nXtn1ZX(23292), typeof(List<string>), typeof(SupportingFilesView), new PropertyMetadata(null));
       /// <summary>
       /// The image files that are used by the active checklist.
       /// This list is used to highlight the items in the UI

@@ -31,9 +31,8 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes
             if (dropInfo.DropType == DragAndDropManager.DropType.InsertInto)
             {
                 var draggedItem = dragInfo.DraggedObjects.FirstOrDefault() as TreeNode;
-                if (draggedItem != null && draggedItem.Tag is BaseElementViewModel)
+                if (draggedItem != null && draggedItem.Tag is BaseElementViewModel draggedElement)
                 {
-                    var draggedElement = draggedItem.Tag as BaseElementViewModel;
                     var model = (FunctionParameterViewModel)((FrameworkElement)dropInfo.DropObject).DataContext;
                     BaseElement parent = model.ParentElement.BaseElement;
 

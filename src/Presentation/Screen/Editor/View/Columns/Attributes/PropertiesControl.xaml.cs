@@ -29,7 +29,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes
         /// Rejects an empty label and a label already used by another option of the same parent.
         /// Both checks run, so when both fail the uniqueness message is the one shown.
         /// </summary>
-        private void display_Validating(object sender, System.Windows.RoutedEventArgs e)
+        private void display_Validating(object sender, RoutedEventArgs e)
         {
             var validateEventArgs = (ValidatingRoutedEventArgs)e;
             var editor = (ContentEditorControl)sender;

@@ -17,7 +17,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
     /// <summary>
     /// Interaktionslogik für ListControl.xaml
     /// </summary>
-    public partial class ListControl : Calsafen.RaySuite.Common.PresentationFramework.RayScreenControl
+    public partial class ListControl : RayScreenControl
     {
         private Point _startPoint;
         private object _tempDraggedItem;
@@ -97,7 +97,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             // also selects them. Both are highlighted afterwards.
             if (item is GroupViewModel model)
             {
-                SelectGroupAndScrollToIt(model as GroupViewModel);
+                SelectGroupAndScrollToIt(model);
             }
             else
             {
@@ -159,7 +159,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             if (obj == null || !this.IsVisible)
                 return;
             // Finds the row of the group that owns the element.
-            var node = ListBox.Rows.FirstOrDefault(x => x.Tag is GroupViewModel && ((GroupViewModel)x.Tag).Equals(obj.GroupViewModel));
+            var node = ListBox.Rows.FirstOrDefault(x => x.Tag is GroupViewModel group && group.Equals(obj.GroupViewModel));
             if (node != null)
             {
                 // Expand the group before scrolling so the element's row is shown.
@@ -220,12 +220,12 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
 
         private void ListBox_OnDragOver(object sender, DragEventArgs e)
         {
-            var scrollViewer = GetVisualChild<ScrollViewer>(sender as System.Windows.Controls.ListBox);
+            var scrollViewer = GetVisualChild<ScrollViewer>(sender as ListBox);
 
             // Within 50 units of the top or bottom edge, each DragOver scrolls by 10. For example,
             // with a height of 400, a position of 360 is past 350 and scrolls down.
             double tolerance = 50.0;
-            double verticalPos = e.GetPosition(sender as System.Windows.Controls.ListBox).Y;
+            double verticalPos = e.GetPosition(sender as ListBox).Y;
             double offset = 10;
 
             if (verticalPos < tolerance) // Top of visible list? 
@@ -233,7 +233,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
                 //Scroll up 
                 scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - offset);
             }
-            else if (verticalPos > (sender as System.Windows.Controls.ListBox).ActualHeight - tolerance) //Bottom of visible list? 
+            else if (verticalPos > (sender as ListBox).ActualHeight - tolerance) //Bottom of visible list? 
             {
                 //Scroll down 
                 scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + offset);
@@ -248,9 +248,9 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(obj, i);
-                if (child is TChildItem)
+                if (child is TChildItem childItem)
                 {
-                    return (TChildItem)child;
+                    return childItem;
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
 
         private void SearchListBox_OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var parent = System.Windows.Controls.ItemsControl.ContainerFromElement(sender as System.Windows.Controls.ListBox, e.OriginalSource as DependencyObject);
+            var parent = ItemsControl.ContainerFromElement(sender as ListBox, e.OriginalSource as DependencyObject);
 
             // Only clicks on an item count, so clicks elsewhere in the list keep the popup open.
             if (parent is ListBoxItem)

@@ -135,7 +135,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
         /// </summary>
         public object ItemsSource
         {
-            get { return (object)GetValue(ItemsSourceProperty); }
+            get { return GetValue(ItemsSourceProperty); }
             set { this.SetValue(ItemsSourceProperty, value); }
         }
 

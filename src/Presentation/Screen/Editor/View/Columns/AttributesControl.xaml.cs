@@ -46,7 +46,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns
             tabItem.IsSelected = true;
         }
 
-        private void TabItemTabItemOnIsSelectedChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void TabItemOnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             TabItem tabItem = (TabItem)sender;
 

@@ -136,9 +136,9 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             }
         }
 
-        private void OnGoToElement(object sender, GoToTabHelper.GoToElementEventArgs goToGroupEventArgs)
+        private void OnGoToElement(object sender, GoToTabHelper.GoToElementEventArgs goToElementEventArgs)
         {
-            ShowSelectableElement(sender, goToGroupEventArgs);
+            ShowSelectableElement(sender, goToElementEventArgs);
         }
 
         private void SelectGroupAndScrollToIt(GroupViewModel viewModel)
@@ -153,9 +153,9 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Elements
             node.IsSelected = true;
         }
 
-        private void ShowSelectableElement(object sender, GoToTabHelper.GoToElementEventArgs goToGroupEventArgs, bool selectItem = false)
+        private void ShowSelectableElement(object sender, GoToTabHelper.GoToElementEventArgs goToElementEventArgs, bool selectItem = false)
         {
-            var obj = goToGroupEventArgs.Element as BaseElementViewModel;
+            var obj = goToElementEventArgs.Element as BaseElementViewModel;
             if (obj == null || !this.IsVisible)
                 return;
             // Finds the row of the group that owns the element.

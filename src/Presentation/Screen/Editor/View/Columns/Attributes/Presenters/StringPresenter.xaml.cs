@@ -47,7 +47,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes.Presenters
             this.PreviewDragEnter += this.UserControl_DragEnter;
             this.PreviewDragLeave += this.UserControl_DragLeave;
             this.MouseLeave += this.UserControl_MouseLeave;
-            this.PreviewMouseUp += this.UserControl_PreviewMouseLeftButtonUp;
+            this.PreviewMouseUp += this.UserControl_PreviewMouseUp;
         }
 
         public DataTemplate EditorTemplate
@@ -65,7 +65,7 @@ namespace LorraVo.Presentation.Screen.Editor.View.Columns.Attributes.Presenters
         /// <summary>
         /// PreviewMouseUp fires for any mouse button, so releasing any button clears IsDragging.
         /// </summary>
-        private void UserControl_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void UserControl_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             IsDragging = false;
         }

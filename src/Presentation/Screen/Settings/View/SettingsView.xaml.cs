@@ -25,8 +25,8 @@ namespace LorraVo.Presentation.Screen.Settings.View
         private void SettingsControlLoaded(object sender, RoutedEventArgs e)
         {
             // Set on Loaded rather than in the constructor. RayScreen must implement
-            // IRayScreenMvvm, and its Presenter must be a FrameworkElement.
-            this.DataContext = ((FrameworkElement)((IRayScreenMvvm<RayScreenControl, RayViewModel>)this.RayScreen).Presenter).DataContext;
+            // IRayScreenMvvm.
+            this.DataContext = ((IRayScreenMvvm<RayScreenControl, RayViewModel>)this.RayScreen).Presenter.DataContext;
         }
 
         /// <summary>

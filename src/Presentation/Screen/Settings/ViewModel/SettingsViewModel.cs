@@ -48,7 +48,7 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof (ReportSettingsService));
 
-        private const JobOptions SaveJobOptions = (JobOptions)18 | JobOptions.WaitForCompletion;
+        private const JobOptions SaveJobOptions = JobOptions.StatusBarExclusive | JobOptions.DialogExclusive | JobOptions.WaitForCompletion;
 
         private readonly IConfigurationService _configurationService;
         private readonly IKeyPairService _keyPairService;
@@ -171,9 +171,9 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
         {
             // Index 3 is not kept while plugin management is blocked, so the screen falls back to
             // the first tab.
-            if (!AllowPluginManagement && SelectedTab == 3)
+            if (!AllowPluginManagement && SelectedTab == (int)GoToSettingsPayLoad.SettingsTab.Plugins)
             {
-                SelectedTab = 0;
+                SelectedTab = (int)GoToSettingsPayLoad.SettingsTab.Interface;
             }
             // The values live in service instances rather than in this view model, so every
             // binding is read again on each opening.

@@ -351,12 +351,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                 {
                     // Shows the inner exception when the message only points to it, so the user
                     // sees the real cause; without an inner exception the outer one is kept.
-                    var ex2 = ex.Message.Contains("See the inner exception for details") && ex.InnerException != null 
+                    var reportedException = ex.Message.Contains("See the inner exception for details") && ex.InnerException != null 
                         ? ex.InnerException 
                         : ex;
 
-                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, showExceptionDetails: false);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), reportedException);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, reportedException, showExceptionDetails: false);
                 }
                 catch (Exception ex)
                 {
@@ -463,12 +463,12 @@ namespace LorraVo.Presentation.Screen.Settings.ViewModel
                 {
                     // Same unwrapping as when adding: the inner exception is shown only when the
                     // message points to it and it exists.
-                    var ex2 = ex.Message.Contains("See the inner exception for details") && ex.InnerException != null
+                    var reportedException = ex.Message.Contains("See the inner exception for details") && ex.InnerException != null
                         ? ex.InnerException
                         : ex;
 
-                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), ex2);
-                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, ex2, showExceptionDetails: false);
+                    Logger.Warn(LocalizationHelper.GetLocalizedString(Resources.sourceLorraVo, Resources.pluginWasNotCopied), reportedException);
+                    DialogHelper.ShowError(_lorraVoApplication.MessageBoxService, reportedException, showExceptionDetails: false);
                 }
                 catch (Exception ex)
                 {
